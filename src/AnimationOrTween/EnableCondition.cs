@@ -1,0 +1,9 @@
+namespace AnimationOrTween
+{
+	public enum EnableCondition
+	{
+		DoNothing,
+		EnableThenPlay,
+		IgnoreDisabledState
+	}
+}

@@ -1,0 +1,46 @@
+using UnityEngine;
+using FullInspector;
+using FFBase;
+using FuzzNet;
+using FEMFarm;
+
+using ChartboostSDK;
+using FFSocial;
+using FFAchievements;
+using FFAchievements.Leaderboard;
+using FFObstacles.Player;
+using FFEndlessRunner.Checkpoints;
+using FuzzNet.Shapeshifter;
+using FunkySonar;
+
+/// <summary>
+/// This screen is responsible for when "Friends" is pressed
+/// </summary>
+public class FriendsLeaderboard : UISingletonScreen<FriendsLeaderboard>
+{
+    protected override string m_ScreenName {
+        get {
+            return "FriendsLeaderboard";
+        }
+    }
+    
+    public override void ShowMenu()
+    {
+        base.ShowMenu();
+    }
+
+    public override void HideMenu()
+    {
+        base.HideMenu();
+    }
+    
+    /// <summary>
+    /// Opens the OS leaderboards
+    /// </summary>
+    public void OSLeaderboards()
+    {
+        // Hands off to the achievement manager singleton's leaderboard display; this screen shows
+        // nothing of its own here.
+        SingletonMonoBehaviour<FFAchievementManager>.Instance.ShowLeaderboards();
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Social page with no behaviour beyond its base.
+/// </summary>
+public class GiftsSocialPage : SocialPageBase
+{
+}

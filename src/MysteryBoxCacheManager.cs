@@ -1,0 +1,12 @@
+using UnityEngine;
+using EvneDor.Chests.Cache;
+using EvneDor.Chests;
+using EvneDor;
+using EvneDor.Store.Core;
+
+/// <summary>
+/// Holds no members or behaviour.
+/// </summary>
+public class MysteryBoxCacheManager
+{
+}

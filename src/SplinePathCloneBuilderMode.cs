@@ -1,0 +1,5 @@
+public enum SplinePathCloneBuilderMode
+{
+	CloneIndividual,
+	CloneGroup
+}

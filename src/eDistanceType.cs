@@ -1,0 +1,5 @@
+public enum eDistanceType
+{
+    RawDistance,
+    DifficultyDistance
+}

@@ -1,0 +1,5 @@
+public enum eTrackObjectBehaviour
+{
+    Hide,
+    Show
+}

@@ -1,0 +1,11 @@
+public enum eTrackObjectPickup
+{
+    Magnet,
+    DoubleJump,
+    CoinJump,
+    ScoreMultiplier,
+    CoinMultiplier,
+    BoostStart,
+    Rocket,
+    TrickGrind
+}

@@ -1,0 +1,6 @@
+public enum eTrackObjectSkyMode
+{
+    Floor,
+    SkyComplete,
+    SkyPartial
+}

@@ -1,0 +1,6 @@
+public enum eWalker
+{
+    Random,
+    Walk,
+    Roll
+}
