@@ -2,6 +2,7 @@ using UnityEngine;
 using EvneDor.Store.Core;
 using Unibill;
 using EvneDor.SimpleIAP.SimpleVerification;
+using EvneDor;
 using System.Collections.Generic;
 
 public class AmazonInAppPurchasePlatform : GenericInAppPurchasePlatform {

@@ -384,7 +384,7 @@ public class BoostStartUIController : SingletonMonoBehaviour<BoostStartUIControl
 		// Can't unpause here because of scene cascades
 		m_UnpauseNextFrame = true;
 
-        if (pResult == AdvertDisplayResult.CONTENT_WATCHED)
+        if (pResult == AdvertDisplayResult.Complete)
         {  
             // On a watched ad time restarts at once; the boost is then granted and the video
             // marked as used for the run.

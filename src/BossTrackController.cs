@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using FuzzyFullInspector;
-using FuzzyFullInspector.EndlessRunner;
 using ResourceMan;
 using UnityEngine;
 
@@ -50,7 +48,7 @@ public class BossTrackController : MonoBehaviour, ITrackController
 		builder.transform.parent		= transform;
 		builder.transform.localPosition	= Vector3.zero;
 		builder.data					= GetComponent<TrackBuilderData>();
-		builder.Initialise(new HugoTrackServiceProvider( pCoinStreamController, null ));
+		builder.Initialise(new MiderelTrackServiceProvider( pCoinStreamController, null ));
 
 
 		List<IEnumerator> jobs = new List<IEnumerator>();

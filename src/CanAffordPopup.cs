@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using EvneDor;
 using EvneDor.HugoTrollRace2.StoreItems;
 using EvneDor.Store.Core;
-using FuzzPhysics;
 using MessageScreens;
 
 /// <summary>

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using MiniJSON;
 using EvneDor;
-using EvneDor.MiderelTrollRace2;
-using EvneDor.MiderelTrollRace2.Challenge;
-using EvneDor.MiderelTrollRace2.EventChallengeLeaderboards;
-using EvneDor.MiderelTrollRace2.FriendChallenge;
+using EvneDor.HugoTrollRace2;
+using EvneDor.HugoTrollRace2.Challenge;
+using EvneDor.HugoTrollRace2.FriendChallenge;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
@@ -62,7 +61,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     private FriendChallenge m_ActiveFriendChallenge;
     private bool m_NeedToResetDailyStats = false;
 
-    private List<string>[] m_ChallengedIdentifiers = new List<string>[Enum.GetNames(typeof(EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType)).Length];
+    private List<string>[] m_ChallengedIdentifiers = new List<string>[Enum.GetNames(typeof(EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType)).Length];
 
     public List<FuzznetChallengeBasic> EventChallenges { get { return m_EventChallenges; } }
     public List<FriendChallenge> FriendChallenges { get { return m_FriendChallenges; } }
@@ -483,24 +482,24 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         // a tie counts as a loss because the comparison is strict.
         if (m_ActiveFriendChallenge != null)
         {
-            EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType leaderboardType = (EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType)Enum.Parse(typeof(EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType), m_ActiveFriendChallenge.LeaderboardType);
+            EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType leaderboardType = (EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType)Enum.Parse(typeof(EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType), m_ActiveFriendChallenge.LeaderboardType);
 
             bool wasSuccessfulRun = false;
             string challengeSummary = string.Empty;
             int compareVal = 0;
             switch (leaderboardType)
             {
-                case EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType.BestCoins:
+                case EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType.BestCoins:
                     compareVal = UISingletonScreen<HUDEndlessPage>.Instance.Coins;
                     wasSuccessfulRun = UISingletonScreen<HUDEndlessPage>.Instance.Coins > m_ActiveFriendChallenge.Result;
                     challengeSummary = "NEED_BEAT_COINS_SUMMARY";
                     break;
-                case EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType.BestDistance:
+                case EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType.BestDistance:
                     compareVal = SingletonMonoBehaviour<UI>.Instance.m_Distance;
                     wasSuccessfulRun = SingletonMonoBehaviour<UI>.Instance.m_Distance > m_ActiveFriendChallenge.Result;
                     challengeSummary = "NEED_BEAT_DISTANCE_SUMMARY";
                     break;
-                case EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType.BestScore:
+                case EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType.BestScore:
                     compareVal = UISingletonScreen<HUDEndlessPage>.Instance.Score;
                     wasSuccessfulRun = UISingletonScreen<HUDEndlessPage>.Instance.Score > m_ActiveFriendChallenge.Result;
                     challengeSummary = "NEED_BEAT_SCORE_SUMMARY";
@@ -526,13 +525,13 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 
                 switch (leaderboardType)
                 {
-                    case EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType.BestCoins:
+                    case EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType.BestCoins:
                         challengeSummary = string.Empty;
                         break;
-                    case EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType.BestDistance:
+                    case EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType.BestDistance:
                         challengeSummary = string.Empty;
                         break;
-                    case EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType.BestScore:
+                    case EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType.BestScore:
                         challengeSummary = string.Empty;
                         break;
                 }
@@ -681,7 +680,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
     /// The array is sized to the number of LeaderboardType names, so casting the enum to an index
     /// assumes its values run from zero without gaps. Duplicate identifiers are allowed.
     /// </summary>
-    public void AddUserAsChallenged(EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType leaderboardType, string Identifier)
+    public void AddUserAsChallenged(EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType leaderboardType, string Identifier)
     {
         if (m_ChallengedIdentifiers[(int)leaderboardType] == null)
         {
@@ -690,7 +689,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
         m_ChallengedIdentifiers[(int)leaderboardType].Add(Identifier);
     }
 
-    public bool HasUserAlreadyBeenChallenged(EvneDor.MiderelTrollRace2.Leaderboard.LeaderboardType leaderboardType, string Identifier)
+    public bool HasUserAlreadyBeenChallenged(EvneDor.HugoTrollRace2.Leaderboard.LeaderboardType leaderboardType, string Identifier)
     {
         if (m_ChallengedIdentifiers[(int)leaderboardType] == null)
         {

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Analytics;
-using SelnoRelApiDefinitions;
 using EvneDor.Store.Core;
 
 public class CharacterManager : SingletonMonoBehaviour<CharacterManager>

@@ -1,4 +1,3 @@
-using FFBase;
 using EvneDor.CloudDocument.Core;
 using UnityEngine;
 

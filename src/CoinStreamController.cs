@@ -85,7 +85,7 @@ public class CoinStreamController : MonoBehaviour
 	[ContextMenu("Test Coin Stream")]
 	public void Test()
 	{
-		StartCoinStream(new UnpooledAssetProvider(), new Context("Core"), FuzzyFullInspector.EndlessRunner.FFEndlessRunnerBase<HugoController>.Instance.GetHugoCollisionFront() + new Vector3(3,0,20), null, 1f);
+		StartCoinStream(new UnpooledAssetProvider(), new Context("Core"), FFEndlessRunnerBase<HugoController>.Instance.GetHugoCollisionFront() + new Vector3(3,0,20), null, 1f);
 	}
 	
 	public class CoinStream

@@ -191,7 +191,7 @@ public class DoubleCoinsPromoPopup : UISingletonScreen<DoubleCoinsPromoPopup>, M
 
         // The price arrives asynchronously. An empty or "ERROR" result leaves m_IsValidPrice
         // false, and PurchasePressed then shows a connectivity error.
-        InAppPurchaseManager.Instance.GetCostOfItem(m_StoreItem.Costs[0], (string lCostString) =>
+        InAppPurchaseManager.Instance.GetCostOfItem((InAppPurchaseCost)m_StoreItem.Costs[0], (string lCostString) =>
         {
             m_BuyButton.SetActive(true);
 

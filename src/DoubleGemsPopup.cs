@@ -65,7 +65,7 @@ public class DoubleGemsPopup : UISingletonScreen<DoubleGemsPopup>
     {
         label.text = LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Buy.ToString());
         // Requires a non-null item with at least one cost.
-        InAppPurchaseManager.Instance.GetCostOfItem(item.Costs[0], delegate(string costString)
+        InAppPurchaseManager.Instance.GetCostOfItem((InAppPurchaseCost)item.Costs[0], delegate(string costString)
         {
             label.text = costString;
         });

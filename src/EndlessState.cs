@@ -467,11 +467,11 @@ public class EndlessState : EndlessStateBase
 			target.EnqueueTrack(
 				ref tracksEnqueued,
 				cachedNodeData,
-				pTargetLengthOverride: -1,
-				pNumLayersOverride: 32,
+				pQueueTargetLength: -1,
+				pQueueTargetCount: 32,
 				pLaneItemsRequire: 0,
 				pLaneItemsExclude: 0,
-				pLaneitemOverride: laneitem);
+				pLaneItemPathContains: laneitem);
 		}
 		else if (transition != null)
 		{

@@ -48,7 +48,7 @@ public class EndlessSubTheme {
     if (replacements != null) {
       var textures = replacements.LoadReplacementTextures();
 
-      HugoMaterialServices.Instance.texturePresenter.Present(textures, true);
+      MiderelMaterialServices.Instance.texturePresenter.Present(textures, true);
     }
   }
 

@@ -39,7 +39,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController {
 	public ThemeLoadState themeLoadState { get; private set; }
 	public BossExitState bossExitState { get; private set; }
 
-	public HugoTrackServiceProvider serviceProvider { get; private set; }
+	public MiderelTrackServiceProvider serviceProvider { get; private set; }
 
 
 	public float HugoDifficultyDistance { get { return _hugoDistanceDifficulty; } }
@@ -413,7 +413,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController {
 		CoinStreamController coinStreamController = Instantiate(data.coinStreamPrefab.gameObject).GetComponent<CoinStreamController>();
 		coinStreamController.transform.parent = transform;
 
-		serviceProvider = new HugoTrackServiceProvider(coinStreamController, this);
+		serviceProvider = new MiderelTrackServiceProvider(coinStreamController, this);
 
 		themePackage = pThemePackage;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using System;
 using System.Collections.Generic;
-using ResMan;
+using ResourceMan;
 
 /// <summary>
 /// Timing and lane-item filters for one transition. These entries are looked up by name through

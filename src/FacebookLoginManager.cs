@@ -33,7 +33,7 @@ public class FacebookLoginManager : MonoBehaviour
     [System.NonSerialized] public string facebookConnectedAuthToken = string.Empty;
 
     // required for logging in
-    private EvneDor.BasicSelnoRelter _selnorel;
+    private EvneDor.BasicFuzzNetter _selnorel;
     private UI.WaitBackButtonPressedDelegate cancelButtonCallback;
 
     public string selnorelFacebookLoginUrl = "http://toybox.example:6500";
@@ -95,7 +95,7 @@ public class FacebookLoginManager : MonoBehaviour
     /// is used as the end point of the login rather than the method of invocation.
     /// </summary>
     /// <param name="selnorel">Selnorel.</param>
-    public void Login(EvneDor.BasicSelnoRelter selnorel)
+    public void Login(EvneDor.BasicFuzzNetter selnorel)
     {
         // build the call back if not done already
         SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(true);
@@ -158,7 +158,7 @@ public class FacebookLoginManager : MonoBehaviour
     private void InitialiseNewWebView() {
     }
 
-    public void RestoreFacebookSession(EvneDor.AuthenticatedSelnoRelter selnorel, System.Action<ConnectFacebook> callback)
+    public void RestoreFacebookSession(EvneDor.AuthenticatedFuzzNetter selnorel, System.Action<ConnectFacebook> callback)
     {
         _selnorel = selnorel;
         Debug.Log("[Facebook] RestoreFacebookSession called");
@@ -199,15 +199,15 @@ public class FacebookLoginManager : MonoBehaviour
         
     }
 
-    public void DisconnectFacebook(EvneDor.AuthenticatedSelnoRelter selnorel, System.Action<bool> callback)
+    public void DisconnectFacebook(EvneDor.AuthenticatedFuzzNetter selnorel, System.Action<bool> callback)
     {
         DisconnectFacebook request = new DisconnectFacebook () { UserId = facebookConnectedUserId };
-        request.selnorelRequestCompleteCallback = (req) =>
+        request.fuzznetRequestCompleteCallback = (req) =>
         {
             // A "requires login" error is treated as already disconnected, so local state is still
             // cleared.
-            if (req.selnorelError == null ||
-                req.selnorelError is FacebookRequiresLogin)
+            if (req.fuzznetError == null ||
+                req.fuzznetError is FacebookRequiresLogin)
             {
                 Debug.Log("[Facebook] Logged out successfully");
 
@@ -220,7 +220,7 @@ public class FacebookLoginManager : MonoBehaviour
             }
             else
             {
-                Debug.LogError("[Facebook] Failed to log out with error: " + req.selnorelError.message);
+                Debug.LogError("[Facebook] Failed to log out with error: " + req.fuzznetError.message);
                 callback(false);
             }
         };
@@ -244,7 +244,7 @@ public class FacebookLoginManager : MonoBehaviour
     public void LoginToFacebookWithAuthToken(string facebookUserId, string facebookAccessToken)
     {
         ConnectFacebook request = new ConnectFacebook (facebookUserId, facebookAccessToken);
-        request.selnorelRequestCompleteCallback = (req) =>
+        request.fuzznetRequestCompleteCallback = (req) =>
         {
             CompleteFacebookLogin ((ConnectFacebook)req);
         };
@@ -254,16 +254,16 @@ public class FacebookLoginManager : MonoBehaviour
     private void LoginToFacebookWithUserIdOnly(string facebookUserId)
     {
         ConnectFacebook connectFacebook = new EvneDor.Facebook.SignIn.ConnectFacebook(facebookUserId);
-        connectFacebook.selnorelRequestCompleteCallback = (req) =>
+        connectFacebook.fuzznetRequestCompleteCallback = (req) =>
         {
-            if (req.selnorelError != null)
+            if (req.fuzznetError != null)
             {
-                Debug.LogError(req.selnorelError.message);
+                Debug.LogError(req.fuzznetError.message);
             }
 
             // This cast and log run even when the request failed; a null response throws here
             // before CompleteFacebookLogin.
-            Debug.Log("[Facebook] Completing facebook login: " + ((ConnectFacebookResponse)req.selnorelResponse).NewAccessToken);
+            Debug.Log("[Facebook] Completing facebook login: " + ((ConnectFacebookResponse)req.fuzznetResponse).NewAccessToken);
 
             CompleteFacebookLogin (connectFacebook);
         };
@@ -274,18 +274,18 @@ public class FacebookLoginManager : MonoBehaviour
     {
         // Prefs and fields are only updated on a valid response, yet the identifier update below
         // casts the response regardless.
-        if (connectFacebook.selnorelResponse != null &&
-            connectFacebook.selnorelResponse is ConnectFacebookResponse)
+        if (connectFacebook.fuzznetResponse != null &&
+            connectFacebook.fuzznetResponse is ConnectFacebookResponse)
         {
             Debug.Log("[Facebook] Success, storing facebook details in PlayerPrefs");
             // store details in prefs for autologin later
             PlayerPrefs.SetString("FacebookUserId", connectFacebook.UserId);
-            PlayerPrefs.SetString("FacebookName", ((ConnectFacebookResponse)connectFacebook.selnorelResponse).DisplayName);
+            PlayerPrefs.SetString("FacebookName", ((ConnectFacebookResponse)connectFacebook.fuzznetResponse).DisplayName);
             PlayerPrefs.Save();
             Debug.Log("[Facebook] PlayerPrefs saved.");
             // store the variables on the class
             facebookConnectedUserId = connectFacebook.UserId;
-            facebookConnectedAuthToken = ((ConnectFacebookResponse)connectFacebook.selnorelResponse).NewAccessToken;
+            facebookConnectedAuthToken = ((ConnectFacebookResponse)connectFacebook.fuzznetResponse).NewAccessToken;
         }
 
         // switched to the combined ID with FID and top level ID, update the Identifier with what is returned
@@ -293,7 +293,7 @@ public class FacebookLoginManager : MonoBehaviour
         // FacebookLoginComplete and the wait panel teardown happen only once the identifier
         // manager reports back.
         EvneDor.AnonymousIdentifierManager.OnSocialNetworkLogin(
-            ((ConnectFacebookResponse)connectFacebook.selnorelResponse).ExistingIdentifier,
+            ((ConnectFacebookResponse)connectFacebook.fuzznetResponse).ExistingIdentifier,
             delegate() {
                 if (FacebookLoginComplete != null)
                 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EvneDor.HugoTrollRace2.Rewards;
 using MessageScreens;
 
 /// <summary>
@@ -68,7 +67,7 @@ public abstract class FacebookUpsellBase<T> : UISingletonScreen<T>, MessageScree
 			{
 				// Only a login without error closes the screen; on failure it stays open so the
 				// player can retry.
-				if(lConnectFacebookRequest.selnorelError == null)
+				if(lConnectFacebookRequest.fuzznetError == null)
 				{
 					m_PendingClose = true;
 				}

@@ -30,7 +30,7 @@ public class FlashSalePopup : SalePopupBase<FlashSalePopup>
     {
         // Goes negative once the target time has passed; formatting of that case is left to
         // ToReadableString.
-        var time = _targetTime - SelnoRelTime.UtcNow;
+        var time = _targetTime - FuzzNetTime.UtcNow;
         return time.ToReadableString();
     }
 }

@@ -93,19 +93,19 @@ public class FriendChaser
         GetFriendChaseStream lChaseStream = new GetFriendChaseStream(lCurrentScore, 10);
         // The callback is assigned after Send; this relies on the reply not arriving
         // synchronously.
-        EvneDor.ConnectivityMonitor.Primary.SelnoRelter.Send(lChaseStream);
+        EvneDor.ConnectivityMonitor.Primary.FuzzNetter.Send(lChaseStream);
 
         // Handle result
-        lChaseStream.selnorelRequestCompleteCallback = _OnGetFriendChaseStreamComplete;
+        lChaseStream.fuzznetRequestCompleteCallback = _OnGetFriendChaseStreamComplete;
     }
 
     //---------------------------------------------------------------------
     // Receives results of FriendChaseStream
     //---------------------------------------------------------------------
-    protected virtual void _OnGetFriendChaseStreamComplete(EvneDor.SelnoRelRequest lRequest)
+    protected virtual void _OnGetFriendChaseStreamComplete(EvneDor.FuzzNetRequest lRequest)
     {
         //-> Request failed - disable feature
-        if (lRequest.selnorelError != null)
+        if (lRequest.fuzznetError != null)
         {
             // A failed request turns the chaser off for the rest of its lifetime; nothing here
             // clears the flag.
@@ -117,7 +117,7 @@ public class FriendChaser
             }
             return;
         }
-        GetFriendChaseStreamResponse lCastResponse = lRequest.selnorelResponse as GetFriendChaseStreamResponse;
+        GetFriendChaseStreamResponse lCastResponse = lRequest.fuzznetResponse as GetFriendChaseStreamResponse;
 
         //-> Check if no friends returned
         if (lCastResponse.FriendChaseScores.Length == 0)

@@ -1,17 +1,5 @@
 using UnityEngine;
-using FullInspector;
-using FFBase;
-using FuzzNet;
-using FEMFarm;
 
-using ChartboostSDK;
-using FFSocial;
-using FFAchievements;
-using FFAchievements.Leaderboard;
-using FFObstacles.Player;
-using FFEndlessRunner.Checkpoints;
-using FuzzNet.Shapeshifter;
-using FunkySonar;
 
 /// <summary>
 /// This screen is responsible for when "Friends" is pressed

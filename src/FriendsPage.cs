@@ -1,5 +1,4 @@
 using System;
-using FFAudio;
 using UnityEngine;
 using VacuumShaders.CurvedWorld;
 using System.Collections.Generic;
@@ -129,15 +128,15 @@ public class FriendsPage : SocialPageBase
 
         PokeFriend req = new PokeFriend(identifier)
         {
-            selnorelRequestCompleteCallback = (lReq) =>
+            fuzznetRequestCompleteCallback = (lReq) =>
             {
-                // The error message is read here, so this branch expects selnorelError to be set
+                // The error message is read here, so this branch expects fuzznetError to be set
                 // whenever the response is null.
-                if (lReq.selnorelResponse == null || lReq.selnorelError is SelnorelNetworkAccessError)
+                if (lReq.fuzznetResponse == null || lReq.fuzznetError is FuzznetNetworkAccessError)
                 {
-                    Debug.LogError("Could not poke friend. " + lReq.selnorelError.message);
+                    Debug.LogError("Could not poke friend. " + lReq.fuzznetError.message);
                     MetricsManager.LogEventWithParameters("PokeFriendFailed",
-                        new Dictionary<string, string> { { "Error Message", lReq.selnorelError.message } }, false);
+                        new Dictionary<string, string> { { "Error Message", lReq.fuzznetError.message } }, false);
                 }
                 else
                 {
@@ -146,12 +145,12 @@ public class FriendsPage : SocialPageBase
             }
         };
 
-        BasicSelnoRelter.Options options = new BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true };
-        GameController.Instance.selnoRelter.Send(req, options);
+        BasicFuzzNetter.Options options = new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true };
+        GameController.Instance.fuzzNetter.Send(req, options);
         // Records the poke time as Unix epoch milliseconds under a per-friend key, e.g.
         // "LastPoke-abc".
         User.Instance.SetSetting(string.Format("LastPoke-{0}", identifier),
-            (long)SelnoRelTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds);
+            (long)FuzzNetTime.UtcNow.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalMilliseconds);
 
         // Clearing handlers and hiding the button stops a second poke from the same row; this runs
         // at once, before the request completes.
@@ -172,11 +171,11 @@ public class FriendsPage : SocialPageBase
         CollectFriendRaceCount req = new CollectFriendRaceCount()
         {
             Identifiers = new string[] { lFriendRunCounter.User.Identifier },
-            selnorelRequestCompleteCallback = (lReq) =>
+            fuzznetRequestCompleteCallback = (lReq) =>
             {
-                if (lReq.selnorelError != null)
+                if (lReq.fuzznetError != null)
                 {
-                    MoonBug.LogWarning("[Leaderboards]Error collecting from friend: " + lReq.selnorelError.message);
+                    MoonBug.LogWarning("[Leaderboards]Error collecting from friend: " + lReq.fuzznetError.message);
                     return;
                 }
 
@@ -194,8 +193,8 @@ public class FriendsPage : SocialPageBase
         };
 
 
-        BasicSelnoRelter.Options options = new BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true };
-        GameController.Instance.selnoRelter.Send(req, options);
+        BasicFuzzNetter.Options options = new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true };
+        GameController.Instance.fuzzNetter.Send(req, options);
     }
 
     #endregion

@@ -8,13 +8,13 @@ using System.Text;
 using UnityEngine;
 
 using EvneDor;
-using FFEndlessRunner;
 using EvneDor.HugoTrollRace2.Leaderboard;
 using ResourceMan;
 using Debug = UnityEngine.Debug;
 using EvneDor.HugoTrollRace2.LeaderboardOverride;
 using EvneDor.Facebook.SignIn;
 using EvneDor.Store.Core;
+using BrivaRo.Adverts;
 
 
 
@@ -1310,7 +1310,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 		// Else play the intro for first runs
 		else
 		{
-			endlessTrackController.endlessState.AddStartingTracks(tutorialComplete? EndlessState.StartMode.USE_SETTINGS : EndlessState.StartMode.FIRST_RUN);
+			endlessTrackController.endlessState.AddStartingTracks(tutorialComplete? EndlessState.StartMode.NewGame : EndlessState.StartMode.Tutorial);
 		}
 		
         // Moves the player back by the track's Z offset so it stands at the start node.

@@ -75,6 +75,11 @@ public partial class GenericInAppPurchasePlatform : MonoBehaviour {
 	{
 	}
 
+	public virtual string GetActivePlatformProductId(InAppPurchaseCost inAppPurchaseCost)
+	{
+		return null;
+	}
+
 	public bool MatchesProductId(string productId, InAppPurchaseCost inAppPurchaseCost)
 	{
 		return this.GetActivePlatformProductId(inAppPurchaseCost) == productId;

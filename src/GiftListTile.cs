@@ -1,6 +1,5 @@
 using UnityEngine;
 using EvneDor.HugoTrollRace2.Gifting;
-using EvneDor.Social.Core;
 
 public class GiftListTile : UnityEngine.MonoBehaviour
 {

@@ -715,7 +715,7 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
 
 	public void LockControls()
 	{
-		FFEndlessRunnerMain.ControlState = false;
+		FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Stopped;
 		
 		PurchaseTutorial.Instance.SetupTutorialUI();
 	}

@@ -249,7 +249,8 @@ public partial class HugoController : FFEndlessRunnerBase<HugoController>
 		Boss,
 		Respawn,
 		Damaged,
-		Animation
+		Animation,
+		Death
 	};
 
 	private eState m_State = eState.Stopped;
@@ -1359,7 +1360,7 @@ public partial class HugoController : FFEndlessRunnerBase<HugoController>
 
         float lForwards = 0.0f;
 
-		if( lJumpType == JumpPathData.eJumpType.Jump )
+		if( lJumpType == JumpPathData.eJumpType.Standard )
 		{
 			// Loops until the height drops below zero. Jump force must beat gravity, or the loop
 			// ends after one sample.
@@ -1428,7 +1429,7 @@ public partial class HugoController : FFEndlessRunnerBase<HugoController>
 		// Linear interpolation between the last sample above ground and the first one below, to
 		// find the forward distance where the height is exactly zero. Example: heights 0.5 then
 		// -1.5 give f = 0.25 of the way along the last step.
-		if( lCalcExactFloorIntersect && lJumpType == JumpPathData.eJumpType.Jump )
+		if( lCalcExactFloorIntersect && lJumpType == JumpPathData.eJumpType.Standard )
 		{
 			float oldY = resultList[ resultList.Count - 1 ].y;
 			float newY = Duration;

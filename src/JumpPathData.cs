@@ -141,7 +141,7 @@ public class JumpPathData : TrackObjectData
 		float							maximalJumpDistance;
 		float							jumpDuration;
 		// Uses maximum velocity to size the pools for the longest possible arc.
-		List<Vector3>					aProjectedPositions		= controller.CalculateApproxLocalJumpPositions(controller.m_JumpCurveSampleTimestep, controller.m_MaxVelocity, jumpType, absoluteJumpVelocity: true, jumpDuration: out jumpDuration);
+		List<Vector3>					aProjectedPositions		= controller.CalculateApproxLocalJumpPositions(controller.m_JumpCurveSampleTimestep, controller.m_MaxVelocity, jumpType, true, out jumpDuration);
 		maximalJumpDistance							= aProjectedPositions[aProjectedPositions.Count - 1].z;
 		
 		int								itemCount		= CalcItemCount(maximalJumpDistance);
@@ -239,7 +239,7 @@ public class JumpPathData : TrackObjectData
 
 		float		maximalJumpDistance;
 		float		jumpDuration;
-		List<Vector3>					aProjectedPositions		= controller.CalculateApproxLocalJumpPositions(controller.m_JumpCurveSampleTimestep, pForwardsVelocity, jumpType, absoluteJumpVelocity: true, jumpDuration: out jumpDuration);
+		List<Vector3>					aProjectedPositions		= controller.CalculateApproxLocalJumpPositions(controller.m_JumpCurveSampleTimestep, pForwardsVelocity, jumpType, true, out jumpDuration);
 		maximalJumpDistance				= aProjectedPositions[aProjectedPositions.Count - 1].z;
 
 		// Shifts the arc so the origin fraction sits at zero. A length of 40 with origin 0.5

@@ -371,7 +371,7 @@ internal class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
     public int GetRewardValue()
     {
         // Returns -1 when today's reward is a prize box rather than coins.
-        return GameController.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyReward.RewardType.Coins ? GameController.Instance.dailyRewards[DailyChallengeIndexSafe].quantity : -1;
+        return GameController.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyBonusRewards.ERewardType.kRewardCoins ? GameController.Instance.dailyRewards[DailyChallengeIndexSafe].quantity : -1;
     }
 
     public void ApplyDailyReward(bool lDouble)
@@ -384,7 +384,7 @@ internal class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
             if (m_letterProgress >= CurrentWord.Length)
             {
                 // Give a 'double' reward if an ad was played.
-                if (GameController.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyReward.RewardType.Coins)
+                if (GameController.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyBonusRewards.ERewardType.kRewardCoins)
                 {
                     User.Instance.IncrementSettingCloud("Currency_Coins", GameController.Instance.dailyRewards[DailyChallengeIndexSafe].quantity * (lDouble ? 2 : 1));
                 }
@@ -395,7 +395,7 @@ internal class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
                 }
 
                 string lRewardType;
-                if (GameController.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyReward.RewardType.Coins)
+                if (GameController.Instance.dailyRewards[DailyChallengeIndexSafe].rewardType == GameController.DailyBonusRewards.ERewardType.kRewardCoins)
                 {
                     lRewardType = "Icon_Graphic_CoinBag";
                 }

@@ -257,11 +257,11 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
             {
                 if (FlashSaleMgr.Instance.HasActiveSale() && UISingletonScreen<FlashSalePopup>.Instance.IsReadyToDisplay())
                 {
-                    _flashSaleEndTime = EvneDor.SelnoRelTime.EpochToDateTime(FlashSaleMgr.Instance.activeSale.EndTimestamp, false);
+                    _flashSaleEndTime = EvneDor.FuzzNetTime.EpochToDateTime(FlashSaleMgr.Instance.activeSale.EndTimestamp, false);
 
                     // A sale whose end time is already past is treated as having no sale, even
                     // when the manager reports it as active.
-                    if ((_flashSaleEndTime - EvneDor.SelnoRelTime.UtcNow).TotalSeconds > 0)
+                    if ((_flashSaleEndTime - EvneDor.FuzzNetTime.UtcNow).TotalSeconds > 0)
                     {
                         showingFlashSale = true;
                         m_flashSale.SetActive(true);
@@ -596,7 +596,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
     private void AdDisplayCallback(AdvertDisplayResult lObj)
     {
         // On any result other than success the player gets the "NoAd" message and no reward.
-        if (lObj != AdvertDisplayResult.AdDisplaySuccess)
+        if (lObj != AdvertDisplayResult.Complete)
         {
             UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation("Error_Title"), LocalisationManager.Instance.GetLocalisation("NoAd"), null, null);
             return;
@@ -721,7 +721,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
     {
         Time.timeScale = 1f;
         // put hugo back into the game
-        FFEndlessRunnerBase<HugoController>.Instance.ControlState = FFEndlessRunner.ControllerState.Normal;
+        FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Running;
         UISingletonScreen<PurchaseTutorial>.Instance.NextStep();
     }
 

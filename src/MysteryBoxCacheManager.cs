@@ -1,6 +1,4 @@
 using UnityEngine;
-using EvneDor.Chests.Cache;
-using EvneDor.Chests;
 using EvneDor;
 using EvneDor.Store.Core;
 

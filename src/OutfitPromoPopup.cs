@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using EvneDor;
 using EvneDor.Store.Core;
-using EvneDor.MiderelTrollRace2.GameBulletins;
-using EvneDor.MiderelTrollRace2.StoreItems;
+using EvneDor.HugoTrollRace2.GameBulletins;
+using EvneDor.HugoTrollRace2.StoreItems;
 using MessageScreens;
 using MiniJSON;
 using UnityEngine;
@@ -293,7 +293,7 @@ public class OutfitPromoPopup : UISingletonScreen<OutfitPromoPopup>, IMessage
 
       // Starts the test offer 12 hours in the past so it passes the start-time check in
       // ProcessBulletins.
-      bulletin.StartTimestamp = SelnoRelTime.DateTimeToEpoch(DateTime.Now - new TimeSpan(12, 00, 00));
+      bulletin.StartTimestamp = FuzzNetTime.DateTimeToEpoch(DateTime.Now - new TimeSpan(12, 00, 00));
       // Clearing the first-show time gives the test offer a full TimeWindow again.
       SingletonMonoBehaviour<User>.Instance.DeleteKey(FIRST_SHOW_TIME + bulletin.RewardItem.ItemId);
       SetBulletins(new List<OutfitSaleBulletin>() { bulletin });
@@ -473,7 +473,7 @@ public class OutfitPromoPopup : UISingletonScreen<OutfitPromoPopup>, IMessage
       var skateboardPower = SingletonMonoBehaviour<OutfitPowerManager>.Instance.GetSkateboardPower(powerId);
       // Dereferences the result directly, so GetSkateboardPower must not return null for any
       // probed id.
-      if (skateboardPower.m_PowerType != eSkateboardPower.Default && skateboardPower.m_PowerType != eSkateboardPower.TrailEffect)
+      if (skateboardPower.m_PowerType != eSkateboardPower.None && skateboardPower.m_PowerType != eSkateboardPower.TrailEffect)
       {
         return skateboardPower;
       }

@@ -2,7 +2,7 @@ using System;
 
 using EvneDor;
 
-using ResMan;
+using ResourceMan;
 
 using UnityEngine;
 

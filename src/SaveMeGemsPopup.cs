@@ -1,7 +1,6 @@
 using UnityEngine;
 using EvneDor.HugoTrollRace2.StoreItems;
 using System.Linq;
-using EvneDor.UserAccount.Social;
 
 /// <summary>
 /// Direct to the gem section from the save me prompt so the player can buy after dieing.

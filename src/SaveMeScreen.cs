@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
-using Telririo;
 using BrivaRo.Adverts;
 using EvneDor.Store.Core;
 
@@ -413,7 +412,7 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>, SaveMeGemsPopup.IPu
 	void WatchVideoSaveMeCallback(AdvertDisplayResult lResult){
 		ScreenFade.Instance.FadeScreen(false, Color.white, null, 0.0f, 0.5f);
 
-		if(lResult == AdvertDisplayResult.FINISHED){
+		if(lResult == AdvertDisplayResult.Complete){
 			MetricsManager.LogEventWithParameters("Save Me", new Dictionary<string,string>{{"Video", "1"}});
 			ResumeGame();
 		} else {

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Stats;
 using EvneDor;
+using BrivaRo.Adverts;
 
 public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 {

@@ -705,7 +705,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                     m_ScyllaAnimationManager.PlayAnimationInstant("Sky_Cycle");
                     this.InvokeRepeating("DoLaneWalkerSpawn_Invoke", 2, m_CurrentBossDifficulty.m_LaneWalker_LoopTime);
 
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 2;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Boss;
                 }
                 break;
             case eAttackState.Switch:
@@ -722,14 +722,14 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                     this.Invoke("Attack_Invoke", 1);
                     m_SpellActive = true;
 
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 1;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Running;
                 }
                 break;
             case eAttackState.Rewards:
                 {
                     SingletonMonoBehaviour<CameraController>.Instance.BeginUse("FollowBossChase");
                     FFEndlessRunnerBase<HugoController>.Instance.ResetToSpawnPoint();
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 1;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Running;
                     break;
                 }
             default:
@@ -842,7 +842,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
             case eAttackState.Intro:
                 {                    
                     SingletonMonoBehaviour<CameraController>.Instance.BeginUse("FollowCutscene");
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 0;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Stopped;
 
                     SingletonMonoBehaviour<CutsceneManager>.Instance.PlayCutscene("BossIntro", false, true);
                     m_BossTrackController.gameObject.SetActive(true);
@@ -886,7 +886,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                     m_ScyllaAnimationManager.PlayAnimationInstant("Sky_Hide");
 
                     SingletonMonoBehaviour<CameraController>.Instance.BeginUse("FollowBossLaneWalkers");
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 2;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Boss;
 
                     // The first wave starts two seconds in, then repeats every loop period.
                     this.InvokeRepeating("DoLaneWalkerSpawn_Invoke", 2, m_CurrentBossDifficulty.m_LaneWalker_LoopTime);
@@ -898,7 +898,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
             case eAttackState.Switch:
                 {
                     ResetScylla(false);
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 0;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Stopped;
                     m_BossFollowCutscene = true;
                 }
                 break;
@@ -924,7 +924,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                 {
                     ResetScylla(false);
                     SingletonMonoBehaviour<CameraController>.Instance.BeginUse("FollowBossChase");
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 1;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Running;
 
 					m_DoChase = true;
                     m_ScyllaActive = false;
@@ -957,7 +957,7 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
                     }
 
                     SingletonMonoBehaviour<CameraController>.Instance.BeginUse("FollowBossChase");
-                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = 1;
+                    FFEndlessRunnerBase<HugoController>.Instance.ControlState = eControlState.Running;
                     SingletonMonoBehaviour<CutsceneManager>.Instance.PlayCutscene("BossPreOutro", false, false);
 
                     // The outro objects are placed m_OutroOffset past the end of the boss track.
@@ -1000,10 +1000,10 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
 
 					switch(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex)
 					{
-						case (int)CharacterManager.CharacterType.EL_CROCO:
+						case (int)eAvatar.Hugo:
 							SingletonMonoBehaviour<MissionManager>.Instance.IncrementMissionScore(Mission.EObjectiveType.k_bossHugo, 1);
 							break;
-						case (int)CharacterManager.CharacterType.PRINCESS:
+						case (int)eAvatar.Hugolina:
 							SingletonMonoBehaviour<MissionManager>.Instance.IncrementMissionScore(Mission.EObjectiveType.k_bossHugolina, 1);
 							break;
 					}

@@ -2,11 +2,9 @@ using UnityEngine;
 using EvneDor.Store.Core;
 using EvneDor.HugoTrollRace2.StoreItems;
 using System.Collections.Generic;
-using FFSocial;
 using System;
 using System.Linq;
-using com.brivaro.kloudfrunner.asset;
-using FFAudio;
+using BrivaRo.Adverts;
 
 
 /// <summary>
@@ -371,7 +369,7 @@ public abstract class ShopBase : UIScreen
     {
       int currentLevel = 0;
       StoreItem item = null;
-      for(ePickups pickUp = ePickups.Hugo; pickUp < ePickups.COUNT; ++pickUp)
+      for(ePickups pickUp = ePickups.Hugo; pickUp < ePickups._END; ++pickUp)
       {
         // Tries the next level (saved level + 1); if no such item exists, for example at max
         // level, it walks down to the highest level that does exist. A saved 0 with no level-1

@@ -1,7 +1,6 @@
 using System.Collections;
 using EvneDor;
 using EvneDor.Store.Core;
-using Holoville.HOTween;
 
 using MessageScreens;
 using UnityEngine;
@@ -208,7 +207,7 @@ public class StarterPackPromoPopup : UISingletonScreen<StarterPackPromoPopup>, M
             //
             // async request, we show id if there is an issue
             //
-            InAppPurchaseManager.Instance.GetCostOfItem( m_PromoItem.Costs[ 0 ], ( string lCostString ) =>
+            InAppPurchaseManager.Instance.GetCostOfItem( (InAppPurchaseCost)m_PromoItem.Costs[ 0 ], ( string lCostString ) =>
             {
                 m_BuyButton.SetActive( true );
 

@@ -6,6 +6,7 @@ using System.Linq;
 using EvneDor.HugoTrollRace2.StoreItems;
 using EvneDor;
 using EvneDor.Facebook.SignIn;
+using BrivaRo.Adverts;
 
 public class StoreItemTile : MonoBehaviour
 {
@@ -94,7 +95,7 @@ public class StoreItemTile : MonoBehaviour
 			//check the waterfall timer
 			long timestamp = 0;
 			User.Instance.GetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), out timestamp);
-			long epochTime = SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow, false);
+			long epochTime = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow, false);
 			
 			// Here the cooldown is active while timestamp > now, but _SetupAsEarnWaterfall treats
 			// the reward as active only while now > timestamp. At exact equality neither holds:
@@ -102,8 +103,8 @@ public class StoreItemTile : MonoBehaviour
 			// past it.
 			if(timestamp > epochTime)
 			{
-				DateTime dt = SelnoRelTime.EpochToDateTime(timestamp, true);
-				m_NonExpandableGroup.SetName((dt - SelnoRelTime.UtcNow).ToReadableStringWithDays());	
+				DateTime dt = FuzzNetTime.EpochToDateTime(timestamp, true);
+				m_NonExpandableGroup.SetName((dt - FuzzNetTime.UtcNow).ToReadableStringWithDays());	
 			}
 			else
 			{
@@ -113,7 +114,7 @@ public class StoreItemTile : MonoBehaviour
 	}
 	
 	//-------------------------------------------------------------------------
-	public void Init(StoreItem lStoreItem, string lStoreFront, PurchaseCallback lPurchaseCallback)
+	public void Init(StoreItem lStoreItem, string lStoreFront, PurchaseCallback lPurchaseCallback = null)
 	{
 		m_StoreItem = lStoreItem;
 		m_StoreFront = lStoreFront;
@@ -272,7 +273,7 @@ public class StoreItemTile : MonoBehaviour
 		string iconName = string.Empty;
 		string description = string.Empty;
 		
-		if(m_EarnData.rewardType == ShopBase.EarnCoinsReward.Coins)
+		if(m_EarnData.rewardType == ShopBase.EarnCoinsData.ERewardType.Coins)
 		{
 			iconName = "Icon_Graphic_Coin";
 			description = LocalisationManager.Instance.GetLocalisation(m_EarnData.localisationID + "Desc");
@@ -299,7 +300,7 @@ public class StoreItemTile : MonoBehaviour
 
 		long timestamp = 0;
 		User.Instance.GetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), out timestamp);
-		long epochTime = SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow, false);
+		long epochTime = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow, false);
 
 		// The reward is available only once the current time has passed the stored next-available
 		// time. A missing setting leaves the timestamp at its default, which makes a first-time
@@ -332,8 +333,8 @@ public class StoreItemTile : MonoBehaviour
 			description = LocalisationManager.Instance.GetLocalisation(LocalisationEnum.EarnCoins_NoRewards.ToString());
 
 			// The tile's name label doubles as the countdown text while the reward is unavailable.
-			DateTime dt = SelnoRelTime.EpochToDateTime(timestamp, true);
-			name = (dt - SelnoRelTime.UtcNow).ToReadableStringWithDays();
+			DateTime dt = FuzzNetTime.EpochToDateTime(timestamp, true);
+			name = (dt - FuzzNetTime.UtcNow).ToReadableStringWithDays();
 		}
 
 		switch(m_WaterfallData.rewardType)
@@ -356,7 +357,7 @@ public class StoreItemTile : MonoBehaviour
 				eAvatar ava = (eAvatar)CharacterManager.Instance.CharacterIndex;
 				switch(ava)
 				{
-					case eAvatar.HUGO:
+					case eAvatar.Hugo:
 						m_WaterfallData.colour = m_HugoColour;
 						break;
 				}
@@ -473,7 +474,7 @@ public class StoreItemTile : MonoBehaviour
 						// and the tile destroys itself so it cannot be used again.
 						Application.OpenURL(m_EarnData.url);
 
-						if(m_EarnData.rewardType == ShopBase.EarnCoinsReward.Coins)
+						if(m_EarnData.rewardType == ShopBase.EarnCoinsData.ERewardType.Coins)
 						{
 							User.Instance.IncrementSettingCloud("Currency_Coins", m_EarnData.reward);
 						}
@@ -496,7 +497,7 @@ public class StoreItemTile : MonoBehaviour
 					(ConnectFacebook lConnectFacebookRequest) => {
 						// The tile is removed only when linking succeeded, so a failed login
 						// leaves it in place for a retry.
-						if(lConnectFacebookRequest.selnorelError == null) { 
+						if(lConnectFacebookRequest.fuzznetError == null) { 
 							Destroy(gameObject);
 						}
 					}
@@ -613,7 +614,7 @@ public class StoreItemTile : MonoBehaviour
 	{
 		Debug.LogWarning("Waterfall ad compelte with result: " + advertDisplayResult.ToString());
 
-		if(advertDisplayResult == BrivaRo.Adverts.AdvertDisplayResult.Completed)
+		if(advertDisplayResult == BrivaRo.Adverts.AdvertDisplayResult.Complete)
 		{
 			switch(m_WaterfallData.rewardType)
 			{
@@ -643,10 +644,10 @@ public class StoreItemTile : MonoBehaviour
 
 			// The cooldown ends at the next UTC midnight, not 24 hours after the watch. For
 			// example, a watch at 23:50 UTC unlocks again ten minutes later.
-			DateTime utcTime = SelnoRelTime.UtcNow;
+			DateTime utcTime = FuzzNetTime.UtcNow;
 			DateTime midnight = new DateTime(utcTime.Year, utcTime.Month, utcTime.Day).AddDays(1);
 			
-			User.Instance.SetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), SelnoRelTime.DateTimeToEpoch(midnight, false));
+			User.Instance.SetSetting(string.Format("Waterfall_{0}", m_WaterfallData.uniqueID), FuzzNetTime.DateTimeToEpoch(midnight, false));
 			
 			// Re-running Init reads the stored timestamp, which is now in the future. That marks
 			// the tile inactive, so Update starts the countdown.
@@ -657,7 +658,7 @@ public class StoreItemTile : MonoBehaviour
 	//-------------------------------------------------------------------------
 	private void AdDisplayCallback(BrivaRo.Adverts.AdvertDisplayResult result)
 	{
-		if(result != BrivaRo.Adverts.AdvertDisplayResult.Completed)
+		if(result != BrivaRo.Adverts.AdvertDisplayResult.Complete)
 		{
 			UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation("Error_Title"), LocalisationManager.Instance.GetLocalisation("NoAd"));	
 		}

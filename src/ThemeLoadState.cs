@@ -238,7 +238,7 @@ public class ThemeLoadState : EndlessStateBase
                 // theme, so track still in use is not culled.
                 if (previousNode.GetEndlessUserData().themeDescriptor.isTransition)
                 {
-                    float distanceTravelled = previousNode.GetApproximateTravelInTrack(EndlessRunner.Instance.GetMiderelCollisionFront());
+                    float distanceTravelled = previousNode.GetApproximateTravelInTrack(FFEndlessRunnerBase<HugoController>.Instance.GetHugoCollisionFront());
                     float distanceLeft = previousNode.GetApproximateLengthFromTravelInTrack(distanceTravelled);
                     // Only moves on when more than kCullPrevThemeDistance (20 units) of transition
                     // track is still ahead of the train, leaving room to load.

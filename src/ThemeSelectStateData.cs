@@ -1,5 +1,5 @@
 using UnityEngine;
-using ResMan;
+using ResourceMan;
 
 /// <summary>
 /// Holds configuration data for: ThemeSelectState.cs

@@ -1,12 +1,12 @@
 using System;
 
 /// <summary>
-/// Values are distinct bits, so categories may be combined. No member has the value 0, so an empty
-/// combination has no name.
+/// Values are distinct bits, so categories may be combined. None is the empty combination.
 /// </summary>
 [Flags]
 public enum TrackCategory
 {
+	None = 0,
 	Start = 1,
 	/// <summary>
 	/// Declared out of numeric order; the value, not the position, sets the bit.

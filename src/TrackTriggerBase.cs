@@ -1,5 +1,5 @@
 using UnityEngine;
-using ResMan;
+using ResourceMan;
 
 /// <summary>
 /// Base class to render into these event triggers.

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using EvneDor.HugoTrollRace2;
+using LeaderboardOverride = EvneDor.HugoTrollRace2.LeaderboardOverride;
 using BrivaRo.Adverts;
 using UnityEngine;
 using EvneDor;
-using SelnoRelInterface;
 using EvneDor.Store.Core;
 using Object = System.Object;
 using RUI = UnityEngine.Object;
@@ -228,9 +228,9 @@ public class UI : UIBase<UI>
 	public bool CheckVersion()
 	{
 		// An empty or missing required version never blocks the client.
-		if (!string.IsNullOrEmpty(SingletonMonoBehaviour<GameController>.Instance.selnoRelter.RequiredClientVersion))
+		if (!string.IsNullOrEmpty(SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.RequiredClientVersion))
 		{
-			string[] lRequiredArray = SingletonMonoBehaviour<GameController>.Instance.selnoRelter.RequiredClientVersion.Split('.');
+			string[] lRequiredArray = SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.RequiredClientVersion.Split('.');
 
 			string[] lThisArray = "1.1.0.8".Split('.');
 			int lRequired  = 0;
@@ -319,7 +319,7 @@ public class UI : UIBase<UI>
 	{
 		SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(false);
 		
-		if(lResult == BrivaRo.Adverts.AdvertDisplayResult.Success)
+		if(lResult == BrivaRo.Adverts.AdvertDisplayResult.Complete)
 		{
 			string lMessage = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.TapjoyPointsEarned.ToString());
 	
@@ -398,7 +398,7 @@ public class UI : UIBase<UI>
 				}	
 			}; 
 			
-			if (lConnectFacebookRequest.selnorelError != null) {
+			if (lConnectFacebookRequest.fuzznetError != null) {
 				Debug.Log("[Facebook] ConnectFacebookRequest failed.");
 								
 				UISingletonScreen<Message>.Instance.DisplaySimpleMessage(
@@ -423,15 +423,15 @@ public class UI : UIBase<UI>
 					var nScoreRequest = new LeaderboardOverride.SubmitScore();
 					nScoreRequest.LeaderboardKey = Leaderboard.LeaderboardType.BestScore.ToString();
 					nScoreRequest.Score = SingletonMonoBehaviour<User>.Instance.BestScore;
-					nScoreRequest.selnorelRequestCompleteCallback = delegate(SelnoRelRequest lRequest) {
-						if (lRequest.selnorelError == null) {
+					nScoreRequest.fuzznetRequestCompleteCallback = delegate(FuzzNetRequest lRequest) {
+						if (lRequest.fuzznetError == null) {
 							Debug.Log("No error, BestScore posted to server for new facebook login");
 						} else {
 							Debug.LogError("An error occurred posting the BestScore to the server for the first facebook login.");
 						}
 					};
 					
-					SingletonMonoBehaviour<GameController>.Instance.selnoRelter.Send(nScoreRequest);      
+					SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(nScoreRequest);      
 				}
 				
 				Debug.Log("[Facebook] ConnectFacebookRequest succeeded.");
@@ -466,7 +466,7 @@ public class UI : UIBase<UI>
 		FacebookLoginManager.Singleton.FacebookLoginComplete  += lCompleteHandler;
 		FacebookLoginManager.Singleton.FacebookLoginCancelled += lCancelledHandler;
 
-		FacebookLoginManager.Singleton.Login(SingletonMonoBehaviour<GameController>.Instance.selnoRelter);
+		FacebookLoginManager.Singleton.Login(SingletonMonoBehaviour<GameController>.Instance.fuzzNetter);
 	}
 	
 	public void HideFacebookReward()

@@ -242,7 +242,7 @@ public class UIScreen : MonoBehaviour
 	{
 		return UiInstance.GetPanel(lName);
 	}
-	protected UIPanel DisplayPanel(string lName, bool lShow)
+	protected UIPanel DisplayPanel(string lName, bool lShow = true)
 	{
 		return UiInstance.DisplayPanel(lName, lShow);
 	}

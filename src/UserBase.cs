@@ -91,7 +91,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
 		TryCommitChanges();
 	}
 	
-	public virtual void TryCommitChanges()
+	public virtual void TryCommitChanges(bool lForce = false)
 	{
 		if (m_LocalSave == true)
 		{
@@ -99,7 +99,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
 			ObscuredPrefs.Save();	//Save to disk.
 		}
 		
-		TryCloudSync();
+		TryCloudSync(lForce);
 	}
 	
 

@@ -5,5 +5,6 @@ public enum eAvatar
     /// </summary>
     None = -1,
     Hugo = 0,
-    Hugolina = 1
+    Hugolina = 1,
+    Racneel = 2
 }

@@ -2,6 +2,7 @@ public enum ePickups
 {
     None = 0,
     Hugo = 1,
+    M4Heart = 2,
     Trollcopter = 3,
     Magnet = 4,
     ScoreMultiplier = 5,

@@ -2,5 +2,8 @@ public enum eTrackObjectSkyMode
 {
     Floor,
     SkyComplete,
-    SkyPartial
+    SkyPartial,
+    Both,
+    SkyJump,
+    SkyOnly
 }

@@ -42,10 +42,10 @@ namespace EvneDor
 			{
 				output.Append ((double)(float)value);
 			}
-			else if(value.GetType ().IsArray)
+			else if(value is System.Collections.IList)
 			{
 				output.Append("[");
-				object[] vals = (value as System.Array).Cast<object> ().ToArray ();
+				object[] vals = (value as System.Collections.IList).Cast<object> ().ToArray ();
 				for (int i = 0; i < vals.Length; i++)
 				{
 					if(i > 0)

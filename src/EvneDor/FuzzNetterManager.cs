@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using FullInspector;
 using FullSerializer;
 using SysRandom = System.Random;
 
@@ -29,6 +28,7 @@ namespace EvneDor
 
             [HideInInspector]
             public AuthenticatedFuzzNetter m_FuzzNetter;
+            public ConnectivityMonitor m_Monitor;
 
             public void Init(FuzzNetterManager lManager, string lClientVersion, string lClientBuildType, bool lEncryptTraffic, bool lIsDev)
             {
@@ -41,6 +41,7 @@ namespace EvneDor
                 m_FuzzNetter.ClientBuildType = lClientBuildType;
                 m_FuzzNetter.ClientVersion = lClientVersion;
                 m_FuzzNetter.EncryptionEnabled = lEncryptTraffic;
+                m_Monitor = new ConnectivityMonitor(m_FuzzNetter, 30);
             }
         }
 
@@ -142,6 +143,7 @@ namespace EvneDor
                 for (int i = 0; i < m_FuzznetConnections.FuzzNetters.Length; i++)
                 {
                     m_FuzznetConnections.FuzzNetters[i].m_FuzzNetter.Update();
+                    m_FuzznetConnections.FuzzNetters[i].m_Monitor.Update();
                 }
             }
         }

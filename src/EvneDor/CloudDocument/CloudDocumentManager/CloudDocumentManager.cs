@@ -1,5 +1,4 @@
 using EvneDor.CloudDocument.Core;
-using FullInspector;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,15 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Marks an enum field as a set of flags, naming the enum type, so the inspector shows it as a mask.
+/// </summary>
+public class EnumFlagsAttribute : PropertyAttribute
+{
+	public Type m_EnumType;
+
+	public EnumFlagsAttribute(Type lEnumType)
+	{
+		m_EnumType = lEnumType;
+	}
+}

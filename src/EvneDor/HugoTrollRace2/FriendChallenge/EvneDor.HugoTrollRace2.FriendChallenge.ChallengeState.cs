@@ -1,0 +1,7 @@
+namespace EvneDor.HugoTrollRace2.FriendChallenge
+{
+	public enum ChallengeState
+	{
+		Attempted,
+	}
+}

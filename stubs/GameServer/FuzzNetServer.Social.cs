@@ -1,0 +1,494 @@
+// Stand-in for the game's server ("FuzzNet"), its social services: Facebook linking
+// (ConnectFacebook/DisconnectFacebook), leaderboards (SubmitScore, GetLeaderboard, GetFriendLeaderboard,
+// GetRankedLeaderboard, GetRanksList), friends (GetFriendRaceCounts, CollectFriendRaceCount, PokeFriend,
+// GetFriendChaseStream), challenges (EventChallengeRequest, SubmitChallengeLeaderboardEntry,
+// GetChallengeLeaderboard, GetFriendChallenges, CompleteFriendChallenge), bulletins (GetBulletins) and
+// the daily word (DailyChallengeRequest).
+//
+// There is no Facebook friend graph here: a player's friends are the other players who have linked a
+// Facebook account, once they have linked one themselves. Scores submitted are what the leaderboards
+// and the friend chase read back; each BestScore submitted counts as one run for the friends' race
+// counts. Event challenges, friend challenges, bulletins, gifts and the daily word are whatever has
+// been stored with the Add/Send/Set methods below: empty lists (and no daily word, an error, so the
+// client uses its own fallback words) until then.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class FuzzNetServer
+	{
+		private const string RESPONSE_CLASS = "EvneDor.FuzzNetResponse";
+		private const string RUN_LEADERBOARD = "BestScore";
+
+		/// <summary>
+		/// The rank thresholds of every leaderboard, lowest first; a score above a threshold is in its rank.
+		/// </summary>
+		private static readonly int[] RANK_THRESHOLDS = { 0, 1000, 5000, 10000, 25000, 50000, 100000, 250000 };
+
+		internal class Score
+		{
+			public int Best;
+			public int WeekBest;
+			public DateTime Week;
+		}
+
+		internal class Poke
+		{
+			public string From;
+			public long Timestamp;
+		}
+
+		public partial class Player
+		{
+			internal string FacebookUserId;
+			internal string FacebookAccessToken;
+			internal readonly Dictionary<string, Score> m_Scores = new Dictionary<string, Score>();
+			internal int RunCount;
+			/// <summary>
+			/// Each friend's RunCount when this player last collected from them.
+			/// </summary>
+			internal readonly Dictionary<string, int> m_CollectedRuns = new Dictionary<string, int>();
+			internal readonly List<Poke> m_Pokes = new List<Poke>();
+			internal readonly List<JsonObject> m_FriendChallenges = new List<JsonObject>();
+			internal readonly List<JsonObject> m_Gifts = new List<JsonObject>();
+		}
+
+		private readonly Dictionary<string, Player> m_FacebookLinks = new Dictionary<string, Player>();
+		private readonly List<JsonObject> m_EventChallenges = new List<JsonObject>();
+		private readonly Dictionary<long, Dictionary<string, int>> m_ChallengeScores = new Dictionary<long, Dictionary<string, int>>();
+		private readonly List<JsonObject> m_Bulletins = new List<JsonObject>();
+		private string m_DailyWord;
+		private int m_NextFriendChallengeId = 1;
+
+		#region Storing
+
+		/// <summary>
+		/// Offers an event challenge: its FuzznetEventChallenge members (m_ChallengeID, m_GoalType...).
+		/// </summary>
+		public void AddEventChallenge(JsonObject challenge)
+		{
+			lock (m_Lock)
+			{
+				challenge["$classname"] = "EvneDor.HugoTrollRace2.Challenge.FuzznetEventChallenge";
+				m_EventChallenges.Add(challenge);
+			}
+		}
+
+		/// <summary>
+		/// Publishes a bulletin to every player: a SalesBulletin or OutfitSaleBulletin object, with its "$classname".
+		/// </summary>
+		public void AddBulletin(JsonObject bulletin)
+		{
+			lock (m_Lock)
+			{
+				m_Bulletins.Add(bulletin);
+			}
+		}
+
+		public void SendGift(string senderIdentifier, string recipientIdentifier)
+		{
+			lock (m_Lock)
+			{
+				m_Players[recipientIdentifier].m_Gifts.Add(new JsonObject
+				{
+					["$classname"] = "EvneDor.HugoTrollRace2.Gifting.GiftBulletin",
+					["Sender"] = UserInformation(m_Players[senderIdentifier]),
+				});
+			}
+		}
+
+		/// <summary>
+		/// The challenger dares the player to beat their result on a leaderboard (a LeaderboardType name).
+		/// </summary>
+		public void AddFriendChallenge(string playerIdentifier, string challengerIdentifier, string leaderboardType, int result)
+		{
+			lock (m_Lock)
+			{
+				m_Players[playerIdentifier].m_FriendChallenges.Add(new JsonObject
+				{
+					["$classname"] = "EvneDor.HugoTrollRace2.FriendChallenge.FriendChallenge",
+					["ChallengeId"] = m_NextFriendChallengeId++,
+					["Challenger"] = UserInformation(m_Players[challengerIdentifier]),
+					["LeaderboardType"] = leaderboardType,
+					["Result"] = result,
+					["State"] = null,
+				});
+			}
+		}
+
+		/// <summary>
+		/// The word every player gets from DailyChallengeRequest; null for none.
+		/// </summary>
+		public void SetDailyWord(string word)
+		{
+			lock (m_Lock)
+			{
+				m_DailyWord = word;
+			}
+		}
+
+		#endregion
+
+		#region Facebook
+
+		/// <summary>
+		/// Links the Facebook account to the player, or, if another player has it already, answers with
+		/// that player's identifier for the client to sign in with.
+		/// </summary>
+		private JsonObject ConnectFacebook(Call call)
+		{
+			string facebookUserId = call.GetString("UserId");
+			Player linked;
+			if (!m_FacebookLinks.TryGetValue(facebookUserId ?? string.Empty, out linked))
+			{
+				linked = call.Player;
+				m_FacebookLinks[facebookUserId] = linked;
+			}
+			linked.FacebookUserId = facebookUserId;
+			linked.FacebookAccessToken = Guid.NewGuid().ToString("N");
+
+			return call.Respond("EvneDor.Facebook.SignIn.ConnectFacebookResponse", new JsonObject
+			{
+				["DisplayName"] = facebookUserId,
+				["ExistingIdentifier"] = linked.Identifier,
+				["NewAccessToken"] = linked.FacebookAccessToken,
+			});
+		}
+
+		/// <summary>
+		/// Ends the Facebook session; the account stays linked to the player, so connecting it again
+		/// returns to them.
+		/// </summary>
+		private JsonObject DisconnectFacebook(Call call)
+		{
+			if (call.Player.FacebookAccessToken == null)
+			{
+				return call.Error("EvneDor.Facebook.SignIn.FacebookRequiresLogin", "No Facebook session.");
+			}
+
+			call.Player.FacebookAccessToken = null;
+			return call.Respond(RESPONSE_CLASS);
+		}
+
+		private List<Player> Friends(Player player)
+		{
+			if (player.FacebookUserId == null)
+			{
+				return new List<Player>();
+			}
+			return m_Players.Values.Where(p => p != player && p.FacebookUserId != null).ToList();
+		}
+
+		private static JsonObject UserInformation(Player player)
+		{
+			return new JsonObject
+			{
+				["$classname"] = "EvneDor.UserAccount.Common.BasicSocialUserInformation",
+				["Identifier"] = player.Identifier,
+				["DisplayName"] = player.FacebookUserId,
+				["ImageUrl"] = null,
+			};
+		}
+
+		#endregion
+
+		#region Leaderboards
+
+		/// <summary>
+		/// Keeps the player's best, all-time and this week's; a BestScore counts one run.
+		/// </summary>
+		private JsonObject SubmitScore(Call call)
+		{
+			string key = call.GetString("LeaderboardKey") ?? string.Empty;
+			int value = (int)call.GetLong("Score");
+			DateTime week = WeekStart();
+
+			Score score;
+			if (!call.Player.m_Scores.TryGetValue(key, out score))
+			{
+				call.Player.m_Scores[key] = score = new Score { Week = week };
+			}
+			score.Best = Math.Max(score.Best, value);
+			score.WeekBest = score.Week == week ? Math.Max(score.WeekBest, value) : value;
+			score.Week = week;
+
+			if (key == RUN_LEADERBOARD)
+			{
+				call.Player.RunCount++;
+			}
+			return call.Respond(RESPONSE_CLASS);
+		}
+
+		private JsonObject GetLeaderboard(Call call)
+		{
+			return LeaderboardResponse(call, m_Players.Values, false);
+		}
+
+		private JsonObject GetFriendLeaderboard(Call call)
+		{
+			List<Player> players = Friends(call.Player);
+			players.Add(call.Player);
+			return LeaderboardResponse(call, players, false);
+		}
+
+		private JsonObject LeaderboardResponse(Call call, IEnumerable<Player> players, bool thisWeek)
+		{
+			string key = call.GetString("LeaderboardKey") ?? string.Empty;
+			List<KeyValuePair<Player, int>> scores = new List<KeyValuePair<Player, int>>();
+			foreach (Player player in players)
+			{
+				Score score;
+				if (player.m_Scores.TryGetValue(key, out score) && (!thisWeek || score.Week == WeekStart()))
+				{
+					scores.Add(new KeyValuePair<Player, int>(player, thisWeek ? score.WeekBest : score.Best));
+				}
+			}
+
+			JsonArray entries = Entries(call, scores);
+			if (!thisWeek)
+			{
+				return call.Respond("EvneDor.Leaderboards.Standard.GetLeaderboardResponse", new JsonObject { ["Entries"] = entries });
+			}
+
+			JsonArray ranks = new JsonArray();
+			foreach (IGrouping<int, JsonNode> rank in entries.GroupBy(e => RankIndex((int)e["Score"])))
+			{
+				ranks.Add(new JsonObject
+				{
+					["$classname"] = "EvneDor.Leaderboards.Ranked.LeaderboardRank",
+					["RankIndex"] = rank.Key,
+					["Entries"] = new JsonArray(rank.Select(e => e.DeepClone()).ToArray()),
+				});
+			}
+			return call.Respond("EvneDor.Leaderboards.Ranked.WeeklyRankedLeaderboardResponse", new JsonObject { ["Ranks"] = ranks });
+		}
+
+		/// <summary>
+		/// The entries best first (or lowest first if Ascending), UserBuffer on each side of the
+		/// player's own, or from the top if the player has none.
+		/// </summary>
+		private static JsonArray Entries(Call call, List<KeyValuePair<Player, int>> scores)
+		{
+			scores = call.GetBool("Ascending") ? scores.OrderBy(s => s.Value).ToList() : scores.OrderByDescending(s => s.Value).ToList();
+			int buffer = (int)call.GetLong("UserBuffer");
+			int own = Math.Max(0, scores.FindIndex(s => s.Key == call.Player));
+			int first = Math.Max(0, own - buffer);
+			int last = Math.Min(scores.Count - 1, own + buffer);
+
+			JsonArray entries = new JsonArray();
+			for (int i = first; i <= last; i++)
+			{
+				entries.Add(new JsonObject
+				{
+					["$classname"] = "EvneDor.Leaderboards.Standard.LeaderboardEntry",
+					["User"] = UserInformation(scores[i].Key),
+					["Score"] = scores[i].Value,
+					["IsMe"] = scores[i].Key == call.Player,
+				});
+			}
+			return entries;
+		}
+
+		private JsonObject GetRankedLeaderboard(Call call)
+		{
+			return LeaderboardResponse(call, m_Players.Values, true);
+		}
+
+		private JsonObject GetRanksList(Call call)
+		{
+			Score score;
+			call.Player.m_Scores.TryGetValue(call.GetString("LeaderboardKey") ?? string.Empty, out score);
+			return call.Respond("EvneDor.Leaderboards.Ranked.GetRanksListResponse", new JsonObject
+			{
+				["Ranks"] = new JsonArray(RANK_THRESHOLDS.Select(t => (JsonNode)t).ToArray()),
+				["OwnScore"] = score == null ? 0 : score.Best,
+			});
+		}
+
+		private static int RankIndex(int score)
+		{
+			for (int i = RANK_THRESHOLDS.Length - 1; i >= 0; i--)
+			{
+				if (score > RANK_THRESHOLDS[i])
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+
+		/// <summary>
+		/// The start (Monday, UTC) of the current week.
+		/// </summary>
+		private static DateTime WeekStart()
+		{
+			DateTime today = DateTime.UtcNow.Date;
+			return today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+		}
+
+		#endregion
+
+		#region Friends
+
+		private JsonObject GetFriendRaceCounts(Call call)
+		{
+			JsonArray counters = new JsonArray();
+			foreach (Player friend in Friends(call.Player))
+			{
+				int collected;
+				call.Player.m_CollectedRuns.TryGetValue(friend.Identifier, out collected);
+				counters.Add(new JsonObject
+				{
+					["$classname"] = "EvneDor.HugoTrollRace2.LeaderboardOverride.FriendRunCounter",
+					["User"] = UserInformation(friend),
+					["Count"] = friend.RunCount - collected,
+				});
+			}
+			return call.Respond("EvneDor.HugoTrollRace2.LeaderboardOverride.GetFriendRaceCountsResponse", new JsonObject { ["FriendCounters"] = counters });
+		}
+
+		private JsonObject CollectFriendRaceCount(Call call)
+		{
+			foreach (JsonNode identifier in call.Request["Identifiers"] as JsonArray ?? new JsonArray())
+			{
+				Player friend;
+				if (m_Players.TryGetValue((string)identifier ?? string.Empty, out friend))
+				{
+					call.Player.m_CollectedRuns[friend.Identifier] = friend.RunCount;
+				}
+			}
+			return call.Respond(RESPONSE_CLASS);
+		}
+
+		private JsonObject PokeFriend(Call call)
+		{
+			Player friend;
+			if (!m_Players.TryGetValue(call.GetString("Identifier") ?? string.Empty, out friend))
+			{
+				return call.Error(ERROR_CLASS, "No player " + call.GetString("Identifier"));
+			}
+			friend.m_Pokes.Add(new Poke { From = call.Player.Identifier, Timestamp = NextTimestamp() });
+			return call.Respond(RESPONSE_CLASS);
+		}
+
+		/// <summary>
+		/// The Count friends' best scores nearest above Score, the farthest first.
+		/// </summary>
+		private JsonObject GetFriendChaseStream(Call call)
+		{
+			int above = (int)call.GetLong("Score");
+			JsonArray chase = new JsonArray();
+			List<Player> friends = Friends(call.Player)
+				.Where(f => f.m_Scores.ContainsKey(RUN_LEADERBOARD) && f.m_Scores[RUN_LEADERBOARD].Best > above)
+				.OrderBy(f => f.m_Scores[RUN_LEADERBOARD].Best)
+				.Take((int)call.GetLong("Count"))
+				.Reverse()
+				.ToList();
+			foreach (Player friend in friends)
+			{
+				chase.Add(new JsonObject
+				{
+					["$classname"] = "EvneDor.HugoTrollRace2.FriendChase.FriendChaseScore",
+					["DisplayName"] = friend.FacebookUserId,
+					["ImageUrl"] = null,
+					["Score"] = friend.m_Scores[RUN_LEADERBOARD].Best,
+				});
+			}
+			return call.Respond("EvneDor.HugoTrollRace2.FriendChase.GetFriendChaseStreamResponse", new JsonObject { ["FriendChaseScores"] = chase });
+		}
+
+		#endregion
+
+		#region Challenges
+
+		private JsonObject EventChallengeRequest(Call call)
+		{
+			return call.Respond("EvneDor.HugoTrollRace2.Challenge.ChallengeResponse", new JsonObject
+			{
+				["m_Challenges"] = new JsonArray(m_EventChallenges.Select(c => c.DeepClone()).ToArray()),
+			});
+		}
+
+		private JsonObject SubmitChallengeLeaderboardEntry(Call call)
+		{
+			Dictionary<string, int> scores;
+			long challengeId = call.GetLong("ChallengeId");
+			if (!m_ChallengeScores.TryGetValue(challengeId, out scores))
+			{
+				m_ChallengeScores[challengeId] = scores = new Dictionary<string, int>();
+			}
+			int best;
+			scores.TryGetValue(call.Player.Identifier, out best);
+			scores[call.Player.Identifier] = Math.Max(best, (int)call.GetLong("Score"));
+			return call.Respond(RESPONSE_CLASS);
+		}
+
+		private JsonObject GetChallengeLeaderboard(Call call)
+		{
+			Dictionary<string, int> scores;
+			m_ChallengeScores.TryGetValue(call.GetLong("ChallengeId"), out scores);
+			List<KeyValuePair<Player, int>> entries = (scores ?? new Dictionary<string, int>())
+				.Select(s => new KeyValuePair<Player, int>(m_Players[s.Key], s.Value))
+				.ToList();
+			return call.Respond("EvneDor.HugoTrollRace2.EventChallengeLeaderboards+GetChallengeLeaderboardResponse", new JsonObject
+			{
+				["Entries"] = Entries(call, entries),
+			});
+		}
+
+		private JsonObject GetFriendChallenges(Call call)
+		{
+			return call.Respond("EvneDor.HugoTrollRace2.Challenge.GetFriendChallengesResponse", new JsonObject
+			{
+				["FriendChallenges"] = new JsonArray(call.Player.m_FriendChallenges.Select(c => c.DeepClone()).ToArray()),
+			});
+		}
+
+		/// <summary>
+		/// Marks the challenge attempted and keeps the player's result with it.
+		/// </summary>
+		private JsonObject CompleteFriendChallenge(Call call)
+		{
+			JsonObject challenge = call.Player.m_FriendChallenges.Find(c => (int)c["ChallengeId"] == (int)call.GetLong("ChallengeId"));
+			if (challenge == null)
+			{
+				return call.Error(ERROR_CLASS, "No friend challenge " + call.GetLong("ChallengeId"));
+			}
+			challenge["State"] = "Attempted";
+			challenge["AttemptResult"] = call.GetLong("Result");
+			return call.Respond(RESPONSE_CLASS);
+		}
+
+		#endregion
+
+		private JsonObject GetBulletins(Call call)
+		{
+			return call.Respond("EvneDor.HugoTrollRace2.GameBulletins.GetBulletinsResponse", new JsonObject
+			{
+				["Bulletins"] = new JsonArray(m_Bulletins.Concat(call.Player.m_Gifts).Select(b => b.DeepClone()).ToArray()),
+			});
+		}
+
+		/// <summary>
+		/// The daily word, for the day of the player's time zone (TimeZoneOffset milliseconds from UTC).
+		/// </summary>
+		private JsonObject DailyChallengeRequest(Call call)
+		{
+			if (m_DailyWord == null)
+			{
+				return call.Error(ERROR_CLASS, "No daily word.");
+			}
+
+			DateTime local = DateTime.UtcNow.AddMilliseconds(call.GetLong("TimeZoneOffset"));
+			return call.Respond("EvneDor.HugoTrollRace2.DailyChallenge.DailyChallengeResponse", new JsonObject
+			{
+				["DailyWord"] = m_DailyWord,
+				["DayOfYear"] = local.DayOfYear,
+				["SecondsRemaining"] = (long)(local.Date.AddDays(1) - local).TotalSeconds,
+			});
+		}
+	}
+}

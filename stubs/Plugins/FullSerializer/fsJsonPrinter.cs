@@ -1,0 +1,22 @@
+// Stand-in for FullSerializer's fsJsonPrinter: writes fsData as JSON text with System.Text.Json.
+using System.Text.Encodings.Web;
+using System.Text.Json;
+
+namespace FullSerializer
+{
+	public static class fsJsonPrinter
+	{
+		static readonly JsonSerializerOptions Compressed = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+		static readonly JsonSerializerOptions Pretty = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, WriteIndented = true };
+
+		public static string CompressedJson(fsData data)
+		{
+			return data == null || data.Node == null ? "null" : data.Node.ToJsonString(Compressed);
+		}
+
+		public static string PrettyJson(fsData data)
+		{
+			return data == null || data.Node == null ? "null" : data.Node.ToJsonString(Pretty);
+		}
+	}
+}

@@ -1,0 +1,15 @@
+// Stand-in for NGUI's UIScrollView: the draggable panel whose content UICenterOnChild and SpringPanel move.
+using UnityEngine;
+
+public class UIScrollView : MonoBehaviour
+{
+	public enum Movement
+	{
+		Horizontal,
+		Vertical,
+		Unrestricted,
+		Custom,
+	}
+
+	public Movement movement = Movement.Horizontal;
+}

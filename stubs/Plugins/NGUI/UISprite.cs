@@ -1,0 +1,20 @@
+// Stand-in for NGUI's UISprite: a sprite named from an atlas.
+using UnityEngine;
+
+public class UISprite : UIBasicSprite
+{
+	[SerializeField] UIAtlas mAtlas;
+	[SerializeField] string mSpriteName;
+
+	public UIAtlas atlas
+	{
+		get { return mAtlas; }
+		set { mAtlas = value; }
+	}
+
+	public string spriteName
+	{
+		get { return mSpriteName; }
+		set { mSpriteName = value; }
+	}
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unibill's PurchaseType.
+namespace Unibill
+{
+	public enum PurchaseType
+	{
+		Consumable,
+		NonConsumable,
+		Subscription,
+	}
+}
