@@ -19,6 +19,12 @@ public class ScreenFade : SingletonMonoBehaviour<ScreenFade>
 	private bool m_Fading = false;
 	private Action m_OnComplete;
 
+	public override void Awake()
+	{
+		base.Awake();
+		ResetAll();
+	}
+
 	/// <summary>
 	/// lFadeOut true fades to lColour; false fades from it to clear.
 	/// </summary>

@@ -628,6 +628,7 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			Input.Reset();
 			Application.s_QuitRequested = false;
+			Application.s_LastURL = null;
 		}
 	}
 
