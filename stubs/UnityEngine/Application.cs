@@ -126,7 +126,7 @@ namespace UnityEngine
 		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(CultureInfo.InvariantCulture, format, args)); }
 		public static void LogError(object message, Object context = null) { Write(LogType.Error, Text(message), ""); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(CultureInfo.InvariantCulture, format, args)); }
-		public static void LogException(Exception exception, Object context = null) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? ""); }
+		public static void LogException(Exception exception, Object context = null) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.InnerException != null ? exception.ToString() : exception.StackTrace ?? ""); }
 		public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message == null ? "Assertion failed" : Text(message), ""); }
 		public static void Break() { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
