@@ -21,23 +21,24 @@ public static class Buttons
 		new[] { "MainMenuScreen", "m_DoubleCoinTimerTile/DoubleCoinsOffer", "OpenDoublerPromoWindow" },
 		new[] { "MainMenuScreen", "m_OutfitTimerTile/OutfitOffer", "OpenOutfitPromoWindow" },
 		new[] { "MainMenuScreen", "m_StarterPackTile/StarterPackOffer", "OpenStarterPack" },
+		new[] { "MainMenuScreen", "m_MainContent/DoubleGemsOffer", "IAPTestCallback" },
 		new[] { "HUDEndlessPage", "Pause", "ButtonPause" },
 		new[] { "PauseMenu", "Resume", "PauseMenuBackCallback" },
 		new[] { "PauseMenu", "Restart", "PauseMenuRestartCallback" },
 		new[] { "PauseMenu", "Exit", "PauseMenuExitCallback" },
 		new[] { "PauseMenu", "PauseSettings", "PauseMenuSettingsCallback" },
-		new[] { "SaveMeScreen", "SaveMeGems", "SaveMeWithGems" },
-		new[] { "SaveMeScreen", "SaveMeVideo", "SaveMeWithVideo" },
+		new[] { "SaveMeScreen", "m_GemsButton/SaveMeGems", "SaveMeWithGems" },
+		new[] { "SaveMeScreen", "m_WatchVideoButton/SaveMeVideo", "SaveMeWithVideo" },
 		new[] { "SaveMeScreen", "Skip", "SaveMeSkip" },
 		new[] { "ScoreEndFlow", "Continue", "ContinuePressed" },
 		new[] { "ScoreEndFlow", "PlayAgain", "RestartPressed" },
-		new[] { "ScoreEndFlow", "DoubleNow", "DoubleNowPressed" },
-		new[] { "ScoreEndFlow", "CollectPrize", "CollectScoreProgressPrize" },
-		new[] { "ScoreEndFlow", "FacebookConnect", "FacebookLoginRequest" },
+		new[] { "ScoreEndFlow", "m_DoubleButton/DoubleNow", "DoubleNowPressed" },
+		new[] { "ScoreEndFlow", "ScoreProgress_Complete/CollectPrize", "CollectScoreProgressPrize" },
+		new[] { "ScoreEndFlow", "m_LoggedOutGroup/FacebookConnect", "FacebookLoginRequest" },
 		new[] { "GoalsEndScreen", "GoalsNext", "Next" },
 		new[] { "BossUnlockEndScreen", "BossNext", "Next" },
-		new[] { "MysteryBoxRewardsPage", "OpenBox", "MysteryBoxCollect" },
-		new[] { "MysteryBoxRewardsPage", "BoxContinue", "MysteryBoxTapToContinue" },
+		new[] { "MysteryBoxRewardsPage", "m_CollectButton/OpenBox", "MysteryBoxCollect" },
+		new[] { "MysteryBoxRewardsPage", "m_ContinueButton/BoxContinue", "MysteryBoxTapToContinue" },
 		new[] { "Message", "m_OkButton/OK", "OkPressed" },
 		new[] { "Message", "m_YesButton/Yes", "YesPressed" },
 		new[] { "Message", "m_NoButton/No", "NoPressed" },
@@ -52,13 +53,14 @@ public static class Buttons
 		new[] { "Character", "OutfitTab", "ShowOutfit_Callback" },
 		new[] { "Character", "TrolleyTab", "ShowTrolley_Callback" },
 		new[] { "Character", "BoostTab", "ShowBoost_Callback" },
-		new[] { "Character", "Equip", "Item_EquipCallback" },
-		new[] { "Character", "Buy", "Item_BuyCallback" },
+		new[] { "Character", "Purchase/ManagedButton GearBuyUpgrade", "Item_BuyCallback" },
 		new[] { "Character", "CloseCharacter", "HideMenu" },
 		new[] { "GoalsMenu", "Achievements", "OSAchievements" },
 		new[] { "GoalsMenu", "CloseGoals", "HideMenu" },
 		new[] { "FriendsLeaderboard", "OSLeaderboards", "OSLeaderboards" },
 		new[] { "FriendsLeaderboard", "CloseLeaderboards", "HideMenu" },
+		new[] { "FriendsLeaderboard", "m_NotConnected/Connect", "ConnectPressed" },
+		new[] { "ChallengeRewardScreen", "CollectRewards", "CollectPressed" },
 		new[] { "NeedMorePopup", "GetMore", "ShowStore_Callback" },
 		new[] { "NeedMorePopup", "CloseNeedMore", "HideMenu" },
 		new[] { "SaveMeGemsPopup", "GetGems", "ShowStore_Callback" },
@@ -75,6 +77,9 @@ public static class Buttons
 		new[] { "DoubleCoinsPromoPopup", "CloseDoubleCoins", "HideMenu" },
 		new[] { "OutfitPromoPopup", "BuyOutfit", "PurchasePressed" },
 		new[] { "OutfitPromoPopup", "CloseOutfitOffer", "HideMenu" },
+		new[] { "FlashSalePopup", "CloseFlashSale", "HideMenu" },
+		new[] { "DoubleGemsPopup", "BuyDoubleGems", "PurchaseProduct" },
+		new[] { "DoubleGemsPopup", "CloseDoubleGems", "HideMenu" },
 		new[] { "CloudConflictScreen", "UseLocal", "UseLocal_Callback" },
 		new[] { "CloudConflictScreen", "UseCloud", "UseCloud_Callback" },
 		new[] { "CloudUpdateRequiredScreen", "UpdateGame", "Update_Callback" },
@@ -89,12 +94,13 @@ public static class Buttons
 		new[] { "MainMenuScreen", "m_DoubleCoinTimerTile/Timer", "UILabel" },
 		new[] { "MainMenuScreen", "m_OutfitTimerTile/Timer", "UILabel" },
 		new[] { "MainMenuScreen", "m_StarterPackTile/Timer", "UILabel" },
-		new[] { "HUDEndlessPage", "ManagedLabel HUDScore", "UILabel" },
-		new[] { "HUDEndlessPage", "ManagedLabel HUDScoreBoost", "UILabel" },
-		new[] { "HUDEndlessPage", "ManagedLabel HUDCoins", "UILabel" },
-		new[] { "HUDEndlessPage", "ManagedLabel HUDCoinsBooster", "UILabel" },
-		new[] { "HUDEndlessPage", "ManagedLabel HUDDiamonds", "UILabel" },
+		new[] { "HUDEndlessPage", "m_ScoreUI/ManagedLabel HUDScore", "UILabel" },
+		new[] { "HUDEndlessPage", "m_ScoreUIBoost/ManagedLabel HUDScoreBoost", "UILabel" },
+		new[] { "HUDEndlessPage", "m_CoinUI/ManagedLabel HUDCoins", "UILabel" },
+		new[] { "HUDEndlessPage", "m_CoinUIMultiplier/ManagedLabel HUDCoinsBooster", "UILabel" },
+		new[] { "HUDEndlessPage", "m_GemsAnchor/ManagedLabel HUDDiamonds", "UILabel" },
 		new[] { "HUDEndlessPage", "ManagedLabel ScoreMultiplier", "UILabel" },
+		new[] { "HUDEndlessPage", "ManagedLabel ScoreMultiplier", "TweenColor" },
 		new[] { "SaveMeScreen", "SaveMe Gems Cost", "UILabel" },
 		new[] { "Character", "ManagedLable GearName", "UILabel" },
 		new[] { "Character", "ManagedLable GearSubName", "UILabel" },
@@ -104,6 +110,7 @@ public static class Buttons
 		new[] { "ScoreEndFlow", "m_ScoreProgressNew", "TweenProgress" },
 		new[] { "ScoreEndFlow", "m_TileGrid", "FFGrid" },
 		new[] { "SettingsScreen", "m_table", "FFGrid" },
+		new[] { "LanguagePopup", "m_table", "FFGrid" },
 		new[] { "FacebookReward", "m_FaceBookRewardLeft/DescriptionAnchor/Description", "UILabel" },
 		new[] { "FacebookReward", "m_FaceBookRewardLeft/Item/Sprite", "UISprite" },
 		new[] { "FacebookReward", "m_FaceBookRewardLeft/Item/Texture", "UITexture" },
@@ -116,13 +123,23 @@ public static class Buttons
 	{
 		foreach (string[] row in s_Buttons)
 		{
-			UIScreen screen = Panel(row[0]).parent.GetComponent<UIScreen>();
-			Path(Panel(row[0]), row[1]).AddComponent<UIButton>().onClick.Add(new EventDelegate(screen, row[2]));
+			GameObject button = Path(Panel(row[0]), row[1]);
+			button.AddComponent<UIButton>().onClick.Add(new EventDelegate(Target(button.transform, row[2]), row[2]));
 		}
 		foreach (string[] row in s_Widgets) Path(Panel(row[0]), row[1]).AddComponent(Scene.GameType(row[2]));
 	}
 
 	private static Transform Panel(string screen) { return Scene.UIRoot.Find(screen).GetChild(0); }
+
+	/// <summary>The component whose method a button calls: the nearest one up from the button that has it (the screen, as a rule).</summary>
+	private static MonoBehaviour Target(Transform t, string method)
+	{
+		for (; t.GetComponent<UIScreen>() == null; t = t.parent)
+		{
+			foreach (MonoBehaviour m in t.GetComponents<MonoBehaviour>()) if (System.Array.Exists(m.GetType().GetMethods(), x => x.Name == method)) return m;
+		}
+		return t.GetComponent<UIScreen>();
+	}
 
 	/// <summary>The GameObject at a path under root, made where missing.</summary>
 	private static GameObject Path(Transform root, string path)

@@ -42,14 +42,29 @@ public class Commands
 
 	private static Vector2 Centre { get { return new Vector2(Screen.width / 2f, Screen.height / 2f); } }
 
-	/// <summary>What NGUI's camera does on a tap: sends "OnClick" to the button's GameObject.</summary>
+	/// <summary>
+	/// What NGUI's camera does on a tap: sends "OnClick" to the button's GameObject. The button is
+	/// named NAME, or else is the first active button of the list row (not a panel) that shows the text NAME;
+	/// the top screen's are tried first.
+	/// </summary>
 	private static string Click(string name)
 	{
-		foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
+		foreach (UIButton button in TopScreenFirst(UnityEngine.Object.FindObjectsOfType<UIButton>()))
 		{
 			if (button.name != name || !button.isEnabled) continue;
 			button.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			return "";
+		}
+		foreach (UILabel label in TopScreenFirst(UnityEngine.Object.FindObjectsOfType<UILabel>()))
+		{
+			Transform row = label.transform.parent;
+			if (label.text != name || row == null || row.GetComponent<UIPanel>() != null) continue;
+			foreach (UIButton button in row.GetComponentsInChildren<UIButton>())
+			{
+				if (!button.isEnabled) continue;
+				button.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+				return "";
+			}
 		}
 		return "no active button " + name + "\n";
 	}
@@ -91,17 +106,26 @@ public class Commands
 		EngineHost.Step(l.Count);
 	}
 
-	/// <summary>The top screen, the text of the active labels and the names of the active buttons.</summary>
+	/// <summary>The widgets of the top screen (a popup over another screen, say) first, then the others, each in scene order.</summary>
+	private static List<T> TopScreenFirst<T>(T[] widgets) where T : Component
+	{
+		List<T> top = new List<T>(), rest = new List<T>();
+		foreach (T widget in widgets) (UIScreen.TopScreen != null && widget.transform.IsChildOf(UIScreen.TopScreen.transform) ? top : rest).Add(widget);
+		top.AddRange(rest);
+		return top;
+	}
+
+	/// <summary>The top screen, the text of the active labels and the names of the active buttons, the top screen's first.</summary>
 	private static string Show()
 	{
 		StringBuilder s = new StringBuilder();
 		s.Append("screen: ").Append(UIScreen.TopScreen != null ? Scene.ScreenName(UIScreen.TopScreen) : "(none)").Append('\n');
-		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+		foreach (UILabel label in TopScreenFirst(UnityEngine.Object.FindObjectsOfType<UILabel>()))
 		{
 			if (!string.IsNullOrEmpty(label.text)) s.Append("label ").Append(label.name).Append(": ").Append(label.text).Append('\n');
 		}
 		List<string> buttons = new List<string>();
-		foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
+		foreach (UIButton button in TopScreenFirst(UnityEngine.Object.FindObjectsOfType<UIButton>()))
 		{
 			if (button.isEnabled) buttons.Add(button.name);
 		}

@@ -1,5 +1,8 @@
 // The start: the server stand-in on 127.0.0.1, at the port of the setting GAME_SERVER_PORT, with the
-// content a live server holds: the store catalogue and a word of the day.
+// content a live server holds: the store catalogue and the lowest client version it accepts (setting
+// GAME_REQUIRED_CLIENT_VERSION; none by default). It has no word of the day: the game takes the next of
+// its fallback words.
+using System;
 using System.IO;
 using UnityEngine;
 
@@ -9,7 +12,7 @@ public static class Server
 	{
 		GameServer.FuzzNetServer server = new GameServer.FuzzNetServer(int.Parse(BuildConfig.GetData("GAME_SERVER_PORT")));
 		server.LoadStoreCatalogue(Path.Combine(EngineHost.ResourcesRoot, "Cache"));
-		server.SetDailyWord("Troll");
+		server.RequiredClientVersion = Environment.GetEnvironmentVariable("GAME_REQUIRED_CLIENT_VERSION");
 		server.Start();
 		return server;
 	}

@@ -325,7 +325,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
                     lCallback(m_EventChallenges);
                 }
             };
-            m_Fuzznet.Send(request);
+            m_Fuzznet.Send(request, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
         }
         else
         {

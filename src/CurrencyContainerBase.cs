@@ -1,15 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// A HUD counter for one currency: shows the user's amount of m_CurrencyName; its add button
-/// opens the shop.
+/// A HUD counter for one currency: shows the user's amount of m_CurrencyName (coins, unless a
+/// subclass names another); its add button opens the shop.
 /// </summary>
-public abstract class CurrencyContainerBase : MonoBehaviour
+public class CurrencyContainerBase : MonoBehaviour
 {
 	[SerializeField]
 	protected UILabel m_AmountLabel;
 
-	protected abstract string m_CurrencyName { get; }
+	protected virtual string m_CurrencyName
+	{
+		get { return "Currency_Coins"; }
+	}
 
 	protected virtual void Update()
 	{

@@ -97,6 +97,6 @@ public class ExpandableLayout : MonoBehaviour
 	private static void SetButton(UIButton lButton, bool lVisible, string lText)
 	{
 		lButton.gameObject.SetActive(lVisible);
-		lButton.GetComponentInChildren<UILabel>().text = lText;
+		lButton.GetComponentInChildren<UILabel>(true).text = lText;
 	}
 }

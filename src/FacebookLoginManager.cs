@@ -248,7 +248,7 @@ public class FacebookLoginManager : MonoBehaviour
         {
             CompleteFacebookLogin ((ConnectFacebook)req);
         };
-        _selnorel.Send (request);
+        _selnorel.Send (request, new EvneDor.BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
     }
 
     private void LoginToFacebookWithUserIdOnly(string facebookUserId)
@@ -272,8 +272,8 @@ public class FacebookLoginManager : MonoBehaviour
 
     protected void CompleteFacebookLogin(ConnectFacebook connectFacebook)
     {
-        // Prefs and fields are only updated on a valid response, yet the identifier update below
-        // casts the response regardless.
+        // Prefs and fields are only updated on a valid response; a failed connect keeps the
+        // identifier.
         if (connectFacebook.fuzznetResponse != null &&
             connectFacebook.fuzznetResponse is ConnectFacebookResponse)
         {
@@ -293,7 +293,7 @@ public class FacebookLoginManager : MonoBehaviour
         // FacebookLoginComplete and the wait panel teardown happen only once the identifier
         // manager reports back.
         EvneDor.AnonymousIdentifierManager.OnSocialNetworkLogin(
-            ((ConnectFacebookResponse)connectFacebook.fuzznetResponse).ExistingIdentifier,
+            connectFacebook.fuzznetResponse is ConnectFacebookResponse ? ((ConnectFacebookResponse)connectFacebook.fuzznetResponse).ExistingIdentifier : null,
             delegate() {
                 if (FacebookLoginComplete != null)
                 {

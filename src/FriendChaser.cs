@@ -93,7 +93,7 @@ public class FriendChaser
         GetFriendChaseStream lChaseStream = new GetFriendChaseStream(lCurrentScore, 10);
         // The callback is assigned after Send; this relies on the reply not arriving
         // synchronously.
-        EvneDor.ConnectivityMonitor.Primary.FuzzNetter.Send(lChaseStream);
+        EvneDor.ConnectivityMonitor.Primary.FuzzNetter.Send(lChaseStream, new EvneDor.BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
 
         // Handle result
         lChaseStream.fuzznetRequestCompleteCallback = _OnGetFriendChaseStreamComplete;

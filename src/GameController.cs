@@ -1143,8 +1143,8 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 		StoreDataCacheManager.GetCachedStoreData(null, OnStoreDataCacheManagerReady);
 
         // Each time the connection comes up, this re-registers push notifications, refreshes store
-        // data and tries to restore the Facebook session. The first store request above passes no
-        // fuzzNetter and reads only cached data.
+        // data and tries to restore the Facebook session, then fetches bulletins and challenges.
+        // The first store request above passes no fuzzNetter and reads only cached data.
         ConnectivityMonitor.Primary.OnConnectionUp += (BasicFuzzNetter fuzznet) =>
         {
 			StartCoroutine(UpdatePushNotificaitonRegistration());
@@ -1163,6 +1163,8 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
 				    StartCoroutine(UpdatePushNotificaitonRegistration());
 			    }
 			    BulletinManager.Instance.RequestBulletins();
+			    ChallengeManager.Instance.RequestEventChallenges();
+			    ChallengeManager.Instance.RequestFriendChallenges();
 		    });
         };
 		ConnectivityMonitor.Primary.OnConnectionDown += fuzzNetter =>

@@ -103,15 +103,16 @@ public class GooglePlayInAppPurchasePlatform : GenericInAppPurchasePlatform {
 				Unibiller.onPurchaseCompleteEvent -= m_onPurchaseCompleteEvent;
 				Unibiller.onPurchaseCompleteEvent += m_onPurchaseCompleteEvent;
 
-				// Unlike the purchase-complete handler these are not cached, so each ready
-				// callback adds another cancel and failure handler.
-				Unibiller.onPurchaseCancelled += (item)=>{
+				// Cached and re-added like the purchase-complete handler, so repeated ready
+				// callbacks keep a single cancel and failure subscription.
+				m_onPurchaseFailed = m_onPurchaseFailed ?? (( item )=>{
 					FirePurchaseFailureEvent( item.Id );
-				};
+				});
+				Unibiller.onPurchaseCancelled -= m_onPurchaseFailed;
+				Unibiller.onPurchaseCancelled += m_onPurchaseFailed;
 
-				Unibiller.onPurchaseFailed += ( item )=>{
-					FirePurchaseFailureEvent( item.Id );
-				};
+				Unibiller.onPurchaseFailed -= m_onPurchaseFailed;
+				Unibiller.onPurchaseFailed += m_onPurchaseFailed;
 				
 				FirePreparationCompleteEvent();	
 			}
@@ -150,6 +151,7 @@ public class GooglePlayInAppPurchasePlatform : GenericInAppPurchasePlatform {
 
 	private System.Action<UnibillState> m_onBillerReady;
 	private System.Action<PurchaseEvent> m_onPurchaseCompleteEvent;
+	private System.Action<PurchasableItem> m_onPurchaseFailed;
 
 	
 	protected override void PrePreparationUpdate()

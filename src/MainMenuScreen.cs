@@ -257,7 +257,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
             {
                 if (FlashSaleMgr.Instance.HasActiveSale() && UISingletonScreen<FlashSalePopup>.Instance.IsReadyToDisplay())
                 {
-                    _flashSaleEndTime = EvneDor.FuzzNetTime.EpochToDateTime(FlashSaleMgr.Instance.activeSale.EndTimestamp, false);
+                    _flashSaleEndTime = EvneDor.FuzzNetTime.EpochToDateTime(FlashSaleMgr.Instance.activeSale.EndTimestamp);
 
                     // A sale whose end time is already past is treated as having no sale, even
                     // when the manager reports it as active.

@@ -241,11 +241,16 @@ public class TrackBuilder : MonoBehaviour
 
 	/// <summary>
 	/// Makes the node current and culls the oldest nodes until at most pNodesBehind are left
-	/// behind it.
+	/// behind it. A node entered with a transition effect (a tunnel, a new theme) starts that effect.
 	/// </summary>
 	public void SetCurrentNode(TrackNode pNode, int pNodesBehind)
 	{
 		current = pNode;
+		EndlessTrackNodeData lNodeData = pNode.userData as EndlessTrackNodeData;
+		if (lNodeData != null && !string.IsNullOrEmpty(lNodeData.renderTransitionEffectName))
+		{
+			SingletonMonoBehaviour<EffectsManager>.Instance.DoEffect(lNodeData.renderTransitionEffectName);
+		}
 		while (activeTracks.IndexOf(current) > pNodesBehind)
 		{
 			CullNode(activeTracks[0]);

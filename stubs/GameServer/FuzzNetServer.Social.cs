@@ -6,11 +6,12 @@
 // the daily word (DailyChallengeRequest).
 //
 // There is no Facebook friend graph here: a player's friends are the other players who have linked a
-// Facebook account, once they have linked one themselves. Scores submitted are what the leaderboards
-// and the friend chase read back; each BestScore submitted counts as one run for the friends' race
-// counts. Event challenges, friend challenges, bulletins, gifts and the daily word are whatever has
-// been stored with the Add/Send/Set methods below: empty lists (and no daily word, an error, so the
-// client uses its own fallback words) until then.
+// Facebook account, once they have linked one themselves (AddFacebookPlayer adds one); the account's
+// name is the one the sign-in stand-in's token carries, its picture the blank one at PictureUrl.
+// Scores submitted are what the leaderboards and the friend chase read back; each BestScore submitted
+// counts as one run for the friends' race counts. Event challenges, friend challenges, bulletins,
+// gifts and the daily word are whatever has been stored with the Add/Send/Set methods below: empty
+// lists (and no daily word, an error, so the client uses its own fallback words) until then.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +45,7 @@ namespace GameServer
 		public partial class Player
 		{
 			internal string FacebookUserId;
+			internal string FacebookName;
 			internal string FacebookAccessToken;
 			internal readonly Dictionary<string, Score> m_Scores = new Dictionary<string, Score>();
 			internal int RunCount;
@@ -85,6 +87,21 @@ namespace GameServer
 			lock (m_Lock)
 			{
 				m_Bulletins.Add(bulletin);
+			}
+		}
+
+		/// <summary>
+		/// A player who has linked the Facebook account facebookUserId (named name) and run bestScore: a
+		/// friend of every player who links an account.
+		/// </summary>
+		public void AddFacebookPlayer(string identifier, string facebookUserId, string name, int bestScore)
+		{
+			lock (m_Lock)
+			{
+				Player player = new Player { Identifier = identifier, FacebookUserId = facebookUserId, FacebookName = name, RunCount = 1 };
+				player.m_Scores[RUN_LEADERBOARD] = new Score { Best = bestScore, WeekBest = bestScore, Week = WeekStart() };
+				m_Players[identifier] = player;
+				m_FacebookLinks[facebookUserId] = player;
 			}
 		}
 
@@ -148,11 +165,14 @@ namespace GameServer
 				m_FacebookLinks[facebookUserId] = linked;
 			}
 			linked.FacebookUserId = facebookUserId;
+			// The sign-in stand-in's token, "local|<id>|<name>", carries the account's name.
+			string[] token = (call.GetString("AccessToken") ?? string.Empty).Split('|');
+			linked.FacebookName = token.Length > 2 && token[2] != string.Empty ? token[2] : facebookUserId;
 			linked.FacebookAccessToken = Guid.NewGuid().ToString("N");
 
 			return call.Respond("EvneDor.Facebook.SignIn.ConnectFacebookResponse", new JsonObject
 			{
-				["DisplayName"] = facebookUserId,
+				["DisplayName"] = linked.FacebookName,
 				["ExistingIdentifier"] = linked.Identifier,
 				["NewAccessToken"] = linked.FacebookAccessToken,
 			});
@@ -182,15 +202,20 @@ namespace GameServer
 			return m_Players.Values.Where(p => p != player && p.FacebookUserId != null).ToList();
 		}
 
-		private static JsonObject UserInformation(Player player)
+		private JsonObject UserInformation(Player player)
 		{
 			return new JsonObject
 			{
 				["$classname"] = "EvneDor.UserAccount.Common.BasicSocialUserInformation",
 				["Identifier"] = player.Identifier,
-				["DisplayName"] = player.FacebookUserId,
-				["ImageUrl"] = null,
+				["DisplayName"] = player.FacebookName,
+				["ImageUrl"] = PictureUrl(player),
 			};
+		}
+
+		private string PictureUrl(Player player)
+		{
+			return "http://" + Address + PICTURE_PATH + player.Identifier;
 		}
 
 		#endregion
@@ -270,7 +295,7 @@ namespace GameServer
 		/// The entries best first (or lowest first if Ascending), UserBuffer on each side of the
 		/// player's own, or from the top if the player has none.
 		/// </summary>
-		private static JsonArray Entries(Call call, List<KeyValuePair<Player, int>> scores)
+		private JsonArray Entries(Call call, List<KeyValuePair<Player, int>> scores)
 		{
 			scores = call.GetBool("Ascending") ? scores.OrderBy(s => s.Value).ToList() : scores.OrderByDescending(s => s.Value).ToList();
 			int buffer = (int)call.GetLong("UserBuffer");
@@ -392,8 +417,8 @@ namespace GameServer
 				chase.Add(new JsonObject
 				{
 					["$classname"] = "EvneDor.HugoTrollRace2.FriendChase.FriendChaseScore",
-					["DisplayName"] = friend.FacebookUserId,
-					["ImageUrl"] = null,
+					["DisplayName"] = friend.FacebookName,
+					["ImageUrl"] = PictureUrl(friend),
 					["Score"] = friend.m_Scores[RUN_LEADERBOARD].Best,
 				});
 			}

@@ -22,6 +22,9 @@ public sealed class Session : IDisposable
 	private readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 	private readonly GameServer.FuzzNetServer m_Server;
 
+	/// <summary>The server stand-in: its helpers store what a live server would hold; Stop/Start take it off line and back.</summary>
+	public GameServer.FuzzNetServer ServerStandIn { get { return m_Server; } }
+
 	public Session()
 	{
 		EngineHost.Reset();
@@ -36,6 +39,27 @@ public sealed class Session : IDisposable
 		Scene.Build();
 	}
 
+	/// <summary>Quits the game and starts it again, on the same device (data folder) and server.</summary>
+	public void Restart()
+	{
+		Application.logMessageReceived -= OnLog;
+		EngineHost.Reset();
+		ResetStatics();
+		Application.logMessageReceived += OnLog;
+		Scene.Build();
+	}
+
+	/// <summary>Runs frames until the server has answered every request (frames do not wait for the network).</summary>
+	public void Settle()
+	{
+		for (int idle = 0, i = 0; idle < 10 && i < 3000; i++)
+		{
+			Commands.Execute("frames 1");
+			if (EvneDor.FuzzNetWWWSpool.Count == 0) idle++;
+			else { idle = 0; System.Threading.Thread.Sleep(1); }
+		}
+	}
+
 	private void OnLog(string condition, string stackTrace, LogType type)
 	{
 		if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stackTrace);
@@ -45,6 +69,8 @@ public sealed class Session : IDisposable
 	{
 		Application.logMessageReceived -= OnLog;
 		EngineHost.Reset();
+		// What the teardown saved goes to this folder now, not to the next session's after it is gone.
+		PlayerPrefs.Save();
 		m_Server.Stop();
 		Directory.Delete(m_DataDir, true);
 	}
