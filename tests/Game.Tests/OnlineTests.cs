@@ -51,18 +51,6 @@ public sealed class OnlineTests : IDisposable
 		return s.ToString();
 	}
 
-	private static int Setting(string key)
-	{
-		int value;
-		User.Instance.GetSetting(key, out value);
-		return value;
-	}
-
-	private void NoExceptions()
-	{
-		Assert.True(m_Session.Exceptions.Count == 0, string.Join("\n", m_Session.Exceptions));
-	}
-
 	/// <summary>Runs on to the death, past the gem tutorial and the save-me offer; returns the first end-of-run screen.</summary>
 	private string ToTheEnd()
 	{
@@ -90,7 +78,7 @@ public sealed class OnlineTests : IDisposable
 		Assert.StartsWith("screen: FacebookReward\nlabel Description: 1000 coins\nlabel Description: 5 gems\n", Run("show"));
 		Run("click Claim");
 		Assert.Equal("1001", PlayerPrefs.GetString("FacebookUserId"));
-		Assert.Equal(1000, Setting("Currency_Coins"));
+		Assert.Equal(1000, Session.Setting("Currency_Coins"));
 
 		// The next start restores the session when the connection comes up, with no second reward.
 		m_Session.Restart();
@@ -98,12 +86,12 @@ public sealed class OnlineTests : IDisposable
 		m_Session.Settle();
 		Assert.True(FacebookLoginManager.Singleton.IsLoggedIn());
 		Assert.StartsWith("screen: MainMenu\n", Run("show"));
-		Assert.Equal(1000, Setting("Currency_Coins"));
+		Assert.Equal(1000, Session.Setting("Currency_Coins"));
 
 		Run("click Settings", "frames 5", "click Facebook");
 		Assert.StartsWith("screen: Message\nlabel m_Title: Facebook\nlabel m_Body: Logged out\n", Run("show"));
 		Assert.Equal("none", PlayerPrefs.GetString("FacebookUserId"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -112,7 +100,7 @@ public sealed class OnlineTests : IDisposable
 		Environment.SetEnvironmentVariable("FB_USER_ID", null);
 		Run("click Leaderboards", "click Connect");
 		Assert.StartsWith("screen: Message\nlabel m_Title: Error\nlabel m_Body: Facebook login failed.\n", Run("show"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -124,9 +112,9 @@ public sealed class OnlineTests : IDisposable
 		Assert.Contains("label m_RunCountLabel: 1/50\nlabel m_PlayerName: Bob\nlabel m_PlayerPos: 1. \nlabel m_ResultLabel: 5000\n", shown);
 		Assert.Contains("label m_PlayerName: Alice\nlabel m_PlayerPos: 2. \nlabel m_ResultLabel: 0\n", shown);
 		Run("click Collect_bob");
-		Assert.Equal(1000 + 250, Setting("Currency_Coins"));
+		Assert.Equal(1000 + 250, Session.Setting("Currency_Coins"));
 		Assert.DoesNotContain("Collect_bob", Run("show"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -138,7 +126,7 @@ public sealed class OnlineTests : IDisposable
 		Run("click CloseLeaderboards");
 		Assert.Equal("Bob", Assert.Single(BulletinManager.Instance.giftList).Sender.DisplayName);
 		Assert.Equal(1, GameObject.Find("Leaderboards").transform.childCount);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -160,7 +148,7 @@ public sealed class OnlineTests : IDisposable
 		m_Session.Restart();
 		Run("frames 300");
 		Assert.Equal("Sprint", ((EvneDor.HugoTrollRace2.Challenge.FuzznetEventChallenge)Assert.Single(ChallengeManager.Instance.EventChallenges)).m_ChallengeName);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -172,7 +160,7 @@ public sealed class OnlineTests : IDisposable
 		{
 			Assert.Contains(m_Log, l => l.StartsWith("[LocalNotifications] Scheduled") && l.EndsWith(text));
 		}
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -194,7 +182,7 @@ public sealed class OnlineTests : IDisposable
 		m_Session.ServerStandIn.Stop();
 		Run("click Leaderboards");
 		Assert.Contains("label m_ErrorLabel: The leaderboard could not be refreshed.\n", Run("show"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -215,7 +203,7 @@ public sealed class OnlineTests : IDisposable
 		// The friends page reads the submitted best back from the server.
 		Run("click Continue", "frames 60", "click CloseStarterPack", "click Leaderboards");
 		Assert.Contains("label m_PlayerName: Alice\nlabel m_PlayerPos: 2. \nlabel m_ResultLabel: " + score + "\n", Run("show"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -236,13 +224,13 @@ public sealed class OnlineTests : IDisposable
 		string shown = ToTheEnd();
 		Assert.StartsWith("screen: GoalsEndFlowInner\nlabel Level: x2\n", shown);
 		Assert.Contains("label m_Description: Jump 1 times\nlabel m_Progress: 1/1\n", shown);
-		int gems = Setting("Currency_Gems");
+		int gems = Session.Setting("Currency_Gems");
 		Run("click GoalsNext", "frames 60");
 		Assert.StartsWith("screen: GoalsEndFlowInner\nlabel Level: x3\n", Run("show"));
-		Assert.Equal(gems + 1, Setting("Currency_Gems"));
+		Assert.Equal(gems + 1, Session.Setting("Currency_Gems"));
 		Run("click GoalsNext", "click Continue", "frames 60", "click CloseStarterPack", "click Goals");
 		Assert.Contains("label Level: x3\nlabel m_Label: 0/2\nlabel m_Description: Jump 3 times\nlabel m_Progress: 0/3\n", Run("show"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -260,11 +248,11 @@ public sealed class OnlineTests : IDisposable
 
 		Run("click Play", "frames 150");
 		Assert.StartsWith("screen: ChallengeRewards\nlabel m_NameLabel: Sprint\n", ToTheEnd());
-		int coins = Setting("Currency_Coins");
+		int coins = Session.Setting("Currency_Coins");
 		Run("click CollectRewards");
-		Assert.Equal(coins + 100, Setting("Currency_Coins"));
+		Assert.Equal(coins + 100, Session.Setting("Currency_Coins"));
 		Assert.StartsWith("screen: ScoreEndFlowInner\n", Run("show"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -276,7 +264,7 @@ public sealed class OnlineTests : IDisposable
 		Run("click Play", "frames 150", "swipe up");
 		Assert.StartsWith("screen: ScoreEndFlowInner\n", ToTheEnd());
 		Assert.NotNull(GameObject.Find("m_ErrorGroup"));
-		Assert.Equal(1, Setting("Mission_Jump10"));
-		NoExceptions();
+		Assert.Equal(1, Session.Setting("Mission_Jump10"));
+		m_Session.NoExceptions();
 	}
 }

@@ -15,37 +15,7 @@ public sealed class RunTests : IDisposable
 		m_Session.Dispose();
 	}
 
-	private string Run(params string[] commands)
-	{
-		StringBuilder s = new StringBuilder();
-		foreach (string c in commands) s.Append(m_Session.Commands.Execute(c));
-		return s.ToString();
-	}
-
-	private static int Setting(string key)
-	{
-		int value;
-		User.Instance.GetSetting(key, out value);
-		return value;
-	}
-
 	private static UnityEngine.Vector3 Runner { get { return FFEndlessRunnerBase<HugoController>.Instance.m_HugoCollisionTransform.position; } }
-
-	/// <summary>Runs frames until the screen shows, for up to a minute of play; returns what it shows.</summary>
-	private string Until(string screen)
-	{
-		for (int i = 0; i < 180; i++)
-		{
-			string shown = Run("frames 10", "show");
-			if (shown.StartsWith("screen: " + screen + "\n")) return shown;
-		}
-		return Run("show");
-	}
-
-	private void NoExceptions()
-	{
-		Assert.True(m_Session.Exceptions.Count == 0, string.Join("\n", m_Session.Exceptions));
-	}
 
 	/// <summary>Play runs the intro into the run; the boost start button spends one boost.</summary>
 	[Fact]
@@ -53,26 +23,26 @@ public sealed class RunTests : IDisposable
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
 		User.Instance.SetSetting("Boost_BoostStart", 1);
-		string shown = Run("frames 300", "click Play", "frames 150", "show");
+		string shown = m_Session.Run("frames 300", "click Play", "frames 150", "show");
 		Assert.StartsWith("screen: HUDInternal\n", shown);
 		Assert.Contains("label ManagedLabel BoostStartCount: 1\n", shown);
 
-		Run("click BoostStart", "frames 2");
-		Assert.Equal(0, Setting("Boost_BoostStart"));
+		m_Session.Run("click BoostStart", "frames 2");
+		Assert.Equal(0, Session.Setting("Boost_BoostStart"));
 		Assert.Equal(HugoController.eBoostState.StartBoost, FFEndlessRunnerBase<HugoController>.Instance.BoostState);
-		Assert.DoesNotContain("BoostStart", Run("show"));
-		NoExceptions();
+		Assert.DoesNotContain("BoostStart", m_Session.Run("show"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void SwipesSwitchLanes()
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
-		Run("frames 300", "click Play", "frames 140", "swipe left", "frames 12");
+		m_Session.Run("frames 300", "click Play", "frames 140", "swipe left", "frames 12");
 		Assert.Equal(-2.5f, Runner.x, 2);
-		Run("swipe right", "frames 12");
+		m_Session.Run("swipe right", "frames 12");
 		Assert.Equal(0f, Runner.x, 2);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	/// <summary>The start track's coins, in the runner's lane, are picked up during the intro and counted on the HUD.</summary>
@@ -80,8 +50,8 @@ public sealed class RunTests : IDisposable
 	public void CoinsArePickedUpAndCounted()
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
-		Assert.Matches("label ManagedLabel HUDCoins: [1-9][0-9]*\n", Run("frames 300", "click Play", "frames 150", "show"));
-		NoExceptions();
+		Assert.Matches("label ManagedLabel HUDCoins: [1-9][0-9]*\n", m_Session.Run("frames 300", "click Play", "frames 150", "show"));
+		m_Session.NoExceptions();
 	}
 
 	/// <summary>The HUD's pause button stops time; resume counts down, then the run goes on.</summary>
@@ -89,16 +59,16 @@ public sealed class RunTests : IDisposable
 	public void PauseStopsTheRunAndResumeGoesOn()
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
-		Run("frames 300", "click Play", "frames 140", "click Pause", "frames 2");
+		m_Session.Run("frames 300", "click Play", "frames 140", "click Pause", "frames 2");
 		float z = Runner.z;
-		Assert.StartsWith("screen: PauseInternal\n", Run("frames 30", "show"));
+		Assert.StartsWith("screen: PauseInternal\n", m_Session.Run("frames 30", "show"));
 		Assert.Equal(z, Runner.z);
 
-		Assert.Contains("label Resume: 3\n", Run("click Resume", "frames 1", "show"));
+		Assert.Contains("label Resume: 3\n", m_Session.Run("click Resume", "frames 1", "show"));
 		Assert.Equal(z, Runner.z);
-		Assert.StartsWith("screen: HUDInternal\n", Run("frames 95", "show"));
+		Assert.StartsWith("screen: HUDInternal\n", m_Session.Run("frames 95", "show"));
 		Assert.True(Runner.z > z);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	/// <summary>
@@ -108,15 +78,15 @@ public sealed class RunTests : IDisposable
 	[Fact]
 	public void TheTutorialRespawnsTheRunnerAndIsSavedWhenFinished()
 	{
-		Run("frames 300", "click Play", "frames 200");
+		m_Session.Run("frames 300", "click Play", "frames 200");
 		float z = Runner.z;
-		Assert.StartsWith("screen: HUDInternal\n", Run("frames 60", "show"));
+		Assert.StartsWith("screen: HUDInternal\n", m_Session.Run("frames 60", "show"));
 		Assert.True(Runner.z < z);
 
-		Run("swipe left", "frames 68", "swipe right", "frames 148", "swipe up", "frames 121", "swipe down", "frames 150");
-		Assert.Equal(1, Setting("TutorialComplete"));
-		Assert.StartsWith("screen: HUDInternal\n", Run("show"));
-		NoExceptions();
+		m_Session.Run("swipe left", "frames 68", "swipe right", "frames 148", "swipe up", "frames 121", "swipe down", "frames 150");
+		Assert.Equal(1, Session.Setting("TutorialComplete"));
+		Assert.StartsWith("screen: HUDInternal\n", m_Session.Run("show"));
+		m_Session.NoExceptions();
 	}
 
 	/// <summary>
@@ -128,23 +98,23 @@ public sealed class RunTests : IDisposable
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
 		User.Instance.SetSetting("Currency_Gems", 0);
-		Run("frames 300", "click Play");
-		Assert.StartsWith("screen: SaveMeGame\n", Until("SaveMeGame"));
+		m_Session.Run("frames 300", "click Play");
+		Assert.StartsWith("screen: SaveMeGame\n", m_Session.Until("SaveMeGame"));
 		int coins = UISingletonScreen<HUDEndlessPage>.Instance.Coins;
 		int score = UISingletonScreen<HUDEndlessPage>.Instance.Score;
 
-		Assert.StartsWith("screen: DeathCutscene\n", Until("DeathCutscene"));
-		string shown = Until("ScoreEndFlowInner");
+		Assert.StartsWith("screen: DeathCutscene\n", m_Session.Until("DeathCutscene"));
+		string shown = m_Session.Until("ScoreEndFlowInner");
 		Assert.Contains("label Coins: " + coins + "\n", shown);
-		Assert.Contains("label Score: " + score + "\n", Run("frames 100", "show"));
-		Assert.Equal(coins, Setting("Currency_Coins"));
-		Assert.Equal(score, Setting("BestScore"));
-		Assert.Equal(coins, Setting("GameStat_Hugo_TotalCoins"));
+		Assert.Contains("label Score: " + score + "\n", m_Session.Run("frames 100", "show"));
+		Assert.Equal(coins, Session.Setting("Currency_Coins"));
+		Assert.Equal(score, Session.Setting("BestScore"));
+		Assert.Equal(coins, Session.Setting("GameStat_Hugo_TotalCoins"));
 
 		// Back on the menu, where the starter pack offer may come up over it after a first run.
-		shown = Run("click Continue", "frames 100", "show");
-		if (shown.StartsWith("screen: StarterPackPromo\n")) shown = Run("click CloseStarterPack", "frames 2", "show");
+		shown = m_Session.Run("click Continue", "frames 100", "show");
+		if (shown.StartsWith("screen: StarterPackPromo\n")) shown = m_Session.Run("click CloseStarterPack", "frames 2", "show");
 		Assert.StartsWith("screen: MainMenu\n", shown);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 }

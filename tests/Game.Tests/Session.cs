@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -47,6 +48,38 @@ public sealed class Session : IDisposable
 		ResetStatics();
 		Application.logMessageReceived += OnLog;
 		Scene.Build();
+	}
+
+	/// <summary>Runs the commands and returns what they printed.</summary>
+	public string Run(params string[] commands)
+	{
+		StringBuilder s = new StringBuilder();
+		foreach (string c in commands) s.Append(Commands.Execute(c));
+		return s.ToString();
+	}
+
+	/// <summary>Runs frames until the screen shows, for up to a minute of play; returns what it shows.</summary>
+	public string Until(string screen)
+	{
+		for (int i = 0; i < 180; i++)
+		{
+			string shown = Run("frames 10", "show");
+			if (shown.StartsWith("screen: " + screen + "\n")) return shown;
+		}
+		return Run("show");
+	}
+
+	public void NoExceptions()
+	{
+		Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
+	}
+
+	/// <summary>A whole-number user setting.</summary>
+	public static int Setting(string key)
+	{
+		int value;
+		User.Instance.GetSetting(key, out value);
+		return value;
 	}
 
 	/// <summary>Runs frames until the server has answered every request (frames do not wait for the network).</summary>

@@ -17,30 +17,6 @@ public sealed class SettingsTests : IDisposable
 		m_Session.Dispose();
 	}
 
-	/// <summary>Runs the commands and returns what they printed.</summary>
-	private string Run(params string[] commands)
-	{
-		StringBuilder s = new StringBuilder();
-		foreach (string c in commands) s.Append(m_Session.Commands.Execute(c));
-		return s.ToString();
-	}
-
-	private void NoExceptions()
-	{
-		Assert.True(m_Session.Exceptions.Count == 0, string.Join("\n", m_Session.Exceptions));
-	}
-
-	/// <summary>Runs frames until the screen shows, for up to a minute of play; returns what it shows.</summary>
-	private string Until(string screen)
-	{
-		for (int i = 0; i < 180; i++)
-		{
-			string shown = Run("frames 10", "show");
-			if (shown.StartsWith("screen: " + screen + "\n")) return shown;
-		}
-		return Run("show");
-	}
-
 	private static bool MusicPlaying()
 	{
 		foreach (AudioSource source in MusicBehaviour.Instance.GetComponents<AudioSource>()) if (source.isPlaying) return true;
@@ -57,85 +33,85 @@ public sealed class SettingsTests : IDisposable
 	[Fact]
 	public void SoundAndMusicTurnOffAndStayOffAtTheNextStart()
 	{
-		Run("frames 300");
+		m_Session.Run("frames 300");
 		Assert.True(MusicPlaying());
-		Run("click Settings", "frames 5", "click Sound", "click Music", "frames 2");
-		Assert.Contains("label name: Sound\nlabel buttonText: Turn on\nlabel name: Music\nlabel buttonText: Turn on\n", Run("show"));
+		m_Session.Run("click Settings", "frames 5", "click Sound", "click Music", "frames 2");
+		Assert.Contains("label name: Sound\nlabel buttonText: Turn on\nlabel name: Music\nlabel buttonText: Turn on\n", m_Session.Run("show"));
 		Assert.False(MusicPlaying());
 		m_Session.Restart();
-		Run("frames 300");
+		m_Session.Run("frames 300");
 		Assert.False(AudioController.Instance.sfxEnabled);
 		Assert.False(MusicPlaying());
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void NotificationsTurnOffAndAreSaved()
 	{
-		Run("frames 300", "click Settings", "frames 5", "click Notifications", "frames 2");
-		Assert.Contains("label name: Notifications\nlabel buttonText: Turn on\n", Run("show"));
+		m_Session.Run("frames 300", "click Settings", "frames 5", "click Notifications", "frames 2");
+		Assert.Contains("label name: Notifications\nlabel buttonText: Turn on\n", m_Session.Run("show"));
 		bool enabled;
 		Assert.True(User.Instance.GetSetting("UserNotifications", out enabled));
 		Assert.False(enabled);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void SignInButtonsReachFacebookAndTheGamesService()
 	{
-		Run("frames 300", "click Settings", "frames 5", "click Facebook", "frames 30");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Error\nlabel m_Body: Facebook login failed.\n", Run("show"));
-		Run("click OK", "frames 5", "click Log in", "frames 2");
+		m_Session.Run("frames 300", "click Settings", "frames 5", "click Facebook", "frames 30");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Error\nlabel m_Body: Facebook login failed.\n", m_Session.Run("show"));
+		m_Session.Run("click OK", "frames 5", "click Log in", "frames 2");
 		// No games service: the sign-in does not start, so its toggle is not left greyed out.
-		Assert.Contains("label name: Log in\nlabel buttonText: Log in\n", Run("show"));
-		Assert.Equal("", Run("click Log in"));
-		NoExceptions();
+		Assert.Contains("label name: Log in\nlabel buttonText: Log in\n", m_Session.Run("show"));
+		Assert.Equal("", m_Session.Run("click Log in"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void TutorialResetPlaysTheTutorialAgain()
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
-		Run("frames 300", "click Settings", "frames 5", "click Tutorial", "frames 2");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Tutorial\nlabel m_Body: The tutorial plays on your next run.\n", Run("show"));
+		m_Session.Run("frames 300", "click Settings", "frames 5", "click Tutorial", "frames 2");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Tutorial\nlabel m_Body: The tutorial plays on your next run.\n", m_Session.Run("show"));
 		Assert.False(GameController.Instance.tutorialComplete);
 		Assert.False(Setting("TutorialComplete"));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void RestorePurchasesReportsTheRestore()
 	{
-		Run("frames 300", "click Settings", "frames 5", "click Restore purchases", "frames 2");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Restore purchases\nlabel m_Body: Purchases restored.\n", Run("show"));
-		NoExceptions();
+		m_Session.Run("frames 300", "click Settings", "frames 5", "click Restore purchases", "frames 2");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Restore purchases\nlabel m_Body: Purchases restored.\n", m_Session.Run("show"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void TheChosenLanguageIsSavedAndTheLabelsFollowItAtTheNextStart()
 	{
-		Run("frames 300", "click Settings", "frames 5", "click Language", "frames 5", "click Français", "frames 2");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Language\nlabel m_Body: The new language is used the next time the game starts.\n", Run("show"));
+		m_Session.Run("frames 300", "click Settings", "frames 5", "click Language", "frames 5", "click Français", "frames 2");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Language\nlabel m_Body: The new language is used the next time the game starts.\n", m_Session.Run("show"));
 		Assert.Equal("fr", PlayerPrefs.GetString("GameLanguage"));
 		m_Session.Restart();
-		Run("frames 300", "click Settings", "frames 5");
-		Assert.Contains("label name: Son\nlabel buttonText: Désactiver\nlabel name: Musique\n", Run("show"));
-		NoExceptions();
+		m_Session.Run("frames 300", "click Settings", "frames 5");
+		Assert.Contains("label name: Son\nlabel buttonText: Désactiver\nlabel name: Musique\n", m_Session.Run("show"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void BackClosesTheTopScreenAndOnTheMainMenuAsksToQuit()
 	{
-		Run("frames 300", "click Settings", "frames 5", "back");
-		Assert.StartsWith("screen: MainMenu\n", Run("show"));
-		Run("back");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Quit\nlabel m_Body: Quit the game?\n", Run("show"));
-		Run("click No", "frames 2");
-		Assert.StartsWith("screen: MainMenu\n", Run("show"));
+		m_Session.Run("frames 300", "click Settings", "frames 5", "back");
+		Assert.StartsWith("screen: MainMenu\n", m_Session.Run("show"));
+		m_Session.Run("back");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Quit\nlabel m_Body: Quit the game?\n", m_Session.Run("show"));
+		m_Session.Run("click No", "frames 2");
+		Assert.StartsWith("screen: MainMenu\n", m_Session.Run("show"));
 		Assert.False(EngineHost.QuitRequested);
-		Run("back", "click Yes");
+		m_Session.Run("back", "click Yes");
 		Assert.True(EngineHost.QuitRequested);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	/// <summary>The menu, save-me and double-coins placements ask the providers, which have no ad: no video is offered and the coins stay single.</summary>
@@ -144,21 +120,21 @@ public sealed class SettingsTests : IDisposable
 	{
 		User.Instance.SetSetting("TutorialComplete", true);
 		User.Instance.SetSetting("Currency_Gems", 0);
-		Assert.DoesNotContain("Video", Run("frames 300", "show"));
-		Run("click Play");
-		string shown = Until("SaveMeGame");
+		Assert.DoesNotContain("Video", m_Session.Run("frames 300", "show"));
+		m_Session.Run("click Play");
+		string shown = m_Session.Until("SaveMeGame");
 		Assert.Contains("buttons: SaveMeGems, Skip\n", shown);
 		int coins = UISingletonScreen<HUDEndlessPage>.Instance.Coins;
 		Assert.True(coins > 0);
-		Run("click Skip");
-		shown = Until("ScoreEndFlowInner");
+		m_Session.Run("click Skip");
+		shown = m_Session.Until("ScoreEndFlowInner");
 		Assert.StartsWith("screen: ScoreEndFlowInner\n", shown);
 		Assert.DoesNotContain("DoubleNow", shown);
-		Run("click Continue", "frames 100");
+		m_Session.Run("click Continue", "frames 100");
 		int saved;
 		User.Instance.GetSetting("Currency_Coins", out saved);
 		Assert.Equal(coins, saved);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -168,23 +144,23 @@ public sealed class SettingsTests : IDisposable
 		User.Instance.SetSetting("TutorialComplete", true);
 		User.Instance.SetSetting("NumberOfRuns", 9);
 		User.Instance.SetSetting(RateThisApp.kCountSetting, 3);
-		Run("frames 300", "click Play", "frames 200", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
+		m_Session.Run("frames 300", "click Play", "frames 200", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
 		// The starter pack offer comes first; closing it brings the menu back, which shows the next message.
-		Run("click CloseStarterPack", "frames 30");
-		Assert.StartsWith("screen: RateMe\n", Run("show"));
-		Run("click RateNow", "frames 2");
+		m_Session.Run("click CloseStarterPack", "frames 30");
+		Assert.StartsWith("screen: RateMe\n", m_Session.Run("show"));
+		m_Session.Run("click RateNow", "frames 2");
 		Assert.Equal(UI.Instance.m_RatingGooglePlayURL, EngineHost.LastOpenedURL);
 		Assert.True(RateThisApp.IsDone);
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void AServerRequiringANewerClientLeavesTheLastVersionUnrecorded()
 	{
 		m_Session.ServerStandIn.RequiredClientVersion = "1.2.0.0";
-		Run("frames 300", "click Settings", "frames 5", "back");
+		m_Session.Run("frames 300", "click Settings", "frames 5", "back");
 		string version;
 		Assert.False(User.Instance.GetSetting("LastAppVersion", out version));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 }

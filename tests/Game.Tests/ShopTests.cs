@@ -21,109 +21,90 @@ public sealed class ShopTests : IDisposable
 		m_Session.Dispose();
 	}
 
-	private string Run(params string[] commands)
-	{
-		StringBuilder s = new StringBuilder();
-		foreach (string c in commands) s.Append(m_Session.Commands.Execute(c));
-		return s.ToString();
-	}
-
-	private static int Setting(string key)
-	{
-		int value;
-		User.Instance.GetSetting(key, out value);
-		return value;
-	}
-
-	private void NoExceptions()
-	{
-		Assert.True(m_Session.Exceptions.Count == 0, string.Join("\n", m_Session.Exceptions));
-	}
-
 	[Fact]
 	public void AShopBoostIsPaidInCoinsAndGrantedAndTooFewCoinsOpenNeedMore()
 	{
 		User.Instance.SetSetting("Currency_Coins", 1500);
-		Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_ScoreBoost_1", "frames 2");
-		Assert.Contains("label Label Coins: 500\n", Run("show"));
-		Assert.Equal(1, Setting("Boost_ScoreBoost"));
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_ScoreBoost_1", "frames 2");
+		Assert.Contains("label Label Coins: 500\n", m_Session.Run("show"));
+		Assert.Equal(1, Session.Setting("Boost_ScoreBoost"));
 
-		Run("click Store_ScoreBoost_1", "frames 2");
-		string shown = Run("show");
+		m_Session.Run("click Store_ScoreBoost_1", "frames 2");
+		string shown = m_Session.Run("show");
 		Assert.StartsWith("screen: NeedMorePopup\nlabel m_title: Not enough Coins\nlabel m_msg: You need 500 more Coins.\n", shown);
-		Assert.Equal(1, Setting("Boost_ScoreBoost"));
-		NoExceptions();
+		Assert.Equal(1, Session.Setting("Boost_ScoreBoost"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void AnEarnCoinsLinkRewardsOnce()
 	{
-		Run("frames 300", "click Shop", "frames 2", "click EarnCoinsTab", "frames 2", "click EarnCoins_Twitter", "frames 2");
-		Assert.Equal(300, Setting("Currency_Coins"));
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click EarnCoinsTab", "frames 2", "click EarnCoins_Twitter", "frames 2");
+		Assert.Equal(300, Session.Setting("Currency_Coins"));
 		Assert.Equal("https://microblog.example/game-account", UnityEngine.EngineHost.LastOpenedURL);
 
-		Run("click CoinsTab", "frames 2", "click EarnCoinsTab", "frames 2");
-		Assert.DoesNotContain("EarnCoins_Twitter", Run("show"));
-		Assert.Equal(300, Setting("Currency_Coins"));
-		NoExceptions();
+		m_Session.Run("click CoinsTab", "frames 2", "click EarnCoinsTab", "frames 2");
+		Assert.DoesNotContain("EarnCoins_Twitter", m_Session.Run("show"));
+		Assert.Equal(300, Session.Setting("Currency_Coins"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void TheCharacterScreenBuysAnOutfitWithCoinsAndEquipsIt()
 	{
 		User.Instance.SetSetting("Currency_Coins", 6000);
-		Run("frames 300", "click Outfits", "frames 20", "click Outfit_401", "frames 2");
-		Assert.Contains("label Label Cost: 5000\n", Run("show"));
+		m_Session.Run("frames 300", "click Outfits", "frames 20", "click Outfit_401", "frames 2");
+		Assert.Contains("label Label Cost: 5000\n", m_Session.Run("show"));
 
-		Run("click ManagedButton GearBuyUpgrade", "frames 2");
-		string shown = Run("show");
+		m_Session.Run("click ManagedButton GearBuyUpgrade", "frames 2");
+		string shown = m_Session.Run("show");
 		Assert.Contains("label Label Coins: 1000\n", shown);
 		Assert.DoesNotContain("ManagedButton GearBuyUpgrade", shown);
 		string outfit;
 		User.Instance.GetSetting("Outfit_Outfit", out outfit);
 		Assert.Equal("hugocharacter_adventurer_outfit", outfit);
 
-		Run("click CloseCharacter", "frames 2");
+		m_Session.Run("click CloseCharacter", "frames 2");
 		Assert.Equal("hugocharacter_adventurer_outfit", CharacterManager.Instance.CurrentOutfit["Outfit"]);
-		NoExceptions();
+		m_Session.NoExceptions();
 
 		m_Session.Restart();
-		Run("frames 300");
+		m_Session.Run("frames 300");
 		Assert.Equal("hugocharacter_adventurer_outfit", CharacterManager.Instance.CurrentOutfit["Outfit"]);
 	}
 
 	[Fact]
 	public void AnUnpaidGemPackGrantsNothingAndAPaidOneIsVerifiedAndGranted()
 	{
-		Run("frames 300", "click Shop", "frames 2", "click Store_Gem_1", "frames 30");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Error\n", Run("show"));
-		Assert.Equal(0, Setting("Currency_Gems"));
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click Store_Gem_1", "frames 30");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Error\n", m_Session.Run("show"));
+		Assert.Equal(0, Session.Setting("Currency_Gems"));
 
 		Unibiller.SetPaidForTests(true);
-		Run("click OK", "frames 2", "click Store_Gem_1");
+		m_Session.Run("click OK", "frames 2", "click Store_Gem_1");
 		m_Session.Settle();
-		Assert.StartsWith("screen: Message\nlabel m_Title: Success\n", Run("show"));
-		Run("click OK", "frames 2");
-		Assert.Equal(50, Setting("Currency_Gems"));
-		NoExceptions();
+		Assert.StartsWith("screen: Message\nlabel m_Title: Success\n", m_Session.Run("show"));
+		m_Session.Run("click OK", "frames 2");
+		Assert.Equal(50, Session.Setting("Currency_Gems"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void AMysteryBoxFromTheShopGrantsAPrizeOfItsTable()
 	{
 		User.Instance.SetSetting("Currency_Coins", 2000);
-		Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_MysteryBox_Tier1", "frames 2");
-		Assert.StartsWith("screen: MysteryBoxInternal\n", Run("show"));
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_MysteryBox_Tier1", "frames 2");
+		Assert.StartsWith("screen: MysteryBoxInternal\n", m_Session.Run("show"));
 
-		Run("click OpenBox", "frames 60");
-		string shown = Run("show");
+		m_Session.Run("click OpenBox", "frames 60");
+		string shown = m_Session.Run("show");
 		Assert.Contains("label m_RewardLabel: ", shown);
-		int prizes = Setting("Currency_Coins") + Setting("Currency_Gems") + Setting("Boost_ScoreBoost") + Setting("Boost_BoostStart") + Setting("Tokens_Hugo");
+		int prizes = Session.Setting("Currency_Coins") + Session.Setting("Currency_Gems") + Session.Setting("Boost_ScoreBoost") + Session.Setting("Boost_BoostStart") + Session.Setting("Tokens_Hugo");
 		Assert.True(prizes > 0, shown);
 
-		Run("click BoxContinue", "frames 2");
-		Assert.StartsWith("screen: ShopMain\n", Run("show"));
-		NoExceptions();
+		m_Session.Run("click BoxContinue", "frames 2");
+		Assert.StartsWith("screen: ShopMain\n", m_Session.Run("show"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
@@ -137,30 +118,31 @@ public sealed class ShopTests : IDisposable
 			"\"OldCosts\": [ { \"$classname\": \"EvneDor.HugoTrollRace2.StoreItems.GemPackage\", \"Gems\": 20 } ], " +
 			"\"StartTimestamp\": " + (now - 3600000) + ", \"EndTimestamp\": " + (now + 3600000) + " }").AsObject());
 		User.Instance.SetSetting("Currency_Gems", 15);
-		Run("frames 300");
+		m_Session.Run("frames 300");
 		m_Session.Settle();
-		Run("click FlashSale", "frames 2");
-		string shown = Run("show");
+		m_Session.Run("click FlashSale", "frames 2");
+		string shown = m_Session.Run("show");
 		Assert.StartsWith("screen: FlashSale\n", shown);
 
-		Run("click m_BuyButton", "frames 2");
-		Assert.Equal(5, Setting("Currency_Gems"));
-		Assert.Equal(5000, Setting("Currency_Coins"));
-		NoExceptions();
+		m_Session.Run("click m_BuyButton", "frames 2");
+		Assert.Equal(5, Session.Setting("Currency_Gems"));
+		Assert.Equal(5000, Session.Setting("Currency_Coins"));
+		m_Session.NoExceptions();
 	}
 
 	[Fact]
 	public void TheStarterPackOffersItselfOnTheMenuAfterARunAndWithNoStorePriceItsBuyGrantsNothing()
 	{
 		User.Instance.SetSetting("Currency_Gems", 0);
-		Run("frames 300", "click Play", "frames 1200", "click Continue", "frames 30");
-		string shown = Run("show");
+		m_Session.Run("frames 300", "click Play");
+		m_Session.Until("ScoreEndFlowInner");
+		string shown = m_Session.Run("click Continue", "frames 30", "show");
 		Assert.StartsWith("screen: StarterPackPromo\n", shown);
 		Assert.Contains("label Description: 10000 coins\n", shown);
 
-		Run("click BuyStarterPack", "frames 30");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Error\n", Run("show"));
+		m_Session.Run("click BuyStarterPack", "frames 30");
+		Assert.StartsWith("screen: Message\nlabel m_Title: Error\n", m_Session.Run("show"));
 		Assert.False(User.Instance.CheckPurchase(800));
-		NoExceptions();
+		m_Session.NoExceptions();
 	}
 }
