@@ -25,7 +25,6 @@ public class CameraBehaviour : MonoBehaviour
 
 	public bool CamersShake
 	{
-		get { return m_Shake; }
 		set
 		{
 			m_Shake = value;

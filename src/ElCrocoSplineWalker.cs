@@ -6,18 +6,15 @@ using UnityEngine;
 /// </summary>
 public class ElCrocoSplineWalker : MonoBehaviour
 {
-	private eWalker m_Mode = eWalker.Walk;
-
 	public eWalker Mode
 	{
-		get { return m_Mode; }
 		set
 		{
-			m_Mode = value != eWalker.Random ? value : (Random.value < 0.5f ? eWalker.Walk : eWalker.Roll);
+			eWalker lMode = value != eWalker.Random ? value : (Random.value < 0.5f ? eWalker.Walk : eWalker.Roll);
 			Animation animation = GetComponentInChildren<Animation>();
 			if (animation != null)
 			{
-				animation.Play(m_Mode.ToString());
+				animation.Play(lMode.ToString());
 			}
 		}
 	}

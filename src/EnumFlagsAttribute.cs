@@ -6,10 +6,7 @@ using UnityEngine;
 /// </summary>
 public class EnumFlagsAttribute : PropertyAttribute
 {
-	public Type m_EnumType;
-
 	public EnumFlagsAttribute(Type lEnumType)
 	{
-		m_EnumType = lEnumType;
 	}
 }

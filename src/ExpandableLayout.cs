@@ -3,8 +3,7 @@ using EvneDor.Store.Core;
 
 /// <summary>
 /// Store tile layout for boosts and upgrades: name, short description, and a long description that
-/// opens when the tile is expanded; an icon with a count, the upgrade level pips, the price and up
-/// to two buttons.
+/// stays folded away; an icon with a count, the upgrade level pips, the price and up to two buttons.
 /// </summary>
 public class ExpandableLayout : MonoBehaviour
 {
@@ -20,8 +19,6 @@ public class ExpandableLayout : MonoBehaviour
 	public GameObject m_UpgradeLevelRoot;
 	public UISprite[] m_UpgradeLevels;	//Pips, lit up to the level.
 
-	private bool m_Expanded = false;
-
 	public void Setup(string lName, string lShortDescription, string lLongDescription, string lSpriteName, StoreItem lItem)
 	{
 		m_Name.text = lName;
@@ -32,7 +29,7 @@ public class ExpandableLayout : MonoBehaviour
 		SetUpgradeLevel(false, 0);
 		SetPrimaryButton(false, string.Empty);
 		SetSecondButton(false, string.Empty);
-		SetExpanded(false);
+		m_LongDescription.gameObject.SetActive(false);
 	}
 
 	/// <summary>
@@ -78,20 +75,6 @@ public class ExpandableLayout : MonoBehaviour
 		{
 			m_UpgradeLevels[i].alpha = i < lLevel ? 1f : 0.25f;
 		}
-	}
-
-	/// <summary>
-	/// Button callback: opens or closes the long description.
-	/// </summary>
-	public void ToggleExpanded()
-	{
-		SetExpanded(!m_Expanded);
-	}
-
-	private void SetExpanded(bool lExpanded)
-	{
-		m_Expanded = lExpanded;
-		m_LongDescription.gameObject.SetActive(lExpanded);
 	}
 
 	private static void SetButton(UIButton lButton, bool lVisible, string lText)

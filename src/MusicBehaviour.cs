@@ -30,19 +30,16 @@ public class MusicBehaviour : SingletonMonoBehaviour<MusicBehaviour>
 
 	public Music playing
 	{
-		get { return m_Playing; }
 		set { m_Playing = value; Refresh(); }
 	}
 
 	public eAmbient PlayingAmbient
 	{
-		get { return m_PlayingAmbient; }
 		set { m_PlayingAmbient = value; Refresh(); }
 	}
 
 	public bool OnOff
 	{
-		get { return m_OnOff; }
 		set { m_OnOff = value; Refresh(); }
 	}
 

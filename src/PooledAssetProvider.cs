@@ -18,15 +18,8 @@ public class PooledAssetProvider : MonoBehaviour, IThemedAssetProvider
 	{
 		if (!m_Groups.ContainsKey(pThemeContext))
 		{
-			m_Groups.Add(pThemeContext, new TrackAssetPoolGroup(pThemeContext));
+			m_Groups.Add(pThemeContext, new TrackAssetPoolGroup());
 		}
-	}
-
-	public TrackAssetPoolGroup GetPoolGroup(Context pThemeContext)
-	{
-		TrackAssetPoolGroup group;
-		m_Groups.TryGetValue(pThemeContext, out group);
-		return group;
 	}
 
 	/// <summary>

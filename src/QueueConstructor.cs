@@ -14,7 +14,6 @@ public class QueueConstructor
 	[Flags]
 	public enum ErrorReport
 	{
-		None = 0,
 		NoTracksAvailable = 1 << 0,
 		NoLaneItemsAvailable = 1 << 1,
 		Any = NoTracksAvailable | NoLaneItemsAvailable,
@@ -23,7 +22,6 @@ public class QueueConstructor
 	[Flags]
 	public enum LayerType
 	{
-		None = 0,
 		LaneItems = 1 << 0,
 		BaseMeshes = 1 << 1,
 		Decorations = 1 << 2,

@@ -97,14 +97,8 @@ public class RunCountLeaderboardTile : LeaderboardTile
         // The button name carries the user identifier, as in "Collect_abc", and is reused as the
         // badge key, so each row's badge is tied to one user.
         m_CollectButton.name = string.Format("Collect_{0}", lData.Identifier);
-        if (lOnCollect != null)
-        {
-            m_CollectButton.onClick.Add(lOnCollect);
-        }
-        if (lOnPoke != null)
-        {
-            m_Poke.onClick.Add(lOnPoke);
-        }
+        m_CollectButton.onClick.Add(lOnCollect);
+        m_Poke.onClick.Add(lOnPoke);
         BadgeComponent badgeComp = m_CollectButton.GetComponent<BadgeComponent>();
         badgeComp.BadgeIdentifier = m_CollectButton.name;
     }

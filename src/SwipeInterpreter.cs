@@ -12,7 +12,6 @@ public class SwipeInterpreter : SingletonMonoBehaviour<SwipeInterpreter>
 
 	public bool SwipeActive
 	{
-		get { return m_SwipeActive; }
 		set
 		{
 			m_SwipeActive = value;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ResourceMan;
 using UnityEngine;
 
 /// <summary>
@@ -15,12 +14,10 @@ public class TrackAssetPoolGroup
 		AddAndRemove,	// also destroy free instances over the targets
 	}
 
-	public Context themeContext { get; private set; }
 	public Dictionary<string, AssetPool> pools { get; private set; }
 
-	public TrackAssetPoolGroup(Context pThemeContext)
+	public TrackAssetPoolGroup()
 	{
-		themeContext = pThemeContext;
 		pools = new Dictionary<string, AssetPool>();
 	}
 

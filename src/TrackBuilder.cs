@@ -22,14 +22,12 @@ public class TrackBuilder : MonoBehaviour
 	public TrackNode current { get; private set; }
 	public ThemedLayerMatrices themedLayerMatrices { get; private set; }
 	public PooledAssetProvider assetProvider { get; private set; }
-	public TrackServiceProvider serviceProvider { get; private set; }
 
 	private Dictionary<string, TrackNodePool> m_TrackPools = new Dictionary<string, TrackNodePool>();
 	private Dictionary<string, TrackLayerMatrix.LayerTrackCache> m_UnlistedLayers = new Dictionary<string, TrackLayerMatrix.LayerTrackCache>();
 
 	public void Initialise(TrackServiceProvider pServiceProvider)
 	{
-		serviceProvider = pServiceProvider;
 		StaticTrackServiceProvider.Set(pServiceProvider);
 
 		activeTracks = new List<TrackNode>();

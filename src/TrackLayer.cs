@@ -9,13 +9,10 @@ public class TrackLayer : MonoBehaviour
 	public enum RangeType
 	{
 		Partial,	// a node counts as in range when any part of it is
-		Full,		// only when all of it is
 	}
 
 	public LayerCategory categoryFlags;
 	public DecorationLevel decorationLevel;
-
-	public int configurationCount { get { return transform.childCount; } }
 
 	public Transform GetConfiguration(int pIndex)
 	{

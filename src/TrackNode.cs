@@ -20,7 +20,6 @@ public class TrackNode : MonoBehaviour
 	[Flags]
 	public enum LayerMgrFlags
 	{
-		None = 0,
 		Decoration = 1,		// 1 << LayerMgrId.Decoration
 		BaseMesh = 2,
 		LaneItem = 4,
@@ -50,7 +49,7 @@ public class TrackNode : MonoBehaviour
 		m_LayerMgrs = new TrackNodeLayerMgr[3];
 		for (int i = 0; i < m_LayerMgrs.Length; i++)
 		{
-			m_LayerMgrs[i] = new TrackNodeLayerMgr(this, (LayerMgrId)i);
+			m_LayerMgrs[i] = new TrackNodeLayerMgr(this);
 		}
 	}
 
@@ -151,7 +150,7 @@ public class TrackNode : MonoBehaviour
 			for (int i = 0; i < node.m_LayerMgrs.Length; i++)
 			{
 				bool laneItem = i == (int)LayerMgrId.LaneItem;
-				bool inRange = IsInRange(start, end, position, laneItem ? pObjectRangeAhead : pAssetRangeAhead, laneItem ? pObjectRangeBehind : pAssetRangeBehind, pRangeType);
+				bool inRange = IsInRange(start, end, position, laneItem ? pObjectRangeAhead : pAssetRangeAhead, laneItem ? pObjectRangeBehind : pAssetRangeBehind);
 				node.m_LayerMgrs[i].UpdateVisibility(inRange && (pEnabled & (LayerMgrFlags)(1 << i)) != 0);
 			}
 		}
@@ -167,7 +166,7 @@ public class TrackNode : MonoBehaviour
 		TrackNode node = FindTreeRoot(pLengthInNode, out position);
 		for (float start = 0; node != null; start += node.GetApproxLength(), node = node.GetAnyChildNode())
 		{
-			if (IsInRange(start, start + node.GetApproxLength(), position, pRangeAhead, pRangeBehind, pRangeType))
+			if (IsInRange(start, start + node.GetApproxLength(), position, pRangeAhead, pRangeBehind))
 			{
 				for (int i = 0; i < node.m_LayerMgrs.Length; i++)
 				{
@@ -195,12 +194,8 @@ public class TrackNode : MonoBehaviour
 		return root;
 	}
 
-	private static bool IsInRange(float pStart, float pEnd, float pPosition, float pAhead, float pBehind, TrackLayer.RangeType pRangeType)
+	private static bool IsInRange(float pStart, float pEnd, float pPosition, float pAhead, float pBehind)
 	{
-		if (pRangeType == TrackLayer.RangeType.Partial)
-		{
-			return pEnd >= pPosition - pBehind && pStart <= pPosition + pAhead;
-		}
-		return pStart >= pPosition - pBehind && pEnd <= pPosition + pAhead;
+		return pEnd >= pPosition - pBehind && pStart <= pPosition + pAhead;
 	}
 }

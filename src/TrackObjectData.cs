@@ -19,23 +19,11 @@ public class TrackObjectData : MonoBehaviour, ValidationUtility.IValidatable
 	public bool usePipeBend;
 	public float pipeRadius = 8f;
 
-	[SerializeField] private float m_PoolingRangeMin;
-	[SerializeField] private float m_PoolingRangeMax;
-
 	/// <summary>
 	/// The span along the spline, relative to layerSplineDist, the object's views cover.
 	/// </summary>
-	public virtual float poolingRangeMin
-	{
-		get { return m_PoolingRangeMin; }
-		set { m_PoolingRangeMin = value; }
-	}
-
-	public virtual float poolingRangeMax
-	{
-		get { return m_PoolingRangeMax; }
-		set { m_PoolingRangeMax = value; }
-	}
+	public virtual float poolingRangeMin { get; set; }
+	public virtual float poolingRangeMax { get; set; }
 
 	public virtual bool visibleDuringBoost { get { return false; } }
 	public virtual bool destroyOnBoostEnd { get { return true; } }

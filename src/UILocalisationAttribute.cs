@@ -6,10 +6,7 @@ using UnityEngine;
 /// </summary>
 public class UILocalisationAttribute : PropertyAttribute
 {
-	public string m_Prefix;
-
 	public UILocalisationAttribute(string lPrefix = "")
 	{
-		m_Prefix = lPrefix;
 	}
 }

@@ -63,12 +63,7 @@ public static class UIUtil
 
 	public static void SetLayerRecursive(GameObject lObject, int lLayer)
 	{
-		lObject.layer = lLayer;
-		Transform lTransform = lObject.transform;
-		for (int i = 0; i < lTransform.childCount; ++i)
-		{
-			SetLayerRecursive(lTransform.GetChild(i).gameObject, lLayer);
-		}
+		Generic.ForceLayer(lObject, lLayer);
 	}
 
 	/// <summary>

@@ -7,7 +7,6 @@ public static class ValidationUtility
 {
 	public interface IValidatable
 	{
-		void RunValidation();
 	}
 
 	//Every mesh filter and skinned mesh under the object must have a mesh.

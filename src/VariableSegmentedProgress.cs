@@ -13,13 +13,11 @@ public class VariableSegmentedProgress : MonoBehaviour
 
 	public int SegmentCount
 	{
-		get { return m_SegmentCount; }
 		set { m_SegmentCount = Mathf.Max(1, value); Refresh(); }
 	}
 
 	public int Value
 	{
-		get { return m_Value; }
 		set { m_Value = value; Refresh(); }
 	}
 

@@ -29,14 +29,12 @@ namespace ResourceMan
 			public string sourceLayerPath { get { return meta.layerPath; } }
 		}
 
-		public Context themeContext { get; private set; }
 		public List<LayerMeta> layers { get; private set; }
 
 		private TrackLayerMatrixData m_Data;
 
 		public void SetData(Context pThemeContext, IList<Context> pAllThemes, TrackLayerMatrixData pData, Dictionary<string, TrackNodePool> pTrackPools, DecorationLevel pDecorationLevel)
 		{
-			themeContext = pThemeContext;
 			m_Data = pData;
 			layers = new List<LayerMeta>();
 

@@ -12,11 +12,9 @@ namespace ResourceMan
 		public enum DestroyType
 		{
 			UntilOutOfRange,	// destroyed views come back once the node has left range and re-entered it
-			UntilReset,			// they come back only after ReturnAllViewObjects
 		}
 
 		public TrackNode node { get; private set; }
-		public TrackNode.LayerMgrId id { get; private set; }
 		public TrackLayerMatrix.LayerTrackCache layerTrackCache { get; private set; }
 		public TrackLayerMatrix.LayerMeta layerMeta { get { return layerTrackCache != null ? layerTrackCache.meta : null; } }
 		public int layerConfigIdx { get { return layerTrackCache != null ? layerTrackCache.configuration : 0; } }
@@ -25,10 +23,9 @@ namespace ResourceMan
 		private bool m_Shown;
 		private DestroyType? m_Destroyed;
 
-		public TrackNodeLayerMgr(TrackNode pNode, TrackNode.LayerMgrId pId)
+		public TrackNodeLayerMgr(TrackNode pNode)
 		{
 			node = pNode;
-			id = pId;
 		}
 
 		public void SetLayer(TrackLayerMatrix.LayerTrackCache pLayerTrackCache)
@@ -49,10 +46,7 @@ namespace ResourceMan
 			else
 			{
 				ReturnViews();
-				if (m_Destroyed == DestroyType.UntilOutOfRange)
-				{
-					m_Destroyed = null;
-				}
+				m_Destroyed = null;
 			}
 		}
 

@@ -13,7 +13,6 @@ namespace ResourceMan
 		public class TrackPrefabInfo
 		{
 			public string trackPrefabPath;
-			public string theme;
 			public TrackBase prefab;
 		}
 
@@ -21,7 +20,6 @@ namespace ResourceMan
 
 		public int targetInstanceCount
 		{
-			get { return m_Pool.targetInstanceCount; }
 			set { m_Pool.targetInstanceCount = value; }
 		}
 
@@ -41,7 +39,7 @@ namespace ResourceMan
 			if (!pPools.TryGetValue(key, out pool))
 			{
 				pool = new TrackNodePool();
-				pool.trackPrefabInfo = new TrackPrefabInfo() { trackPrefabPath = pTrackPrefabPath, theme = theme, prefab = ResMan.Instance.LoadObjectWithTheme<TrackBase>(theme, pTrackPrefabPath) };
+				pool.trackPrefabInfo = new TrackPrefabInfo() { trackPrefabPath = pTrackPrefabPath, prefab = ResMan.Instance.LoadObjectWithTheme<TrackBase>(theme, pTrackPrefabPath) };
 				pool.m_Pool = new AssetPool(pool.trackPrefabInfo.prefab.gameObject, 0, pParent);
 				pPools.Add(key, pool);
 			}

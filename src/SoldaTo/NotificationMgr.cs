@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using EvneDor;
 using UnityEngine;
 
@@ -7,16 +6,12 @@ namespace SoldaTo
 {
 	/// <summary>
 	/// Local notifications: when the app goes to the background the subclass schedules its
-	/// notifications (CreateLocalNotifications); they are kept in a list until the app comes back,
-	/// which cancels them. Remote notifications are registered with the game's server client.
+	/// notifications (CreateLocalNotifications), which are logged; there is no device to show them.
+	/// Registering for remote notifications is logged too.
 	/// </summary>
 	public class NotificationMgr<T> : SingletonMonoBehaviour<T> where T : MonoBehaviour
 	{
-		protected List<NotificationData> m_ScheduledNotifications = new List<NotificationData>();
-
 		private int m_LastNotificationId = 0;
-		private AuthenticatedFuzzNetter m_FuzzNetter = null;
-		private string m_LanguageCode = null;
 
 		protected virtual void Start()
 		{
@@ -37,7 +32,6 @@ namespace SoldaTo
 			if (lTime <= lNow)
 				return;
 
-			m_ScheduledNotifications.Add(new NotificationData(lId, (int)(lTime - lNow).TotalMinutes, lBody, string.Empty, string.Empty));
 			Debug.Log("[LocalNotifications] Scheduled " + lId + " at " + lTime + ": " + lBody);
 		}
 
@@ -49,7 +43,6 @@ namespace SoldaTo
 		//GameController's pause callback.
 		protected void ApplicationPause(bool lPause)
 		{
-			m_ScheduledNotifications.Clear();
 			if (lPause)
 			{
 				CreateLocalNotifications();
@@ -58,16 +51,11 @@ namespace SoldaTo
 
 		public void RegisterForNotifications(AuthenticatedFuzzNetter lFuzzNetter, string lLanguageCode)
 		{
-			m_FuzzNetter = lFuzzNetter;
-			m_LanguageCode = lLanguageCode;
 			Debug.Log("[Notifications] Registered for remote notifications, language " + lLanguageCode);
 		}
 
 		public void UnregisterForNotifications()
 		{
-			m_FuzzNetter = null;
-			m_LanguageCode = null;
-			m_ScheduledNotifications.Clear();
 			Debug.Log("[Notifications] Unregistered from notifications");
 		}
 	}

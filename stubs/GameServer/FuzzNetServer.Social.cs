@@ -9,9 +9,9 @@
 // Facebook account, once they have linked one themselves (AddFacebookPlayer adds one); the account's
 // name is the one the sign-in stand-in's token carries, its picture the blank one at PictureUrl.
 // Scores submitted are what the leaderboards and the friend chase read back; each BestScore submitted
-// counts as one run for the friends' race counts. Event challenges, friend challenges, bulletins,
-// gifts and the daily word are whatever has been stored with the Add/Send/Set methods below: empty
-// lists (and no daily word, an error, so the client uses its own fallback words) until then.
+// counts as one run for the friends' race counts. Event challenges, bulletins and gifts are whatever
+// has been stored with the Add/Send methods below: empty lists until then. No friend challenge is
+// stored, and there is no daily word (an error, so the client uses its own fallback words).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,8 +62,6 @@ namespace GameServer
 		private readonly List<JsonObject> m_EventChallenges = new List<JsonObject>();
 		private readonly Dictionary<long, Dictionary<string, int>> m_ChallengeScores = new Dictionary<long, Dictionary<string, int>>();
 		private readonly List<JsonObject> m_Bulletins = new List<JsonObject>();
-		private string m_DailyWord;
-		private int m_NextFriendChallengeId = 1;
 
 		#region Storing
 
@@ -114,36 +112,6 @@ namespace GameServer
 					["$classname"] = "EvneDor.HugoTrollRace2.Gifting.GiftBulletin",
 					["Sender"] = UserInformation(m_Players[senderIdentifier]),
 				});
-			}
-		}
-
-		/// <summary>
-		/// The challenger dares the player to beat their result on a leaderboard (a LeaderboardType name).
-		/// </summary>
-		public void AddFriendChallenge(string playerIdentifier, string challengerIdentifier, string leaderboardType, int result)
-		{
-			lock (m_Lock)
-			{
-				m_Players[playerIdentifier].m_FriendChallenges.Add(new JsonObject
-				{
-					["$classname"] = "EvneDor.HugoTrollRace2.FriendChallenge.FriendChallenge",
-					["ChallengeId"] = m_NextFriendChallengeId++,
-					["Challenger"] = UserInformation(m_Players[challengerIdentifier]),
-					["LeaderboardType"] = leaderboardType,
-					["Result"] = result,
-					["State"] = null,
-				});
-			}
-		}
-
-		/// <summary>
-		/// The word every player gets from DailyChallengeRequest; null for none.
-		/// </summary>
-		public void SetDailyWord(string word)
-		{
-			lock (m_Lock)
-			{
-				m_DailyWord = word;
 			}
 		}
 
@@ -498,22 +466,11 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The daily word, for the day of the player's time zone (TimeZoneOffset milliseconds from UTC).
+		/// The daily word: this server holds none, so the game takes the next of its fallback words.
 		/// </summary>
 		private JsonObject DailyChallengeRequest(Call call)
 		{
-			if (m_DailyWord == null)
-			{
-				return call.Error(ERROR_CLASS, "No daily word.");
-			}
-
-			DateTime local = DateTime.UtcNow.AddMilliseconds(call.GetLong("TimeZoneOffset"));
-			return call.Respond("EvneDor.HugoTrollRace2.DailyChallenge.DailyChallengeResponse", new JsonObject
-			{
-				["DailyWord"] = m_DailyWord,
-				["DayOfYear"] = local.DayOfYear,
-				["SecondsRemaining"] = (long)(local.Date.AddDays(1) - local).TotalSeconds,
-			});
+			return call.Error(ERROR_CLASS, "No daily word.");
 		}
 	}
 }

@@ -38,23 +38,13 @@ namespace UnityEngine
 				return p;
 			}
 		}
-		public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
-		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static string version { get { return "1.0.0"; } }
-		public static string unityVersion { get { return "5.6.7f1"; } }
-		public static string productName { get { return "Game"; } }
-		public static string companyName { get { return ""; } }
 		public static string identifier { get { return "com.game.app"; } }
-		public static string bundleIdentifier { get { return identifier; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		public static void OpenURL(string url)
 		{
@@ -71,9 +61,6 @@ namespace UnityEngine
 
 	public interface ILogger
 	{
-		bool logEnabled { get; set; }
-		LogType filterLogType { get; set; }
-		bool IsLogTypeAllowed(LogType logType);
 		void Log(LogType logType, object message);
 		void Log(object message);
 	}
@@ -99,10 +86,6 @@ namespace UnityEngine
 		private static readonly object s_Lock = new object();
 		private static readonly Logger s_Logger = new Logger();
 
-		public static ILogger logger { get { return s_Logger; } }
-		public static ILogger unityLogger { get { return s_Logger; } }
-		public static bool isDebugBuild { get { return true; } }
-
 		internal static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
 		internal static void Write(LogType type, string text, string stackTrace)
@@ -121,18 +104,12 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(LogType.Log, Text(message), ""); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(CultureInfo.InvariantCulture, format, args)); }
 		public static void LogWarning(object message, Object context = null) { Write(LogType.Warning, Text(message), ""); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(CultureInfo.InvariantCulture, format, args)); }
 		public static void LogError(object message, Object context = null) { Write(LogType.Error, Text(message), ""); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(CultureInfo.InvariantCulture, format, args)); }
 		public static void LogException(Exception exception, Object context = null) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.InnerException != null ? exception.ToString() : exception.StackTrace ?? ""); }
 		public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message == null ? "Assertion failed" : Text(message), ""); }
 		public static void Break() { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
 	}
-
 
 	public static class SystemInfo
 	{
@@ -154,10 +131,6 @@ namespace UnityEngine
 				return s_DeviceId;
 			}
 		}
-		public static string deviceModel { get { return "StandIn Device"; } }
-		public static string deviceName { get { return "StandIn"; } }
-		public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }
-		public static int systemMemorySize { get { return 2048; } }
 	}
 
 	public static class Screen
@@ -166,11 +139,7 @@ namespace UnityEngine
 
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
-		public static float dpi { get { return 320f; } }
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-		public static bool fullScreen { get; set; } = true;
-		public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
 	}
 
 	/// <summary>Kept as JSON in PlayerPrefs.json in Application.persistentDataPath.</summary>
@@ -252,9 +221,7 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
-		public static int GetInt(string key) { return Get(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-		public static float GetFloat(string key) { return Get(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
 		public static string GetString(string key) { return Get(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
@@ -313,11 +280,7 @@ namespace UnityEngine
 		}
 
 		public static int touchCount { get { return s_Touches.Length; } }
-		public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
 		public static Touch GetTouch(int index) { return s_Touches[index]; }
-		public static bool touchSupported { get { return true; } }
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool simulateMouseWithTouches { get; set; } = true;
 		public static Vector3 mousePosition { get { return s_MousePosition; } }
 
 		private static bool MouseTouch(int button, Func<TouchPhase, bool> test)
@@ -328,31 +291,16 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return MouseTouch(button, p => p == TouchPhase.Began); }
 		public static bool GetMouseButtonUp(int button) { return MouseTouch(button, p => p == TouchPhase.Ended || p == TouchPhase.Canceled); }
 
-		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
-		public static bool anyKey { get { return s_Held.Count > 0 || s_Touches.Length > 0; } }
-		public static bool anyKeyDown { get { return s_Down.Count > 0 || MouseTouch(0, p => p == TouchPhase.Began); } }
-		public static float GetAxis(string axisName) { return 0f; }
 	}
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32, Exclaim = 33, DoubleQuote = 34, Hash = 35,
-		Dollar = 36, Ampersand = 38, Quote = 39, LeftParen = 40, RightParen = 41, Asterisk = 42, Plus = 43, Comma = 44, Minus = 45, Period = 46, Slash = 47,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		Colon = 58, Semicolon = 59, Less = 60, Equals = 61, Greater = 62, Question = 63, At = 64,
-		LeftBracket = 91, Backslash = 92, RightBracket = 93, Caret = 94, Underscore = 95, BackQuote = 96,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127,
-		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-		KeypadPeriod = 266, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-		Numlock = 300, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-		RightCommand = 309, RightApple = 309, LeftCommand = 310, LeftApple = 310, LeftWindows = 311, RightWindows = 312, AltGr = 313,
-		Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319,
-		Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
-		JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3,
+		None = 0, Clear = 12, Pause = 19, Escape = 27,
+		Greater = 62,
+		A = 97, L = 108, N = 110, R = 114, T = 116, X = 120, Y, Z,
+		End = 279,
+		F1 = 282, F2, F3, F5 = 286,
+		Menu = 319,
 	}
 }

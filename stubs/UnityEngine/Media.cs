@@ -37,8 +37,6 @@ namespace UnityEngine
 		}
 		public Keyframe this[int index] { get { return m_Keys[index]; } }
 		public int length { get { return m_Keys.Length; } }
-		public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
-		public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
 
 		public float Evaluate(float time)
 		{
@@ -62,59 +60,6 @@ namespace UnityEngine
 			float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
 			return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * a.outTangent * dt + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * b.inTangent * dt;
 		}
-
-		public int AddKey(float time, float value)
-		{
-			int i = AddKey(new Keyframe(time, value));
-			if (i > 0 && i < m_Keys.Length - 1)
-			{
-				float slope = (m_Keys[i + 1].value - m_Keys[i - 1].value) / (m_Keys[i + 1].time - m_Keys[i - 1].time);
-				m_Keys[i].inTangent = slope;
-				m_Keys[i].outTangent = slope;
-			}
-			return i;
-		}
-		public int AddKey(Keyframe key)
-		{
-			foreach (Keyframe k in m_Keys) if (k.time == key.time) return -1;
-			List<Keyframe> l = new List<Keyframe>(m_Keys) { key };
-			keys = l.ToArray();
-			return Array.FindIndex(m_Keys, k => k.time == key.time);
-		}
-		public int MoveKey(int index, Keyframe key)
-		{
-			List<Keyframe> l = new List<Keyframe>(m_Keys);
-			l.RemoveAt(index);
-			l.Add(key);
-			keys = l.ToArray();
-			return Array.FindIndex(m_Keys, k => k.time == key.time);
-		}
-		public void RemoveKey(int index)
-		{
-			List<Keyframe> l = new List<Keyframe>(m_Keys);
-			l.RemoveAt(index);
-			m_Keys = l.ToArray();
-		}
-		public void SmoothTangents(int index, float weight)
-		{
-			if (index <= 0 || index >= m_Keys.Length - 1) { m_Keys[index].inTangent = m_Keys[index].outTangent = 0f; return; }
-			float slope = (m_Keys[index + 1].value - m_Keys[index - 1].value) / (m_Keys[index + 1].time - m_Keys[index - 1].time);
-			m_Keys[index].inTangent = m_Keys[index].outTangent = slope;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-		}
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-		}
 	}
 
 	public sealed class AudioClip : Object
@@ -126,17 +71,6 @@ namespace UnityEngine
 		public AudioClip() { }
 
 		public float length { get { return m_Length; } }
-		public int samples { get { return (int)(m_Length * m_Frequency); } }
-		public int frequency { get { return m_Frequency; } }
-		public int channels { get { return m_Channels; } }
-		public bool LoadAudioData() { return true; }
-
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			AudioClip c = new AudioClip { m_Frequency = frequency, m_Channels = channels, m_Length = (float)lengthSamples / Mathf.Max(1, frequency) };
-			c.name = name;
-			return c;
-		}
 
 		/// <summary>Takes the length of a WAV file (other formats keep 1 s).</summary>
 		internal void ReadWav(byte[] d)
@@ -158,7 +92,6 @@ namespace UnityEngine
 
 	public sealed class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1f;
 		public static bool pause { get; set; }
 	}
 
@@ -168,9 +101,7 @@ namespace UnityEngine
 		private float m_Volume = 1f;
 		private float m_Pitch = 1f;
 		private bool m_Loop;
-		private bool m_Mute;
 		private bool m_PlayOnAwake = true;
-		private float m_SpatialBlend;
 		[NonSerialized] private bool m_Playing;
 		[NonSerialized] private bool m_Paused;
 		[NonSerialized] private float m_StartTime;
@@ -180,10 +111,6 @@ namespace UnityEngine
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public bool mute { get { return m_Mute; } set { m_Mute = value; } }
-		public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-		public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = value; } }
-		public bool ignoreListenerPause { get; set; }
 
 		private float Elapsed { get { return m_Paused ? m_PausedAt : Time.unscaledTime - m_StartTime; } }
 		public bool isPlaying
@@ -217,13 +144,6 @@ namespace UnityEngine
 			m_PausedAt = Elapsed;
 			m_Paused = true;
 		}
-		public void UnPause()
-		{
-			if (!m_Paused) return;
-			m_Paused = false;
-			m_StartTime = Time.unscaledTime - m_PausedAt;
-		}
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
 	}
 
@@ -231,21 +151,11 @@ namespace UnityEngine
 	{
 		private float m_Length = 1f;
 		private WrapMode m_WrapMode;
-		private float m_FrameRate = 30f;
-		private bool m_Legacy = true;
 
 		public AnimationClip() { }
 
 		public float length { get { return m_Length; } }
 		public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
-		public float frameRate { get { return m_FrameRate; } set { m_FrameRate = value; } }
-		public bool legacy { get { return m_Legacy; } set { m_Legacy = value; } }
-
-		/// <summary>A curve lengthens the clip to its last key.</summary>
-		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
-		{
-			if (curve != null && curve.length > 0) m_Length = Mathf.Max(m_Length == 1f ? 0f : m_Length, curve[curve.length - 1].time);
-		}
 	}
 
 	public sealed class AnimationState
@@ -266,9 +176,7 @@ namespace UnityEngine
 		public string name { get; set; }
 		public AnimationClip clip { get; private set; }
 		public float length { get { return clip.length; } }
-		public float weight { get; set; } = 1f;
 		public int layer { get; set; }
-		public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
 		private bool Loops { get { return m_WrapMode == WrapMode.Loop || m_WrapMode == WrapMode.PingPong || m_WrapMode == WrapMode.ClampForever; } }
 
 		public bool enabled
@@ -293,27 +201,17 @@ namespace UnityEngine
 			set { m_TimeOffset = value; m_StartTime = Time.time; }
 		}
 		public float speed { get { return m_Speed; } set { float t = time; m_Speed = value; time = t; } }
-		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
-		public float normalizedSpeed { get { return length > 0f ? m_Speed / length : 0f; } set { speed = value * length; } }
 
 		internal void Start() { m_TimeOffset = 0f; m_StartTime = Time.time; m_Enabled = true; }
 		internal void Stop() { m_Enabled = false; m_TimeOffset = 0f; }
 	}
 
-
 	public sealed class Animation : Behaviour, IEnumerable
 	{
-		private AnimationClip m_Clip;
 		private List<AnimationClip> m_Clips = new List<AnimationClip>();
 		private List<string> m_ClipNames = new List<string>();
-		private bool m_PlayAutomatically = true;
-		private WrapMode m_WrapMode;
 		[NonSerialized] private Dictionary<string, AnimationState> m_States;
 		[NonSerialized] private List<AnimationState> m_Order;
-
-		public AnimationClip clip { get { return m_Clip; } set { m_Clip = value; } }
-		public bool playAutomatically { get { return m_PlayAutomatically; } set { m_PlayAutomatically = value; } }
-		public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
 
 		private Dictionary<string, AnimationState> States
 		{
@@ -326,13 +224,12 @@ namespace UnityEngine
 				{
 					if (m_Clips[i] != null) AddState(i < m_ClipNames.Count && m_ClipNames[i] != null ? m_ClipNames[i] : m_Clips[i].name, m_Clips[i]);
 				}
-				if (m_Clip != null && !m_States.ContainsKey(m_Clip.name)) AddState(m_Clip.name, m_Clip);
 				return m_States;
 			}
 		}
 		private AnimationState AddState(string name, AnimationClip c)
 		{
-			AnimationState s = new AnimationState(name, c, m_WrapMode);
+			AnimationState s = new AnimationState(name, c, WrapMode.Default);
 			m_States[name] = s;
 			m_Order.RemoveAll(x => x.name == name);
 			m_Order.Add(s);
@@ -353,9 +250,7 @@ namespace UnityEngine
 			}
 		}
 
-		internal override void OnEngineAwake() { if (m_PlayAutomatically && m_Clip != null && enabled) Play(); }
-
-		public bool Play() { return m_Clip != null ? Play(m_Clip.name) : (States.Count > 0 && Play(m_Order[0].name)); }
+		public bool Play() { return States.Count > 0 && Play(m_Order[0].name); }
 		public bool Play(PlayMode mode) { return Play(); }
 		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
 		public bool Play(string animation, PlayMode mode)
@@ -366,31 +261,14 @@ namespace UnityEngine
 			return true;
 		}
 		public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(animation, mode); }
-		public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f) { this[animation].Start(); }
 		public void Stop() { foreach (AnimationState s in States.Values) s.Stop(); }
-		public void Stop(string name) { AnimationState s; if (States.TryGetValue(name, out s)) s.Stop(); }
-		public void Rewind() { foreach (AnimationState s in States.Values) s.time = 0f; }
-		public void Rewind(string name) { AnimationState s; if (States.TryGetValue(name, out s)) s.time = 0f; }
-		public void Sample() { }
 		public bool IsPlaying(string name) { AnimationState s; return States.TryGetValue(name, out s) && s.enabled; }
 		public bool isPlaying { get { foreach (AnimationState s in States.Values) if (s.enabled) return true; return false; } }
-		public int GetClipCount() { return States.Count; }
-		public AnimationClip GetClip(string name) { AnimationState s; return States.TryGetValue(name, out s) ? s.clip : null; }
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			m_Clips.Add(clip);
 			m_ClipNames.Add(newName);
 			if (m_States != null) AddState(newName, clip);
-		}
-		public void RemoveClip(string clipName)
-		{
-			for (int i = m_Clips.Count - 1; i >= 0; i--) if (m_ClipNames[i] == clipName) { m_Clips.RemoveAt(i); m_ClipNames.RemoveAt(i); }
-			m_States = null;
-		}
-		public void RemoveClip(AnimationClip clip)
-		{
-			for (int i = m_Clips.Count - 1; i >= 0; i--) if (m_Clips[i] == clip) { m_Clips.RemoveAt(i); m_ClipNames.RemoveAt(i); }
-			m_States = null;
 		}
 		public IEnumerator GetEnumerator() { Dictionary<string, AnimationState> s = States; return new List<AnimationState>(m_Order).GetEnumerator(); }
 	}
@@ -403,30 +281,20 @@ namespace UnityEngine
 			public Vector3 position { get; set; }
 			public Vector3 velocity { get; set; }
 			public float remainingLifetime { get; set; }
-			public float lifetime { get { return remainingLifetime; } set { remainingLifetime = value; } }
 			public float startLifetime { get; set; }
 			public float startSize { get; set; }
 			public float size { get { return startSize; } set { startSize = value; } }
-			public float rotation { get; set; }
-			public float angularVelocity { get; set; }
 			public Color32 startColor { get; set; }
-			public Color32 color { get { return startColor; } set { startColor = value; } }
-			public uint randomSeed { get; set; }
 		}
 
 		private float m_StartSpeed = 5f;
 		private float m_StartSize = 1f;
 		private float m_StartLifetime = 5f;
-		private float m_StartDelay;
-		private float m_StartRotation;
 		private Color m_StartColor = Color.white;
-		private float m_GravityModifier;
 		private bool m_Loop = true;
 		private bool m_PlayOnAwake = true;
 		private float m_Duration = 5f;
 		private int m_MaxParticles = 1000;
-		private float m_EmissionRate = 10f;
-		private float m_PlaybackSpeed = 1f;
 		private ParticleSystemSimulationSpace m_SimulationSpace;
 		[NonSerialized] private List<Particle> m_Particles = new List<Particle>();
 		[NonSerialized] private bool m_Playing;
@@ -434,33 +302,18 @@ namespace UnityEngine
 		[NonSerialized] private float m_PlayStart;
 
 		public float startSpeed { get { return m_StartSpeed; } set { m_StartSpeed = value; } }
-		public float startSize { get { return m_StartSize; } set { m_StartSize = value; } }
-		public float startLifetime { get { return m_StartLifetime; } set { m_StartLifetime = value; } }
-		public float startDelay { get { return m_StartDelay; } set { m_StartDelay = value; } }
-		public float startRotation { get { return m_StartRotation; } set { m_StartRotation = value; } }
-		public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
-		public float gravityModifier { get { return m_GravityModifier; } set { m_GravityModifier = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-		public float duration { get { return m_Duration; } }
-		public int maxParticles { get { return m_MaxParticles; } set { m_MaxParticles = value; } }
-		public float emissionRate { get { return m_EmissionRate; } set { m_EmissionRate = value; } }
-		public float playbackSpeed { get { return m_PlaybackSpeed; } set { m_PlaybackSpeed = value; } }
 		public ParticleSystemSimulationSpace simulationSpace { get { return m_SimulationSpace; } set { m_SimulationSpace = value; } }
-		public uint randomSeed { get; set; }
 		public float time { get { return m_Playing ? Time.time - m_PlayStart : 0f; } set { m_PlayStart = Time.time - value; } }
 
 		public bool isPlaying
 		{
 			get
 			{
-				if (m_Playing && !m_Paused && !m_Loop && Time.time - m_PlayStart >= m_StartDelay + m_Duration + m_StartLifetime) m_Playing = false;
+				if (m_Playing && !m_Paused && !m_Loop && Time.time - m_PlayStart >= m_Duration + m_StartLifetime) m_Playing = false;
 				return m_Playing && !m_Paused;
 			}
 		}
-		public bool isPaused { get { return m_Paused; } }
-		public bool isStopped { get { return !isPlaying && !m_Paused && particleCount == 0; } }
-		public int particleCount { get { Age(); return m_Particles.Count; } }
 
 		private void Age()
 		{
@@ -496,8 +349,6 @@ namespace UnityEngine
 		public void Pause(bool withChildren) { foreach (ParticleSystem s in Systems(withChildren)) if (s.m_Playing) s.m_Paused = true; }
 		public void Clear() { Clear(true); }
 		public void Clear(bool withChildren) { foreach (ParticleSystem s in Systems(withChildren)) s.m_Particles.Clear(); }
-		public bool IsAlive() { return IsAlive(true); }
-		public bool IsAlive(bool withChildren) { foreach (ParticleSystem s in Systems(withChildren)) if (s.isPlaying || s.particleCount > 0) return true; return false; }
 
 		public void Emit(int count)
 		{
@@ -506,7 +357,7 @@ namespace UnityEngine
 			Vector3 vel = (m_SimulationSpace == ParticleSystemSimulationSpace.World ? transform.forward : Vector3.forward) * m_StartSpeed;
 			for (int i = 0; i < count && m_Particles.Count < m_MaxParticles; i++)
 			{
-				m_Particles.Add(new Particle { m_Birth = Time.time, position = pos, velocity = vel, startLifetime = m_StartLifetime, remainingLifetime = m_StartLifetime, startSize = m_StartSize, rotation = m_StartRotation, startColor = m_StartColor });
+				m_Particles.Add(new Particle { m_Birth = Time.time, position = pos, velocity = vel, startLifetime = m_StartLifetime, remainingLifetime = m_StartLifetime, startSize = m_StartSize, startColor = m_StartColor });
 			}
 		}
 		public int GetParticles(Particle[] particles)

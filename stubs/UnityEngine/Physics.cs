@@ -12,25 +12,11 @@ namespace UnityEngine
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
-		public Rigidbody attachedRigidbody
-		{
-			get
-			{
-				for (Transform t = transform; t != null; t = t.parent)
-				{
-					Rigidbody r = t.GetComponent<Rigidbody>();
-					if (r != null) return r;
-				}
-				return null;
-			}
-		}
 
 		internal virtual Bounds LocalBounds() { return new Bounds(Vector3.zero, Vector3.zero); }
 
 		/// <summary>The world axis-aligned box around the collider.</summary>
 		public Bounds bounds { get { return Physics.WorldBounds(transform, LocalBounds()); } }
-
-		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
@@ -60,7 +46,6 @@ namespace UnityEngine
 		private float m_Radius = 0.5f;
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
 		internal override Bounds LocalBounds() { return new Bounds(m_Center, Vector3.one * (2f * m_Radius)); }
 	}
 
@@ -72,9 +57,6 @@ namespace UnityEngine
 		private int m_Direction = 1;
 
 		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
-		public int direction { get { return m_Direction; } set { m_Direction = value; } }
 		internal override Bounds LocalBounds()
 		{
 			Vector3 s = Vector3.one * (2f * m_Radius);
@@ -86,23 +68,16 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		private Mesh m_SharedMesh;
-		private bool m_Convex;
 
 		public Mesh sharedMesh { get { return m_SharedMesh; } set { m_SharedMesh = value; } }
-		public bool convex { get { return m_Convex; } set { m_Convex = value; } }
 		internal override Bounds LocalBounds() { return m_SharedMesh != null ? m_SharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one); }
 	}
 
 	public class Collider2D : Behaviour
 	{
 		private bool m_IsTrigger;
-		private Vector2 m_Offset;
 
 		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
-		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
-		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
-		internal virtual Vector2 LocalSize() { return Vector2.zero; }
-		public Bounds bounds { get { return Physics.WorldBounds(transform, new Bounds(m_Offset, LocalSize())); } }
 	}
 
 	public class BoxCollider2D : Collider2D
@@ -110,41 +85,13 @@ namespace UnityEngine
 		private Vector2 m_Size = Vector2.one;
 
 		public Vector2 size { get { return m_Size; } set { m_Size = value; } }
-		internal override Vector2 LocalSize() { return m_Size; }
 	}
 
 	public class Rigidbody : Component
 	{
-		private Vector3 m_Velocity;
-		private Vector3 m_AngularVelocity;
-		private float m_Mass = 1f;
-		private bool m_IsKinematic;
-		private bool m_UseGravity = true;
-
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-		public Vector3 angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
-		public float mass { get { return m_Mass; } set { m_Mass = value; } }
-		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
-		public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
-		public float drag { get; set; }
-		public bool freezeRotation { get; set; }
 
 		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-		public void AddForce(Vector3 force, ForceMode mode)
-		{
-			switch (mode)
-			{
-				case ForceMode.Force: m_Velocity += force / m_Mass * Time.fixedDeltaTime; break;
-				case ForceMode.Acceleration: m_Velocity += force * Time.fixedDeltaTime; break;
-				case ForceMode.Impulse: m_Velocity += force / m_Mass; break;
-				default: m_Velocity += force; break;
-			}
-		}
-		public void AddTorque(Vector3 torque) { }
 	}
 
 	public class Rigidbody2D : Component
@@ -153,16 +100,11 @@ namespace UnityEngine
 		private float m_AngularVelocity;
 		private bool m_IsKinematic;
 		private float m_Mass = 1f;
-		private float m_GravityScale = 1f;
 
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
-		public float rotation { get { return transform.eulerAngles.z; } set { transform.rotation = Quaternion.Euler(0f, 0f, value); } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 		public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
 		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
-		public float mass { get { return m_Mass; } set { m_Mass = value; } }
-		public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
-		public bool simulated { get; set; } = true;
 
 		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
 		public void AddForce(Vector2 force, ForceMode2D mode)
@@ -170,12 +112,7 @@ namespace UnityEngine
 			if (mode == ForceMode2D.Impulse) m_Velocity += force / m_Mass;
 			else m_Velocity += force / m_Mass * Time.fixedDeltaTime;
 		}
-		public void AddTorque(float torque) { AddTorque(torque, ForceMode2D.Force); }
-		public void AddTorque(float torque, ForceMode2D mode) { m_AngularVelocity += mode == ForceMode2D.Impulse ? torque / m_Mass : torque / m_Mass * Time.fixedDeltaTime; }
-		public void MovePosition(Vector2 position) { this.position = position; }
-		public void MoveRotation(float angle) { rotation = angle; }
 		public void Sleep() { }
-		public void WakeUp() { }
 	}
 
 	public struct RaycastHit
@@ -186,16 +123,11 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 	}
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool queriesHitTriggers { get; set; } = true;
 
 		internal static Bounds WorldBounds(Transform t, Bounds local)
@@ -309,34 +241,13 @@ namespace UnityEngine
 		{
 			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 		}
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-		}
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Sweep(origin, origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false).ToArray();
-		}
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return First(Sweep(origin, origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
 		}
-		public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			RaycastHit h;
-			return SphereCast(ray.origin, radius, ray.direction, out h, maxDistance, layerMask, queryTriggerInteraction);
-		}
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-		}
 		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return Sweep(origin, origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
-		}
-		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
 		}
 		public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
@@ -351,21 +262,5 @@ namespace UnityEngine
 		{
 			return Sweep(point1, point2, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
 		}
-
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			List<Collider> l = new List<Collider>();
-			foreach (Collider c in SceneColliders(layerMask, queryTriggerInteraction))
-			{
-				if (c.bounds.SqrDistance(position) <= radius * radius) l.Add(c);
-			}
-			return l.ToArray();
-		}
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
-		}
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
 	}
 }

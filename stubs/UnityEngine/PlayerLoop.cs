@@ -17,9 +17,7 @@ namespace UnityEngine
 		public static float unscaledTime { get { return s_UnscaledTime; } }
 		public static float deltaTime { get { return s_DeltaTime; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-		public static float fixedTime { get { return s_FixedTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = Mathf.Max(0f, value); } }
 		public static int frameCount { get { return s_FrameCount; } }
 		/// <summary>Deterministic: the unscaled total, not the wall clock.</summary>
@@ -39,41 +37,7 @@ namespace UnityEngine
 
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public virtual void Reset() { }
-	}
-
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		private readonly float m_WaitUntil;
-		public WaitForSecondsRealtime(float time) { m_WaitUntil = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_WaitUntil; } }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return !m_Predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting { get { return m_Predicate(); } }
-	}
-
-	public class AsyncOperation : YieldInstruction
-	{
-		internal bool m_IsDone = true;
-		public bool isDone { get { return m_IsDone; } }
-		public float progress { get { return m_IsDone ? 1f : 0f; } }
-	}
+	public class AsyncOperation : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -427,8 +391,6 @@ namespace UnityEngine
 			else if (y is WaitForEndOfFrame) co.m_Wait = Coroutine.Wait.EndOfFrame;
 			else if (y is WaitForFixedUpdate) co.m_Wait = Coroutine.Wait.FixedUpdate;
 			else if (y is WWW) { WWW w = (WWW)y; co.m_Wait = Coroutine.Wait.Until; co.m_Ready = () => w.isDone; }
-			else if (y is AsyncOperation) { AsyncOperation a = (AsyncOperation)y; co.m_Wait = Coroutine.Wait.Until; co.m_Ready = () => a.isDone; }
-			else if (y is CustomYieldInstruction) { CustomYieldInstruction c = (CustomYieldInstruction)y; co.m_Wait = Coroutine.Wait.Until; co.m_Ready = () => !c.keepWaiting; }
 			else if (y is Coroutine)
 			{
 				Coroutine other = (Coroutine)y;
@@ -509,12 +471,6 @@ namespace UnityEngine
 		{
 			foreach (InvokeEntry e in s_Invokes) if (e.owner == owner && (name == null || e.name == name)) e.cancelled = true;
 			s_Invokes.RemoveAll(e => e.cancelled);
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			foreach (InvokeEntry e in s_Invokes) if (!e.cancelled && e.owner == owner && (name == null || e.name == name)) return true;
-			return false;
 		}
 
 		private static void RunInvokes()
@@ -637,9 +593,6 @@ namespace UnityEngine
 	{
 		/// <summary>Seconds of unscaled time that one frame lasts (default 1/30).</summary>
 		public static float FrameTime { get; set; } = 1f / 30f;
-
-		/// <summary>Runs one frame of the player loop.</summary>
-		public static void Step() { Engine.Step(); }
 
 		/// <summary>Runs the given number of frames.</summary>
 		public static void Step(int frames) { for (int i = 0; i < frames; i++) Engine.Step(); }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: rendering types that only keep their state (renderers, meshes, materials,
-// shaders, textures, sprites, fonts, text meshes, lights, lines, trails), the Camera with real projection
+// shaders, textures, sprites, fonts, text meshes, lights, trails), the Camera with real projection
 // maths, and the immediate-mode GUI / Gizmos as no-op state holders.
 using System;
 using System.Collections.Generic;
@@ -15,23 +15,16 @@ namespace UnityEngine
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public bool isVisible { get { return true; } }
 		public bool receiveShadows { get; set; } = true;
-		public int sortingOrder { get; set; }
 
 		public Material sharedMaterial
 		{
 			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
 			set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
 		}
-		public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); } }
 		public Material material
 		{
 			get { Instance(); return sharedMaterial; }
 			set { sharedMaterial = value; m_Instanced = true; }
-		}
-		public Material[] materials
-		{
-			get { Instance(); return sharedMaterials; }
-			set { sharedMaterials = value; m_Instanced = true; }
 		}
 		private void Instance()
 		{
@@ -76,19 +69,12 @@ namespace UnityEngine
 		private Mesh m_Mesh;
 
 		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-		public Mesh mesh { get { return m_Mesh ?? (m_Mesh = new Mesh()); } set { m_Mesh = value; } }
 	}
 
 	public struct BoneWeight
 	{
 		public int boneIndex0 { get; set; }
-		public int boneIndex1 { get; set; }
-		public int boneIndex2 { get; set; }
-		public int boneIndex3 { get; set; }
 		public float weight0 { get; set; }
-		public float weight1 { get; set; }
-		public float weight2 { get; set; }
-		public float weight3 { get; set; }
 	}
 
 	public sealed class Mesh : Object
@@ -117,11 +103,6 @@ namespace UnityEngine
 		public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
 		public Vector2[] uv2 { get { return (Vector2[])m_UV2.Clone(); } set { m_UV2 = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
 		public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value == null ? new Color[0] : (Color[])value.Clone(); } }
-		public Color32[] colors32
-		{
-			get { Color32[] r = new Color32[m_Colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i]; return r; }
-			set { m_Colors = new Color[value == null ? 0 : value.Length]; for (int i = 0; i < m_Colors.Length; i++) m_Colors[i] = value[i]; }
-		}
 		public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = value == null ? new int[0] : (int[])value.Clone(); } }
 		public BoneWeight[] boneWeights { get { return (BoneWeight[])m_BoneWeights.Clone(); } set { m_BoneWeights = value == null ? new BoneWeight[0] : (BoneWeight[])value.Clone(); } }
 		public Matrix4x4[] bindposes { get { return (Matrix4x4[])m_BindPoses.Clone(); } set { m_BindPoses = value == null ? new Matrix4x4[0] : (Matrix4x4[])value.Clone(); } }
@@ -133,14 +114,6 @@ namespace UnityEngine
 			m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_UV = m_UV2 = new Vector2[0];
 			m_Colors = new Color[0]; m_BoneWeights = new BoneWeight[0]; m_Triangles = new int[0];
 		}
-		public void RecalculateBounds()
-		{
-			if (m_Vertices.Length == 0) { m_Bounds = new Bounds(); return; }
-			Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
-			foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
-			m_Bounds = b;
-		}
-		public void RecalculateNormals() { if (m_Normals.Length != m_Vertices.Length) m_Normals = new Vector3[m_Vertices.Length]; }
 	}
 
 	public class Material : Object
@@ -161,47 +134,21 @@ namespace UnityEngine
 			renderQueue = m.renderQueue;
 		}
 
-		public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
 		public int renderQueue { get; set; } = 2000;
-		public string[] shaderKeywords { get { return new List<string>(m_Keywords).ToArray(); } set { m_Keywords = new HashSet<string>(value ?? new string[0]); } }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
 		private T Get<T>(string name, T def) { object v; return m_Props.TryGetValue(name, out v) && v is T ? (T)v : def; }
 
-		public bool HasProperty(string propertyName) { return true; }
-		public bool HasProperty(int nameID) { return true; }
 		public void SetColor(string name, Color value) { m_Props[name] = value; }
-		public void SetColor(int nameID, Color value) { SetColor(Shader.IDToName(nameID), value); }
 		public Color GetColor(string name) { return Get(name, new Color(0f, 0f, 0f, 0f)); }
-		public Color GetColor(int nameID) { return GetColor(Shader.IDToName(nameID)); }
 		public void SetFloat(string name, float value) { m_Props[name] = value; }
-		public void SetFloat(int nameID, float value) { SetFloat(Shader.IDToName(nameID), value); }
-		public float GetFloat(string name) { return Get(name, 0f); }
-		public float GetFloat(int nameID) { return GetFloat(Shader.IDToName(nameID)); }
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public int GetInt(int nameID) { return (int)GetFloat(nameID); }
-		public void SetVector(string name, Vector4 value) { m_Props[name] = value; }
-		public void SetVector(int nameID, Vector4 value) { SetVector(Shader.IDToName(nameID), value); }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-		public Vector4 GetVector(int nameID) { return GetVector(Shader.IDToName(nameID)); }
 		public void SetTexture(string name, Texture value) { m_Props[name] = value; }
-		public void SetTexture(int nameID, Texture value) { SetTexture(Shader.IDToName(nameID), value); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-		public Texture GetTexture(int nameID) { return GetTexture(Shader.IDToName(nameID)); }
 		public void SetTextureOffset(string name, Vector2 value) { m_Props[name + "_Offset"] = value; }
 		public Vector2 GetTextureOffset(string name) { return Get(name + "_Offset", Vector2.zero); }
-		public void SetTextureScale(string name, Vector2 value) { m_Props[name + "_Scale"] = value; }
-		public Vector2 GetTextureScale(string name) { return Get(name + "_Scale", Vector2.one); }
-		public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-		public void CopyPropertiesFromMaterial(Material mat) { CopyEngineState(mat); }
 	}
 
 	public sealed class Shader : Object
@@ -228,27 +175,11 @@ namespace UnityEngine
 		}
 		internal static string IDToName(int id) { return id >= 0 && id < s_Names.Count ? s_Names[id] : "#" + id; }
 
-		public int maximumLOD { get; set; } = -1;
-		public static int globalMaximumLOD { get; set; } = -1;
-
-		private static T Get<T>(string name, T def) { object v; return s_Globals.TryGetValue(name, out v) && v is T ? (T)v : def; }
 		public static void SetGlobalFloat(string name, float value) { s_Globals[name] = value; }
 		public static void SetGlobalFloat(int nameID, float value) { SetGlobalFloat(IDToName(nameID), value); }
-		public static float GetGlobalFloat(string name) { return Get(name, 0f); }
-		public static float GetGlobalFloat(int nameID) { return GetGlobalFloat(IDToName(nameID)); }
-		public static void SetGlobalInt(string name, int value) { SetGlobalFloat(name, value); }
-		public static void SetGlobalInt(int nameID, int value) { SetGlobalFloat(nameID, value); }
-		public static int GetGlobalInt(string name) { return (int)GetGlobalFloat(name); }
 		public static void SetGlobalColor(string name, Color value) { s_Globals[name] = value; }
-		public static void SetGlobalColor(int nameID, Color value) { SetGlobalColor(IDToName(nameID), value); }
-		public static Color GetGlobalColor(string name) { return Get(name, new Color(0f, 0f, 0f, 0f)); }
 		public static void SetGlobalVector(string name, Vector4 value) { s_Globals[name] = value; }
-		public static void SetGlobalVector(int nameID, Vector4 value) { SetGlobalVector(IDToName(nameID), value); }
-		public static Vector4 GetGlobalVector(string name) { return Get(name, Vector4.zero); }
-		public static Vector4 GetGlobalVector(int nameID) { return GetGlobalVector(IDToName(nameID)); }
 		public static void SetGlobalTexture(string name, Texture value) { s_Globals[name] = value; }
-		public static void SetGlobalTexture(int nameID, Texture value) { SetGlobalTexture(IDToName(nameID), value); }
-		public static Texture GetGlobalTexture(string name) { return Get<Texture>(name, null); }
 		public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
 		public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
 		public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }
@@ -266,8 +197,6 @@ namespace UnityEngine
 
 		public virtual int width { get { return m_Width; } set { m_Width = value; } }
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public sealed class Texture2D : Texture
@@ -277,11 +206,6 @@ namespace UnityEngine
 		private Texture2D() : this(2, 2) { }
 
 		public TextureFormat format { get; private set; }
-		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public bool Resize(int width, int height) { m_Width = width; m_Height = height; return true; }
-		public void ReadPixels(Rect source, int destX, int destY) { }
 
 		/// <summary>Takes the size of a PNG or JPEG image; the pixels stay blank.</summary>
 		public bool LoadImage(byte[] data)
@@ -325,17 +249,13 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		[NonSerialized] private bool m_Created;
-
 		public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
 
 		public static RenderTexture active { get; set; }
 		public int depth { get; set; }
-		public int antiAliasing { get; set; } = 1;
 
-		public bool Create() { m_Created = true; return true; }
-		public void Release() { m_Created = false; }
-		public bool IsCreated() { return m_Created; }
+		public bool Create() { return true; }
+		public void Release() { }
 		public void DiscardContents() { }
 	}
 
@@ -358,10 +278,7 @@ namespace UnityEngine
 	public sealed class Font : Object
 	{
 		public Font() { }
-		public Font(string name) { this.name = name; }
 
-		public Material material { get; set; }
-		public bool dynamic { get { return true; } }
 		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
 	}
 
@@ -370,97 +287,46 @@ namespace UnityEngine
 		private string m_Text = "";
 		private Font m_Font;
 		private int m_FontSize;
-		private FontStyle m_FontStyle;
 		private float m_CharacterSize = 1f;
-		private float m_LineSpacing = 1f;
 		private TextAnchor m_Anchor;
 		private TextAlignment m_Alignment;
 		private Color m_Color = Color.white;
-		private float m_OffsetZ;
-		private int m_TabSize = 4;
-		private bool m_RichText = true;
 
 		public string text { get { return m_Text; } set { m_Text = value; } }
 		public Font font { get { return m_Font; } set { m_Font = value; } }
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
-		public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
 		public float characterSize { get { return m_CharacterSize; } set { m_CharacterSize = value; } }
-		public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
 		public TextAnchor anchor { get { return m_Anchor; } set { m_Anchor = value; } }
 		public TextAlignment alignment { get { return m_Alignment; } set { m_Alignment = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public float offsetZ { get { return m_OffsetZ; } set { m_OffsetZ = value; } }
-		public int tabSize { get { return m_TabSize; } set { m_TabSize = value; } }
-		public bool richText { get { return m_RichText; } set { m_RichText = value; } }
 	}
 
 	public sealed class Light : Behaviour
 	{
 		private LightType m_Type = LightType.Point;
-		private Color m_Color = Color.white;
-		private float m_Intensity = 1f;
-		private float m_Range = 10f;
 
 		public LightType type { get { return m_Type; } set { m_Type = value; } }
-		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public float intensity { get { return m_Intensity; } set { m_Intensity = value; } }
-		public float range { get { return m_Range; } set { m_Range = value; } }
-		public int cullingMask { get; set; } = -1;
-	}
-
-	public class LineRenderer : Renderer
-	{
-		private Vector3[] m_Positions = new Vector3[0];
-		private float m_StartWidth = 1f, m_EndWidth = 1f;
-		private Color m_StartColor = Color.white, m_EndColor = Color.white;
-		private bool m_UseWorldSpace = true;
-
-		public int positionCount { get { return m_Positions.Length; } set { Array.Resize(ref m_Positions, Mathf.Max(0, value)); } }
-		public int numPositions { get { return positionCount; } set { positionCount = value; } }
-		public float startWidth { get { return m_StartWidth; } set { m_StartWidth = value; } }
-		public float endWidth { get { return m_EndWidth; } set { m_EndWidth = value; } }
-		public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
-		public Color endColor { get { return m_EndColor; } set { m_EndColor = value; } }
-		public bool useWorldSpace { get { return m_UseWorldSpace; } set { m_UseWorldSpace = value; } }
-
-		public void SetVertexCount(int count) { positionCount = count; }
-		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
-		public void SetPositions(Vector3[] positions) { m_Positions = (Vector3[])positions.Clone(); }
-		public void SetWidth(float start, float end) { m_StartWidth = start; m_EndWidth = end; }
-		public void SetColors(Color start, Color end) { m_StartColor = start; m_EndColor = end; }
 	}
 
 	public sealed class TrailRenderer : Renderer
 	{
 		private float m_Time = 5f;
-		private float m_StartWidth = 1f, m_EndWidth = 1f;
 
 		public float time { get { return m_Time; } set { m_Time = value; } }
-		public float startWidth { get { return m_StartWidth; } set { m_StartWidth = value; } }
-		public float endWidth { get { return m_EndWidth; } set { m_EndWidth = value; } }
-		public bool autodestruct { get; set; }
 		public void Clear() { }
 	}
-
 
 	public sealed class Camera : Behaviour
 	{
 		private float m_FieldOfView = 60f;
-		private float m_Near = 0.3f, m_Far = 1000f;
-		private bool m_Orthographic;
-		private float m_OrthographicSize = 5f;
+		private float m_Near = 0.3f;
 		private float m_Depth;
 		private int m_CullingMask = -1;
 		private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-		private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		private RenderTexture m_TargetTexture;
 		private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 		[NonSerialized] private float m_Aspect = -1f;
-		[NonSerialized] private Matrix4x4? m_Projection;
-		[NonSerialized] private Matrix4x4? m_WorldToCamera;
 
-		public static Camera current { get { return main; } }
 		public static Camera main
 		{
 			get
@@ -487,48 +353,24 @@ namespace UnityEngine
 		}
 
 		public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-		public float nearClipPlane { get { return m_Near; } set { m_Near = value; } }
-		public float farClipPlane { get { return m_Far; } set { m_Far = value; } }
-		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
 		public float depth { get { return m_Depth; } set { m_Depth = value; } }
 		public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
 		public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
-		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
 		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
-		public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
 		public Rect pixelRect { get { return new Rect(m_Rect.x * FullWidth, m_Rect.y * FullHeight, pixelWidth, pixelHeight); } }
 		private int FullWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
 		private int FullHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
 		public int pixelWidth { get { return Mathf.RoundToInt(FullWidth * m_Rect.width); } }
 		public int pixelHeight { get { return Mathf.RoundToInt(FullHeight * m_Rect.height); } }
 		public float aspect { get { return m_Aspect > 0f ? m_Aspect : (float)pixelWidth / Mathf.Max(1, pixelHeight); } set { m_Aspect = value; } }
-		public float[] layerCullDistances { get; set; } = new float[32];
 
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				if (m_Projection.HasValue) return m_Projection.Value;
-				if (m_Orthographic) return Matrix4x4.Ortho(-m_OrthographicSize * aspect, m_OrthographicSize * aspect, -m_OrthographicSize, m_OrthographicSize, m_Near, m_Far);
-				return Matrix4x4.Perspective(m_FieldOfView, aspect, m_Near, m_Far);
-			}
-			set { m_Projection = value; }
-		}
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get { return m_WorldToCamera ?? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
-			set { m_WorldToCamera = value; }
-		}
-
-		public void ResetAspect() { m_Aspect = -1f; }
-		public void ResetProjectionMatrix() { m_Projection = null; }
-		public void ResetWorldToCameraMatrix() { m_WorldToCamera = null; }
+		public void ResetProjectionMatrix() { }
+		public void ResetWorldToCameraMatrix() { }
 		public void Render() { }
 		// Camera space here: x right, y up, z forward (distance in front of the camera).
 		private Vector3 ViewportToLocal(Vector3 v)
 		{
-			float halfH = m_Orthographic ? m_OrthographicSize : Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * v.z;
+			float halfH = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * v.z;
 			float halfW = halfH * aspect;
 			return new Vector3((2f * v.x - 1f) * halfW, (2f * v.y - 1f) * halfH, v.z);
 		}
@@ -536,7 +378,7 @@ namespace UnityEngine
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			float halfH = m_Orthographic ? m_OrthographicSize : Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * l.z;
+			float halfH = Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad) * l.z;
 			float halfW = halfH * aspect;
 			if (Mathf.Abs(halfH) < 1E-12f) return new Vector3(0.5f, 0.5f, l.z);
 			return new Vector3(l.x / halfW * 0.5f + 0.5f, l.y / halfH * 0.5f + 0.5f, l.z);
@@ -546,17 +388,10 @@ namespace UnityEngine
 			Rect r = pixelRect;
 			return new Vector3((position.x - r.x) / Mathf.Max(1f, r.width), (position.y - r.y) / Mathf.Max(1f, r.height), position.z);
 		}
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return new Vector3(position.x * r.width + r.x, position.y * r.height + r.y, position.z);
-		}
-		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 		public Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, m_Near));
-			return new Ray(origin, m_Orthographic ? transform.forward : origin - transform.position);
+			return new Ray(origin, origin - transform.position);
 		}
 		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 	}
@@ -575,10 +410,6 @@ namespace UnityEngine
 	/// <summary>Immediate-mode GUI: nothing is drawn and no control is ever pressed.</summary>
 	public static class GUI
 	{
-		public delegate void WindowFunction(int id);
-
-		public static Color color { get; set; } = Color.white;
-		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 		public static void DragWindow() { }
 	}
 
@@ -591,15 +422,8 @@ namespace UnityEngine
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
 		public static void Space(float pixels) { }
-		public static void FlexibleSpace() { }
-		public static void BeginHorizontal(params GUILayoutOption[] options) { }
-		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
-		public static void EndHorizontal() { }
-		public static void BeginVertical(params GUILayoutOption[] options) { }
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndVertical() { }
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
 	}
 
@@ -609,10 +433,7 @@ namespace UnityEngine
 		public static Color color { get; set; } = Color.white;
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 		public static void DrawLine(Vector3 from, Vector3 to) { }
-		public static void DrawRay(Vector3 from, Vector3 direction) { }
 		public static void DrawWireCube(Vector3 center, Vector3 size) { }
 		public static void DrawCube(Vector3 center, Vector3 size) { }
-		public static void DrawSphere(Vector3 center, float radius) { }
-		public static void DrawWireSphere(Vector3 center, float radius) { }
 	}
 }

@@ -17,14 +17,7 @@ namespace UnityEngine
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
 		public string text { get { return m_Text ?? (m_Text = Encoding.UTF8.GetString(m_Bytes)); } }
-		public byte[] bytes { get { return m_Bytes; } }
 		public override string ToString() { return text; }
-	}
-
-	public sealed class ResourceRequest : AsyncOperation
-	{
-		internal Object m_Asset;
-		public Object asset { get { return m_Asset; } }
 	}
 
 	public static class Resources
@@ -203,36 +196,6 @@ namespace UnityEngine
 
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { m_Asset = Load(path, type) }; }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
-		{
-			path = Normalize(path);
-			List<string> keys = new List<string>(Index.Keys);
-			keys.Sort(StringComparer.OrdinalIgnoreCase);
-			List<Object> result = new List<Object>();
-			foreach (string k in keys)
-			{
-				if (!(path.Length == 0 || string.Equals(k, path, StringComparison.OrdinalIgnoreCase) || k.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase))) continue;
-				foreach (string f in Index[k])
-				{
-					Object o = Convert(LoadFile(f, k), systemTypeInstance);
-					if (o != null) result.Add(o);
-				}
-			}
-			return result.ToArray();
-		}
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			Object[] all = LoadAll(path, typeof(T));
-			T[] r = new T[all.Length];
-			for (int i = 0; i < all.Length; i++) r[i] = (T)all[i];
-			return r;
-		}
-
 		public static void UnloadAsset(Object assetToUnload)
 		{
 			if (assetToUnload == null) return;
@@ -243,8 +206,5 @@ namespace UnityEngine
 		}
 
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
-
-		public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindObjectsOfType<T>(); }
 	}
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
 	{
 		private static readonly Assembly s_Engine = typeof(Object).Assembly;
 
-		internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Pose? pose)
+		internal static Object Instantiate(Object original)
 		{
 			if ((object)original == null || original.m_Destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -39,17 +39,8 @@ namespace UnityEngine
 			}
 			root.name = src.name + "(Clone)";
 			Transform t = root.transform;
-			if (parent != null) t.SetParent(parent, false);
-			if (pose.HasValue)
-			{
-				t.position = pose.Value.position;
-				t.rotation = pose.Value.rotation;
-			}
-			else if (parent == null || worldSpace)
-			{
-				t.position = src.transform.position;
-				t.rotation = src.transform.rotation;
-			}
+			t.position = src.transform.position;
+			t.rotation = src.transform.rotation;
 			root.SetActive(src.m_ActiveSelf);
 			return (Object)map[original];
 		}
@@ -421,15 +412,6 @@ namespace UnityEngine
 		{
 			GameObject root = objectToOverwrite is Component ? ((Component)objectToOverwrite).transform.root.gameObject : objectToOverwrite as GameObject;
 			Json.Apply(Json.Parse(json), objectToOverwrite, new JsonContext { root = root });
-		}
-
-		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
-
-		public static object FromJson(string json, Type type)
-		{
-			object o = Activator.CreateInstance(type, true);
-			Json.Apply(Json.Parse(json), o, new JsonContext());
-			return o;
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the legacy WWW class doing real HTTP (System.Net.Http) on a background
-// task, and WWWForm.
+// task.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,26 +11,6 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public sealed class WWWForm
-	{
-		private readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-		public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-		public void AddField(string fieldName, string value, Encoding e) { AddField(fieldName, value); }
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
-
-		public byte[] data
-		{
-			get
-			{
-				List<string> parts = new List<string>();
-				foreach (KeyValuePair<string, string> f in m_Fields) parts.Add(WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value));
-				return Encoding.UTF8.GetBytes(string.Join("&", parts));
-			}
-		}
-	}
-
 	public sealed class WWW : IDisposable
 	{
 		private static readonly HttpClient s_Client = new HttpClient();
@@ -42,7 +22,6 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
@@ -102,18 +81,11 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public bool isDone { get { return m_Done; } }
 		public string error { get { return m_Done ? m_Error : null; } }
-		public float progress { get { return m_Done ? 1f : 0f; } }
 		public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
-		public string text { get { return m_Done ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
 		public Dictionary<string, string> responseHeaders { get { return m_Done ? m_ResponseHeaders : new Dictionary<string, string>(); } }
 		public Texture2D texture { get { Texture2D t = new Texture2D(2, 2); LoadImageIntoTexture(t); return t; } }
 		public Texture2D textureNonReadable { get { return texture; } }
 		public void LoadImageIntoTexture(Texture2D texture) { texture.LoadImage(bytes); }
 		public void Dispose() { m_Cancel.Cancel(); }
-
-		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
-		public static string EscapeURL(string s, Encoding e) { return WebUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
-		public static string UnEscapeURL(string s, Encoding e) { return WebUtility.UrlDecode(s); }
 	}
 }

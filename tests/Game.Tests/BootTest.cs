@@ -7,9 +7,8 @@ public class BootTest
 	{
 		using (Session session = new Session())
 		{
-			session.Commands.Execute("frames 300");
-			string shown = session.Commands.Execute("show");
-			Assert.True(session.Exceptions.Count == 0, string.Join("\n", session.Exceptions));
+			string shown = session.Run("frames 300", "show");
+			session.NoExceptions();
 			Assert.StartsWith("screen: MainMenu\n", shown);
 			Assert.Contains("Play", shown);
 		}

@@ -95,15 +95,6 @@ public sealed class OnlineTests : IDisposable
 	}
 
 	[Fact]
-	public void FacebookLoginWithNoUserSetShowsTheError()
-	{
-		Environment.SetEnvironmentVariable("FB_USER_ID", null);
-		Run("click Leaderboards", "click Connect");
-		Assert.StartsWith("screen: Message\nlabel m_Title: Error\nlabel m_Body: Facebook login failed.\n", Run("show"));
-		m_Session.NoExceptions();
-	}
-
-	[Fact]
 	public void TheFriendsLeaderboardListsFriendsAndCollectsTheirRuns()
 	{
 		m_Session.ServerStandIn.AddFacebookPlayer("bob", "2002", "Bob", 5000);

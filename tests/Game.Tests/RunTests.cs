@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using Xunit;
 
 /// <summary>
@@ -111,10 +110,8 @@ public sealed class RunTests : IDisposable
 		Assert.Equal(score, Session.Setting("BestScore"));
 		Assert.Equal(coins, Session.Setting("GameStat_Hugo_TotalCoins"));
 
-		// Back on the menu, where the starter pack offer may come up over it after a first run.
-		shown = m_Session.Run("click Continue", "frames 100", "show");
-		if (shown.StartsWith("screen: StarterPackPromo\n")) shown = m_Session.Run("click CloseStarterPack", "frames 2", "show");
-		Assert.StartsWith("screen: MainMenu\n", shown);
+		// Back on the menu, under the starter pack offer that comes up after a first run.
+		Assert.StartsWith("screen: MainMenu\n", m_Session.Run("click Continue", "frames 100", "click CloseStarterPack", "frames 2", "show"));
 		m_Session.NoExceptions();
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -21,13 +20,6 @@ public sealed class SettingsTests : IDisposable
 	{
 		foreach (AudioSource source in MusicBehaviour.Instance.GetComponents<AudioSource>()) if (source.isPlaying) return true;
 		return false;
-	}
-
-	private static bool Setting(string key)
-	{
-		bool value;
-		User.Instance.GetSetting(key, out value);
-		return value;
 	}
 
 	[Fact]
@@ -75,7 +67,7 @@ public sealed class SettingsTests : IDisposable
 		m_Session.Run("frames 300", "click Settings", "frames 5", "click Tutorial", "frames 2");
 		Assert.StartsWith("screen: Message\nlabel m_Title: Tutorial\nlabel m_Body: The tutorial plays on your next run.\n", m_Session.Run("show"));
 		Assert.False(GameController.Instance.tutorialComplete);
-		Assert.False(Setting("TutorialComplete"));
+		Assert.Equal(0, Session.Setting("TutorialComplete"));
 		m_Session.NoExceptions();
 	}
 
@@ -131,9 +123,7 @@ public sealed class SettingsTests : IDisposable
 		Assert.StartsWith("screen: ScoreEndFlowInner\n", shown);
 		Assert.DoesNotContain("DoubleNow", shown);
 		m_Session.Run("click Continue", "frames 100");
-		int saved;
-		User.Instance.GetSetting("Currency_Coins", out saved);
-		Assert.Equal(coins, saved);
+		Assert.Equal(coins, Session.Setting("Currency_Coins"));
 		m_Session.NoExceptions();
 	}
 
@@ -144,7 +134,7 @@ public sealed class SettingsTests : IDisposable
 		User.Instance.SetSetting("TutorialComplete", true);
 		User.Instance.SetSetting("NumberOfRuns", 9);
 		User.Instance.SetSetting(RateThisApp.kCountSetting, 3);
-		m_Session.Run("frames 300", "click Play", "frames 200", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
+		m_Session.Run("frames 300", "click Play", "frames 150", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
 		// The starter pack offer comes first; closing it brings the menu back, which shows the next message.
 		m_Session.Run("click CloseStarterPack", "frames 30");
 		Assert.StartsWith("screen: RateMe\n", m_Session.Run("show"));
@@ -158,7 +148,9 @@ public sealed class SettingsTests : IDisposable
 	public void AServerRequiringANewerClientLeavesTheLastVersionUnrecorded()
 	{
 		m_Session.ServerStandIn.RequiredClientVersion = "1.2.0.0";
-		m_Session.Run("frames 300", "click Settings", "frames 5", "back");
+		m_Session.Run("frames 300");
+		m_Session.Settle();
+		m_Session.Run("click Settings", "frames 5", "back");
 		string version;
 		Assert.False(User.Instance.GetSetting("LastAppVersion", out version));
 		m_Session.NoExceptions();

@@ -4,13 +4,11 @@ namespace BrivaRo.Adverts
 {
 	/// <summary>
 	/// The game's wrapper over the Flurry ad spaces: one space for interstitials and one for videos.
-	/// A shown ad reports Complete once FFFlurryAds has waited out its dismissal.
 	/// </summary>
 	public static class FFFlurry
 	{
 		private static string m_InterstitialSpace;
 		private static string m_VideoSpace;
-		private static Action<AdvertDisplayResult> m_PendingCallback;
 
 		public static void initialise(string lAppKey)
 		{
@@ -36,24 +34,14 @@ namespace BrivaRo.Adverts
 
 		public static void showAd(FFAdSector.AdType lType, Action<AdvertDisplayResult> lCallback)
 		{
-			if (!isAvailable(lType))
-			{
-				if (lCallback != null)
-					lCallback(AdvertDisplayResult.NotReady);
-				// Ask for a fresh ad for the space that came up empty.
-				FFFlurryAds.Instance.DelayedRecache(lType == FFAdSector.AdType.Interstitial ? m_InterstitialSpace : m_VideoSpace);
-				return;
-			}
-			m_PendingCallback = lCallback;
-			FFFlurryAds.Instance.StartAdDismissedDelayedResponse();
+			if (lCallback != null)
+				lCallback(AdvertDisplayResult.NotReady);
+			// Ask for a fresh ad for the space that came up empty.
+			FFFlurryAds.Instance.DelayedRecache(lType == FFAdSector.AdType.Interstitial ? m_InterstitialSpace : m_VideoSpace);
 		}
 
 		public static void OnDelayedDismissResponseComplete()
 		{
-			Action<AdvertDisplayResult> lCallback = m_PendingCallback;
-			m_PendingCallback = null;
-			if (lCallback != null)
-				lCallback(AdvertDisplayResult.Complete);
 		}
 	}
 }

@@ -12,7 +12,5 @@ namespace BrivaRo.Adverts
 		string getName();
 		bool isAvailable(FFAdSector.AdType type);
 		void showAd(FFAdSector.AdType type, Action<AdvertDisplayResult> callback);
-		bool isEnabled();
-		void setEnabled(bool lEnabled);
 	}
 }

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using EvneDor.Leaderboards.Standard;
-
 using JSONObject = System.Collections.Generic.Dictionary<string, object>;
 
 namespace EvneDor.HugoTrollRace2
@@ -30,14 +27,6 @@ namespace EvneDor.HugoTrollRace2
 
 		public class GetChallengeLeaderboardResponse : FuzzNetResponse
 		{
-			public LeaderboardEntry[] Entries;
-
-			public override void Deserialise(JSONObject json)
-			{
-				Entries = EvneDorTools.ConvertArray<LeaderboardEntry>(SafeDeserialisation.SafelyToArray<object>(SafeDeserialisation.GetValueOrDefault<List<object>>(json, "Entries")));
-
-				base.Deserialise(json);
-			}
 		}
 	}
 }

@@ -27,11 +27,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return new ObscuredInt(input.m_Value + 1);
 		}
 
-		public static ObscuredInt operator --(ObscuredInt input)
-		{
-			return new ObscuredInt(input.m_Value - 1);
-		}
-
 		public bool Equals(ObscuredInt other)
 		{
 			return m_Value == other.m_Value;

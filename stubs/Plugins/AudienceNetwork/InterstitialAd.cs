@@ -13,14 +13,11 @@ namespace AudienceNetwork
 		public FBInterstitialAdBridgeCallback InterstitialAdDidClick { internal get; set; }
 		public FBInterstitialAdBridgeErrorCallback InterstitialAdDidFailWithError { internal get; set; }
 
-		public string PlacementId { get; private set; }
-
 		InterstitialAdHandler m_Handler;
 		bool m_Disposed;
 
 		public InterstitialAd(string placementId)
 		{
-			PlacementId = placementId;
 		}
 
 		/// <summary>

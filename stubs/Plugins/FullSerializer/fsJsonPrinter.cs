@@ -7,16 +7,10 @@ namespace FullSerializer
 	public static class fsJsonPrinter
 	{
 		static readonly JsonSerializerOptions Compressed = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-		static readonly JsonSerializerOptions Pretty = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, WriteIndented = true };
 
 		public static string CompressedJson(fsData data)
 		{
 			return data == null || data.Node == null ? "null" : data.Node.ToJsonString(Compressed);
-		}
-
-		public static string PrettyJson(fsData data)
-		{
-			return data == null || data.Node == null ? "null" : data.Node.ToJsonString(Pretty);
 		}
 	}
 }

@@ -12,10 +12,5 @@ namespace FullSerializer
 		public fsPropertyAttribute()
 		{
 		}
-
-		public fsPropertyAttribute(string name)
-		{
-			Name = name;
-		}
 	}
 }

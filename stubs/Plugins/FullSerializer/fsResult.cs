@@ -21,16 +21,6 @@ namespace FullSerializer
 			return new fsResult(false, message);
 		}
 
-		public bool Succeeded
-		{
-			get { return m_Succeeded; }
-		}
-
-		public bool Failed
-		{
-			get { return !m_Succeeded; }
-		}
-
 		public string FormattedMessages
 		{
 			get { return m_Message ?? string.Empty; }

@@ -233,42 +233,7 @@ namespace FullSerializer
 		/// </summary>
 		static object ToPlain(JsonNode node)
 		{
-			if (node == null)
-			{
-				return null;
-			}
-			switch (node.GetValueKind())
-			{
-			case JsonValueKind.Object:
-				Dictionary<string, object> lObject = new Dictionary<string, object>();
-				foreach (KeyValuePair<string, JsonNode> lPair in node.AsObject())
-				{
-					lObject[lPair.Key] = ToPlain(lPair.Value);
-				}
-				return lObject;
-			case JsonValueKind.Array:
-				List<object> lArray = new List<object>();
-				foreach (JsonNode lItem in node.AsArray())
-				{
-					lArray.Add(ToPlain(lItem));
-				}
-				return lArray;
-			case JsonValueKind.String:
-				return node.GetValue<string>();
-			case JsonValueKind.Number:
-				long lLong;
-				if (node.AsValue().TryGetValue(out lLong))
-				{
-					return lLong;
-				}
-				return JsonSerializer.Deserialize<double>(node.ToJsonString());
-			case JsonValueKind.True:
-				return true;
-			case JsonValueKind.False:
-				return false;
-			default:
-				return null;
-			}
+			return node == null ? null : MiniJSON.Json.Deserialize(node.ToJsonString());
 		}
 
 		static object Create(Type type)

@@ -15,12 +15,6 @@ public class PropertyReference
 	{
 	}
 
-	public PropertyReference(Component target, string fieldName)
-	{
-		mTarget = target;
-		mName = fieldName;
-	}
-
 	public Component target
 	{
 		get { return mTarget; }

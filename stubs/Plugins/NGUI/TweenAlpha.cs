@@ -35,9 +35,4 @@ public class TweenAlpha : UITweener
 	{
 		value = Mathf.Lerp(from, to, factor);
 	}
-
-	public override void SetStartToCurrentValue()
-	{
-		from = value;
-	}
 }

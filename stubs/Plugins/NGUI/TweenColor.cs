@@ -35,9 +35,4 @@ public class TweenColor : UITweener
 	{
 		value = Color.Lerp(from, to, factor);
 	}
-
-	public override void SetStartToCurrentValue()
-	{
-		from = value;
-	}
 }

@@ -16,9 +16,4 @@ public class TweenRotation : UITweener
 	{
 		value = Quaternion.Euler(from * (1f - factor) + to * factor);
 	}
-
-	public override void SetStartToCurrentValue()
-	{
-		from = value.eulerAngles;
-	}
 }

@@ -16,9 +16,4 @@ public class TweenScale : UITweener
 	{
 		value = from * (1f - factor) + to * factor;
 	}
-
-	public override void SetStartToCurrentValue()
-	{
-		from = value;
-	}
 }

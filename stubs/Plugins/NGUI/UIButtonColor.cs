@@ -6,20 +6,10 @@ public class UIButtonColor : MonoBehaviour
 	public enum State
 	{
 		Normal,
-		Hover,
-		Pressed,
 		Disabled,
 	}
 
-	public GameObject tweenTarget;
-
 	protected State mState = State.Normal;
-
-	public State state
-	{
-		get { return mState; }
-		set { SetState(value, false); }
-	}
 
 	/// <summary>
 	/// Changes the state; the stand-in draws nothing, so instant and animated changes are the same.

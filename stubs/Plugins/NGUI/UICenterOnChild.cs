@@ -11,11 +11,6 @@ public class UICenterOnChild : MonoBehaviour
 
 	GameObject mCenteredObject;
 
-	public GameObject centeredObject
-	{
-		get { return mCenteredObject; }
-	}
-
 	public void CenterOn(Transform target)
 	{
 		UIScrollView lScrollView = GetComponentInParent<UIScrollView>();

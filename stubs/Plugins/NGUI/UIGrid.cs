@@ -2,10 +2,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIGrid : MonoBehaviour
+public class UIGrid : UILayout
 {
-	public delegate void OnReposition();
-
 	public enum Arrangement
 	{
 		Horizontal,
@@ -16,45 +14,6 @@ public class UIGrid : MonoBehaviour
 	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
-	public bool hideInactive = true;
-	public OnReposition onReposition;
-
-	/// <summary>
-	/// Set to lay the children out on the next Update.
-	/// </summary>
-	public bool repositionNow = false;
-
-	protected void Start()
-	{
-		Reposition();
-	}
-
-	protected void Update()
-	{
-		if (repositionNow)
-		{
-			repositionNow = false;
-			Reposition();
-		}
-	}
-
-	/// <summary>
-	/// The children taking part in the layout, in hierarchy order.
-	/// </summary>
-	public List<Transform> GetChildList()
-	{
-		List<Transform> lList = new List<Transform>();
-		Transform lTransform = transform;
-		for (int i = 0; i < lTransform.childCount; ++i)
-		{
-			Transform lChild = lTransform.GetChild(i);
-			if (!hideInactive || lChild.gameObject.activeSelf)
-			{
-				lList.Add(lChild);
-			}
-		}
-		return lList;
-	}
 
 	public Transform GetChild(int index)
 	{
@@ -65,9 +24,8 @@ public class UIGrid : MonoBehaviour
 	/// <summary>
 	/// Places child i in cell (i % maxPerLine, i / maxPerLine), going right and down (or down and right when Vertical).
 	/// </summary>
-	public void Reposition()
+	protected override void Layout(List<Transform> lList)
 	{
-		List<Transform> lList = GetChildList();
 		for (int i = 0; i < lList.Count; ++i)
 		{
 			int lAlong = maxPerLine > 0 ? i % maxPerLine : i;
@@ -84,10 +42,6 @@ public class UIGrid : MonoBehaviour
 				lPosition.y = -cellHeight * lAlong;
 			}
 			lList[i].localPosition = lPosition;
-		}
-		if (onReposition != null)
-		{
-			onReposition();
 		}
 	}
 }

@@ -6,11 +6,6 @@ public class UIPlaySound : MonoBehaviour
 	public enum Trigger
 	{
 		OnClick,
-		OnMouseOver,
-		OnMouseOut,
-		OnPress,
-		OnRelease,
-		Custom,
 		OnEnable,
 		OnDisable,
 	}

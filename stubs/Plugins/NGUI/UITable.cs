@@ -2,10 +2,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UITable : MonoBehaviour
+public class UITable : UILayout
 {
-	public delegate void OnReposition();
-
 	public enum Direction
 	{
 		Down,
@@ -18,49 +16,12 @@ public class UITable : MonoBehaviour
 	public int columns = 0;
 	public Direction direction = Direction.Down;
 	public Vector2 padding = Vector2.zero;
-	public bool hideInactive = true;
-	public OnReposition onReposition;
-
-	/// <summary>
-	/// Set to lay the children out on the next Update.
-	/// </summary>
-	public bool repositionNow = false;
-
-	protected void Start()
-	{
-		Reposition();
-	}
-
-	protected void Update()
-	{
-		if (repositionNow)
-		{
-			repositionNow = false;
-			Reposition();
-		}
-	}
-
-	public List<Transform> GetChildList()
-	{
-		List<Transform> lList = new List<Transform>();
-		Transform lTransform = transform;
-		for (int i = 0; i < lTransform.childCount; ++i)
-		{
-			Transform lChild = lTransform.GetChild(i);
-			if (!hideInactive || lChild.gameObject.activeSelf)
-			{
-				lList.Add(lChild);
-			}
-		}
-		return lList;
-	}
 
 	/// <summary>
 	/// Each column is as wide as its widest child and each row as tall as its tallest, plus padding on every side.
 	/// </summary>
-	public void Reposition()
+	protected override void Layout(List<Transform> lList)
 	{
-		List<Transform> lList = GetChildList();
 		int lColumns = columns > 0 ? columns : Mathf.Max(1, lList.Count);
 		int lRows = lList.Count > 0 ? (lList.Count + lColumns - 1) / lColumns : 0;
 		Bounds[] lBounds = new Bounds[lList.Count];
@@ -101,11 +62,6 @@ public class UITable : MonoBehaviour
 				lX += lWidths[lColumn] + padding.x * 2f;
 			}
 			lY += lHeights[lRow] + padding.y * 2f;
-		}
-
-		if (onReposition != null)
-		{
-			onReposition();
 		}
 	}
 }

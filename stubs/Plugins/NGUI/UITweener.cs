@@ -39,17 +39,6 @@ public abstract class UITweener : MonoBehaviour
 	float mSign = 1f;
 	float mFactor = 0f;
 
-	public float tweenFactor
-	{
-		get { return mFactor; }
-		set { mFactor = Mathf.Clamp01(value); }
-	}
-
-	public Direction direction
-	{
-		get { return mSign < 0f ? Direction.Reverse : Direction.Forward; }
-	}
-
 	protected void Update()
 	{
 		float lDelta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
@@ -114,18 +103,6 @@ public abstract class UITweener : MonoBehaviour
 		{
 			Sample(mFactor, false);
 		}
-	}
-
-	public void SetOnFinished(EventDelegate.Callback del)
-	{
-		onFinished.Clear();
-		AddOnFinished(new EventDelegate(del));
-	}
-
-	public void SetOnFinished(EventDelegate del)
-	{
-		onFinished.Clear();
-		AddOnFinished(del);
 	}
 
 	public void AddOnFinished(EventDelegate.Callback del)

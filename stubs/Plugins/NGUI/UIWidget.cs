@@ -6,7 +6,6 @@ public class UIWidget : UIRect
 	[SerializeField] protected Color mColor = Color.white;
 	[SerializeField] protected int mWidth = 100;
 	[SerializeField] protected int mHeight = 100;
-	[SerializeField] protected int mDepth = 0;
 
 	public Color color
 	{
@@ -30,11 +29,5 @@ public class UIWidget : UIRect
 	{
 		get { return mHeight; }
 		set { mHeight = Mathf.Max(2, value); }
-	}
-
-	public int depth
-	{
-		get { return mDepth; }
-		set { mDepth = value; }
 	}
 }

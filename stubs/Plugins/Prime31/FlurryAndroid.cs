@@ -3,9 +3,7 @@ using UnityEngine;
 
 public enum FlurryAdSize
 {
-	Top = 1,
 	Bottom = 2,
-	FullScreen = 3,
 }
 
 public static class FlurryAndroid

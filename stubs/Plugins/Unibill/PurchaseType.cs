@@ -5,6 +5,5 @@ namespace Unibill
 	{
 		Consumable,
 		NonConsumable,
-		Subscription,
 	}
 }

@@ -5,6 +5,5 @@ namespace Unibill
 	{
 		SUCCESS,
 		SUCCESS_WITH_ERRORS,
-		CRITICAL_ERROR,
 	}
 }

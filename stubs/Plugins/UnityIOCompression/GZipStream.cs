@@ -9,10 +9,5 @@ namespace Unity.IO.Compression
 			: base(stream, mode == CompressionMode.Compress ? System.IO.Compression.CompressionMode.Compress : System.IO.Compression.CompressionMode.Decompress)
 		{
 		}
-
-		public GZipStream(Stream stream, CompressionMode mode, bool leaveOpen)
-			: base(stream, mode == CompressionMode.Compress ? System.IO.Compression.CompressionMode.Compress : System.IO.Compression.CompressionMode.Decompress, leaveOpen)
-		{
-		}
 	}
 }

@@ -11,17 +11,6 @@ namespace Unity.IO.Compression
 		uint m_BitBuf;
 		int m_BitCount;
 
-		public void UpdateBuffer(byte[] output)
-		{
-			m_ByteBuffer = output;
-			m_Pos = 0;
-		}
-
-		public int BytesWritten
-		{
-			get { return m_Pos; }
-		}
-
 		public int FreeBytes
 		{
 			get { return m_ByteBuffer.Length - m_Pos; }

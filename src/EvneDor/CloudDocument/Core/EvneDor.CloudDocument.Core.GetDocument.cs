@@ -14,7 +14,6 @@ namespace EvneDor.CloudDocument.Core
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.CloudDocument.Core.GetDocument";
 			json["Name"] = Name;
 			json["DataStructureVersion"] = DataStructureVersion;
 		}

@@ -15,7 +15,6 @@ namespace EvneDor.CloudDocument.Core
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.CloudDocument.Core.GetTimestamp";
 			json["Name"] = Name;
 			json["DataStructureVersion"] = DataStructureVersion;
 		}

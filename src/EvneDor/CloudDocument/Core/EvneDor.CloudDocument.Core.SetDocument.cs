@@ -18,7 +18,6 @@ namespace EvneDor.CloudDocument.Core
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.CloudDocument.Core.SetDocument";
 			json["Name"] = Name;
 			json["Timestamp"] = Timestamp;
 			json["DataStructureVersion"] = DataStructureVersion;

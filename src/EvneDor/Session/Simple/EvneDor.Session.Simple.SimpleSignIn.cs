@@ -19,7 +19,6 @@ namespace EvneDor.Session.Simple
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.Session.Simple.SimpleSignIn";
 			json["Identifier"] = Identifier;
 			json["IsFirstUseOfIdentifier"] = IsFirstUseOfIdentifier;
 		}

@@ -27,7 +27,6 @@ namespace EvneDor.SimpleIAP.SimpleVerification
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.SimpleIAP.SimpleVerification.VerifyAmazonReceipt";
 			json["Receipt"] = Receipt;
 		}
 	}

@@ -13,7 +13,6 @@ namespace EvneDor.StaticDataAPI.Core
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.StaticDataAPI.Core.GetStaticDataRequest";
 			json["DocumentName"] = DocumentName;
 		}
 	}

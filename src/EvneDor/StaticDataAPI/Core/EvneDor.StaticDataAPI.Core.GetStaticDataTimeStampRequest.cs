@@ -14,7 +14,6 @@ namespace EvneDor.StaticDataAPI.Core
 		{
 			base.SerialiseMembers(json);
 
-			json["$classname"] = "EvneDor.StaticDataAPI.Core.GetStaticDataTimeStampRequest";
 			json["DocumentName"] = DocumentName;
 		}
 	}
