@@ -54,10 +54,11 @@ namespace EvneDor
 			ConnectivityMonitor.Primary.Monitor.RefreshSession(lSignIn => lOnComplete());
 		}
 
-		//The old identifier stays with the social account; the device starts a fresh one.
+		//The old identifier stays with the social account; the device starts a fresh one and signs in with it.
 		public static void OnSocialNetworkLogout()
 		{
 			SetIdentifier(Guid.NewGuid().ToString("N"), true);
+			ConnectivityMonitor.Primary.Monitor.RefreshSession(lSignIn => { });
 		}
 
 		private static void SetIdentifier(string lIdentifier, bool lProvisional)

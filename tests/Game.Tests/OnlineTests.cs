@@ -198,6 +198,16 @@ public sealed class OnlineTests : IDisposable
 	}
 
 	[Fact]
+	public void AfterLogoutARunChasesNoFriend()
+	{
+		m_Session.ServerStandIn.AddFacebookPlayer("bob", "2002", "Bob", 5000);
+		LogIn();
+		Run("click CloseLeaderboards", "click Settings", "frames 5", "click Facebook", "click OK", "click CloseSettings", "click Play", "frames 150");
+		Assert.DoesNotContain("label m_Score: ", Run("show"));
+		m_Session.NoExceptions();
+	}
+
+	[Fact]
 	public void AMissionFromTheServerIsCompletedInARunAndItsPointsRaiseTheLevel()
 	{
 		m_Session.ServerStandIn.SetStaticData("Missions", JsonNode.Parse("""
