@@ -5,13 +5,16 @@ using UnityEngine;
 namespace SoldaTo
 {
 	/// <summary>
-	/// Local notifications: when the app goes to the background the subclass schedules its
-	/// notifications (CreateLocalNotifications), which are logged; there is no device to show them.
+	/// Local notifications: while registered, when the app goes to the background the subclass
+	/// schedules its notifications (CreateLocalNotifications), which are logged; there is no device to
+	/// show them. Each pause first cancels those scheduled before, as does unregistering.
 	/// Registering for remote notifications is logged too.
 	/// </summary>
 	public class NotificationMgr<T> : SingletonMonoBehaviour<T> where T : MonoBehaviour
 	{
 		private int m_LastNotificationId = 0;
+		private bool m_Registered = false;
+		private int m_ScheduledCount = 0;
 
 		protected virtual void Start()
 		{
@@ -33,6 +36,7 @@ namespace SoldaTo
 				return;
 
 			Debug.Log("[LocalNotifications] Scheduled " + lId + " at " + lTime + ": " + lBody);
+			m_ScheduledCount++;
 		}
 
 		protected int CreateUniqueNotificationId()
@@ -45,18 +49,34 @@ namespace SoldaTo
 		{
 			if (lPause)
 			{
-				CreateLocalNotifications();
+				CancelLocalNotifications();
+				if (m_Registered)
+				{
+					CreateLocalNotifications();
+				}
+			}
+		}
+
+		private void CancelLocalNotifications()
+		{
+			if (m_ScheduledCount > 0)
+			{
+				Debug.Log("[LocalNotifications] Cancelled " + m_ScheduledCount);
+				m_ScheduledCount = 0;
 			}
 		}
 
 		public void RegisterForNotifications(AuthenticatedFuzzNetter lFuzzNetter, string lLanguageCode)
 		{
 			Debug.Log("[Notifications] Registered for remote notifications, language " + lLanguageCode);
+			m_Registered = true;
 		}
 
 		public void UnregisterForNotifications()
 		{
 			Debug.Log("[Notifications] Unregistered from notifications");
+			m_Registered = false;
+			CancelLocalNotifications();
 		}
 	}
 }

@@ -155,6 +155,14 @@ public sealed class OnlineTests : IDisposable
 	}
 
 	[Fact]
+	public void WithNotificationsOffAPauseSchedulesNothing()
+	{
+		Run("click Settings", "frames 5", "click Notifications", "pause");
+		Assert.DoesNotContain(m_Log, l => l.StartsWith("[LocalNotifications] Scheduled"));
+		m_Session.NoExceptions();
+	}
+
+	[Fact]
 	public void WithTheServerStoppedTheLoginFailsUntilItIsBackAndTheLeaderboardShowsItsError()
 	{
 		m_Session.ServerStandIn.Stop();
