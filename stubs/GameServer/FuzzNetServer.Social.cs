@@ -9,12 +9,15 @@
 // Facebook account, once they have linked one themselves (AddFacebookPlayer adds one); the account's
 // name is the one the sign-in stand-in's token carries, its picture the blank one at PictureUrl.
 // Scores submitted are what the leaderboards and the friend chase read back; each BestScore submitted
-// counts as one run for the friends' race counts. Event challenges, bulletins and gifts are whatever
-// has been stored with the Add/Send methods below: empty lists until then. No friend challenge is
-// stored, and there is no daily word (an error, so the client uses its own fallback words).
+// counts as one run for the friends' race counts, which are collected once they reach 50. Players,
+// event challenges, bulletins and gifts are whatever has been stored with the Add/Send methods below
+// or LoadContent: empty lists until then. No friend challenge is stored, and there is no daily word
+// (an error, so the client uses its own fallback words).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -23,6 +26,10 @@ namespace GameServer
 	{
 		private const string RESPONSE_CLASS = "EvneDor.FuzzNetResponse";
 		private const string RUN_LEADERBOARD = "BestScore";
+		/// <summary>
+		/// The runs a friend's count must reach to be collected, the target the game shows.
+		/// </summary>
+		private const int RACE_TARGET = 50;
 
 		/// <summary>
 		/// The rank thresholds of every leaderboard, lowest first; a score above a threshold is in its rank.
@@ -66,6 +73,27 @@ namespace GameServer
 		#region Storing
 
 		/// <summary>
+		/// Stores the content of a file as stubs/GameServer/ServerContent.json holds it: its Players
+		/// (AddFacebookPlayer), EventChallenges (AddEventChallenge) and Bulletins (AddBulletin).
+		/// </summary>
+		public void LoadContent(string path)
+		{
+			JsonNode content = JsonNode.Parse(File.ReadAllText(path), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+			foreach (JsonNode player in content["Players"].AsArray())
+			{
+				AddFacebookPlayer((string)player["Identifier"], (string)player["FacebookUserId"], (string)player["Name"], (int)player["BestScore"], (int?)player["Runs"] ?? 1);
+			}
+			foreach (JsonNode challenge in content["EventChallenges"].AsArray())
+			{
+				AddEventChallenge(challenge.DeepClone().AsObject());
+			}
+			foreach (JsonNode bulletin in content["Bulletins"].AsArray())
+			{
+				AddBulletin(bulletin.DeepClone().AsObject());
+			}
+		}
+
+		/// <summary>
 		/// Offers an event challenge: its FuzznetEventChallenge members (m_ChallengeID, m_GoalType...).
 		/// </summary>
 		public void AddEventChallenge(JsonObject challenge)
@@ -89,14 +117,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A player who has linked the Facebook account facebookUserId (named name) and run bestScore: a
-		/// friend of every player who links an account.
+		/// A player who has linked the Facebook account facebookUserId (named name), with a best score of
+		/// bestScore over runs runs: a friend of every player who links an account.
 		/// </summary>
-		public void AddFacebookPlayer(string identifier, string facebookUserId, string name, int bestScore)
+		public void AddFacebookPlayer(string identifier, string facebookUserId, string name, int bestScore, int runs = 1)
 		{
 			lock (m_Lock)
 			{
-				Player player = new Player { Identifier = identifier, FacebookUserId = facebookUserId, FacebookName = name, RunCount = 1 };
+				Player player = new Player { Identifier = identifier, FacebookUserId = facebookUserId, FacebookName = name, RunCount = runs };
 				player.m_Scores[RUN_LEADERBOARD] = new Score { Best = bestScore, WeekBest = bestScore, Week = WeekStart() };
 				m_Players[identifier] = player;
 				m_FacebookLinks[facebookUserId] = player;
@@ -331,29 +359,46 @@ namespace GameServer
 			JsonArray counters = new JsonArray();
 			foreach (Player friend in Friends(call.Player))
 			{
-				int collected;
-				call.Player.m_CollectedRuns.TryGetValue(friend.Identifier, out collected);
 				counters.Add(new JsonObject
 				{
 					["$classname"] = "EvneDor.HugoTrollRace2.LeaderboardOverride.FriendRunCounter",
 					["User"] = UserInformation(friend),
-					["Count"] = friend.RunCount - collected,
+					["Count"] = RaceCount(call.Player, friend),
 				});
 			}
 			return call.Respond("EvneDor.HugoTrollRace2.LeaderboardOverride.GetFriendRaceCountsResponse", new JsonObject { ["FriendCounters"] = counters });
 		}
 
+		/// <summary>
+		/// Collects each named friend's count, starting it again; refuses all if one has not reached RACE_TARGET.
+		/// </summary>
 		private JsonObject CollectFriendRaceCount(Call call)
 		{
+			List<Player> friends = new List<Player>();
 			foreach (JsonNode identifier in call.Request["Identifiers"] as JsonArray ?? new JsonArray())
 			{
 				Player friend;
-				if (m_Players.TryGetValue((string)identifier ?? string.Empty, out friend))
+				if (!m_Players.TryGetValue((string)identifier ?? string.Empty, out friend) || RaceCount(call.Player, friend) < RACE_TARGET)
 				{
-					call.Player.m_CollectedRuns[friend.Identifier] = friend.RunCount;
+					return call.Error(ERROR_CLASS, "No count of " + RACE_TARGET + " runs to collect from " + identifier);
 				}
+				friends.Add(friend);
+			}
+			foreach (Player friend in friends)
+			{
+				call.Player.m_CollectedRuns[friend.Identifier] = friend.RunCount;
 			}
 			return call.Respond(RESPONSE_CLASS);
+		}
+
+		/// <summary>
+		/// The friend's runs since the player last collected from them.
+		/// </summary>
+		private static int RaceCount(Player player, Player friend)
+		{
+			int collected;
+			player.m_CollectedRuns.TryGetValue(friend.Identifier, out collected);
+			return friend.RunCount - collected;
 		}
 
 		private JsonObject PokeFriend(Call call)

@@ -95,16 +95,22 @@ public sealed class OnlineTests : IDisposable
 	}
 
 	[Fact]
-	public void TheFriendsLeaderboardListsFriendsAndCollectsTheirRuns()
+	public void TheFriendsLeaderboardListsFriendsAndCollectsTheirRunsOnceTheyReach50()
 	{
 		m_Session.ServerStandIn.AddFacebookPlayer("bob", "2002", "Bob", 5000);
+		m_Session.ServerStandIn.AddFacebookPlayer("carol", "2003", "Carol", 800, 50);
 		LogIn();
 		string shown = Run("show");
 		Assert.Contains("label m_RunCountLabel: 1/50\nlabel m_PlayerName: Bob\nlabel m_PlayerPos: 1. \nlabel m_ResultLabel: 5000\n", shown);
-		Assert.Contains("label m_PlayerName: Alice\nlabel m_PlayerPos: 2. \nlabel m_ResultLabel: 0\n", shown);
+		Assert.Contains("label m_RunCountLabel: 50/50\nlabel m_PlayerName: Carol\nlabel m_PlayerPos: 2. \nlabel m_ResultLabel: 800\n", shown);
+		Assert.Contains("label m_PlayerName: Alice\nlabel m_PlayerPos: 3. \nlabel m_ResultLabel: 0\n", shown);
 		Run("click Collect_bob");
+		Assert.Equal(1000, Session.Setting("Currency_Coins"));
+		Run("click Collect_carol");
 		Assert.Equal(1000 + 250, Session.Setting("Currency_Coins"));
-		Assert.DoesNotContain("Collect_bob", Run("show"));
+		shown = Run("show");
+		Assert.Contains("Collect_bob", shown);
+		Assert.DoesNotContain("Collect_carol", shown);
 		m_Session.NoExceptions();
 	}
 
