@@ -7,7 +7,7 @@ public static class Program
 {
 	public static int Main()
 	{
-		GameServer.FuzzNetServer server = Server.Start();
+		GameServer.FuzzNetServer server = Server.Start(withContent: true);
 		Scene.Build();
 		Commands commands = new Commands();
 		string line;

@@ -2,16 +2,22 @@
 // content a live server holds: the store catalogue and the lowest client version it accepts (setting
 // GAME_REQUIRED_CLIENT_VERSION; none by default). It has no word of the day: the game takes the next of
 // its fallback words.
+// The start command's server holds also the players, event challenges and flash sale of
+// stubs/GameServer/ServerContent.json; tests store what each needs.
 using System;
 using System.IO;
 using UnityEngine;
 
 public static class Server
 {
-	public static GameServer.FuzzNetServer Start()
+	public static GameServer.FuzzNetServer Start(bool withContent = false)
 	{
 		GameServer.FuzzNetServer server = new GameServer.FuzzNetServer(int.Parse(BuildConfig.GetData("GAME_SERVER_PORT")));
 		server.LoadStoreCatalogue(Path.Combine(EngineHost.ResourcesRoot, "Cache"));
+		if (withContent)
+		{
+			server.LoadContent(Path.Combine(AppContext.BaseDirectory, "ServerContent.json"));
+		}
 		server.RequiredClientVersion = Environment.GetEnvironmentVariable("GAME_REQUIRED_CLIENT_VERSION");
 		server.Start();
 		return server;

@@ -255,7 +255,9 @@ public sealed class OnlineTests : IDisposable
 		m_Session.ServerStandIn.AddEventChallenge(JsonNode.Parse($$"""
 			{ "m_ChallengeID": 7, "m_ChallengeName": "Sprint", "m_GoalType": "Distance", "m_StartTime": {{now}}, "m_EndTime": {{now + 86400000}},
 				"m_TargetValueBronze": 1, "m_TargetValueSilver": 100000, "m_TargetValue": 100000,
-				"m_BronzeReward": { "$classname": "EvneDor.HugoTrollRace2.Challenge.FuzznetChallengeReward", "m_RewardType": "Coins", "m_RewardValue": 100 } }
+				"m_BronzeReward": { "$classname": "EvneDor.HugoTrollRace2.Challenge.FuzznetChallengeReward", "m_RewardType": "Coins", "m_RewardValue": 100 },
+				"m_SilverReward": { "$classname": "EvneDor.HugoTrollRace2.Challenge.FuzznetChallengeReward", "m_RewardType": "Gems", "m_RewardValue": 5 },
+				"m_GoldReward": { "$classname": "EvneDor.HugoTrollRace2.Challenge.FuzznetChallengeReward", "m_RewardType": "Gems", "m_RewardValue": 10 } }
 			""").AsObject());
 		m_Session.Restart();
 		Run("frames 300");
