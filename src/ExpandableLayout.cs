@@ -34,13 +34,13 @@ public class ExpandableLayout : MonoBehaviour
 
 	/// <summary>
 	/// An upgrade: the level shows in place of the short description, and a fully upgraded item has
-	/// no price.
+	/// no buy button (nor the price it holds).
 	/// </summary>
 	public void Setup(string lName, int lLevel, string lLongDescription, string lSpriteName, StoreItem lItem, bool lFullyUpgraded)
 	{
 		Setup(lName, string.Empty, lLongDescription, lSpriteName, lItem);
 		SetUpgradeLevel(true, lLevel);
-		m_Price.gameObject.SetActive(!lFullyUpgraded);
+		m_BuyButton.SetActive(!lFullyUpgraded);
 	}
 
 	public void SetBuyButtonVisible(bool lVisible)
