@@ -12,6 +12,7 @@ public class FFGridWrap : MonoBehaviour
 	private UIScrollView m_ScrollView;
 	private Vector3 m_StartPosition;
 	private List<Transform> m_Children = new List<Transform>();
+	private Transform m_CenterTarget;
 
 	public UIScrollView ScrollView
 	{
@@ -57,9 +58,13 @@ public class FFGridWrap : MonoBehaviour
 		ScrollView.transform.localPosition = m_StartPosition;
 	}
 
+	/// <summary>
+	/// Centres on the child at the next LateUpdate, so the callbacks the caller sets after this
+	/// (CenterOnChildCallback) hear of it.
+	/// </summary>
 	public void CenterOnChild(Transform lChild)
 	{
-		CenterOn.CenterOn(lChild);
+		m_CenterTarget = lChild;
 	}
 
 	public void CenterOnChildCallback(SpringPanel.OnFinished lOnFinished, UICenterOnChild.OnCenterCallback lOnCenter)
@@ -71,6 +76,11 @@ public class FFGridWrap : MonoBehaviour
 
 	void LateUpdate()
 	{
+		if (m_CenterTarget != null)
+		{
+			CenterOn.CenterOn(m_CenterTarget);
+			m_CenterTarget = null;
+		}
 		if (m_Children.Count == 0)
 			return;
 
