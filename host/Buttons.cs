@@ -93,6 +93,7 @@ public static class Buttons
 		new[] { "MainMenuScreen", "m_flashSale/Timer", "UILabel" },
 		new[] { "MainMenuScreen", "m_DoubleCoinTimerTile/Timer", "UILabel" },
 		new[] { "MainMenuScreen", "m_OutfitTimerTile/Timer", "UILabel" },
+		new[] { "MainMenuScreen", "m_OutfitTimerTile/ManagedTexture OutfitTile", "UITexture" },
 		new[] { "MainMenuScreen", "m_StarterPackTile/Timer", "UILabel" },
 		new[] { "HUDEndlessPage", "m_ScoreUI/ManagedLabel HUDScore", "UILabel" },
 		new[] { "HUDEndlessPage", "m_ScoreUIBoost/ManagedLabel HUDScoreBoost", "UILabel" },
