@@ -36,6 +36,38 @@ public sealed class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void AFullyUpgradedTileTakesNoCoins()
+	{
+		User.Instance.SetSetting("Currency_Coins", 30000);
+		User.Instance.SetSetting("Upgrade_Magnet", 2);
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_Magnet", "frames 2");
+		Assert.Equal(21000, Session.Setting("Currency_Coins"));
+		Assert.Equal(3, Session.Setting("Upgrade_Magnet"));
+
+		Assert.Equal("no active button Store_Magnet\n", m_Session.Run("click Store_Magnet"));
+		m_Session.Run("frames 2");
+		Assert.Equal(21000, Session.Setting("Currency_Coins"));
+		Assert.Equal(3, Session.Setting("Upgrade_Magnet"));
+		m_Session.NoExceptions();
+	}
+
+	[Fact]
+	public void ClosingAPopupOverTheShopThenTheShopReturnsToTheMainMenuWithItsButtons()
+	{
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Prizes", "frames 2");
+		Assert.StartsWith("screen: FacebookUpsellPopup\n", m_Session.Run("show"));
+
+		string shown = m_Session.Run("click CloseFacebook", "frames 2", "show");
+		Assert.StartsWith("screen: ShopMain\n", shown);
+		Assert.Contains("label m_TitleLabel: Boosts\n", shown);
+
+		shown = m_Session.Run("click CloseShop", "frames 2", "show");
+		Assert.StartsWith("screen: MainMenu\n", shown);
+		Assert.Contains("buttons: Play, Settings, Shop, ", shown);
+		m_Session.NoExceptions();
+	}
+
+	[Fact]
 	public void AnEarnCoinsLinkRewardsOnce()
 	{
 		m_Session.Run("frames 300", "click Shop", "frames 2", "click EarnCoinsTab", "frames 2", "click EarnCoins_Twitter", "frames 2");
