@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Plays the music and the ambient sound, each looping on its own AudioSource. OnOff is the
-/// player's music setting; PauseMusic holds both while a popup or ad is up.
+/// player's music setting; PauseMusic holds both while a popup or ad is up, until it is lifted or a
+/// track is chosen.
 /// </summary>
 public class MusicBehaviour : SingletonMonoBehaviour<MusicBehaviour>
 {
@@ -30,7 +31,7 @@ public class MusicBehaviour : SingletonMonoBehaviour<MusicBehaviour>
 
 	public Music playing
 	{
-		set { m_Playing = value; Refresh(); }
+		set { m_Playing = value; m_Paused = false; Refresh(); }
 	}
 
 	public eAmbient PlayingAmbient
