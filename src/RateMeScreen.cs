@@ -2,14 +2,27 @@ using UnityEngine;
 using MessageScreens;
 
 /// <summary>
-/// The "RateMe" message: rate now opens the store page, later asks again after a few more opens,
-/// and never stops the prompts. The buttons call RateNowPressed, LaterPressed and NeverPressed.
+/// The "RateMe" message: a title, a question and a message, set from the localisation when shown;
+/// rate now opens the store page, later asks again after a few more opens, and never stops the
+/// prompts. The buttons call RateNowPressed, LaterPressed and NeverPressed.
 /// </summary>
 public class RateMeScreen : UISingletonScreen<RateMeScreen>, IMessage
 {
+	public UILabel m_Title;
+	public UILabel m_Enjoying;
+	public UILabel m_Message;
+
 	protected override string m_ScreenName
 	{
 		get { return "RateMe"; }
+	}
+
+	public override void ShowMenu()
+	{
+		m_Title.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.RateTitle);
+		m_Enjoying.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.RateEnjoying);
+		m_Message.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.RateMessage);
+		base.ShowMenu();
 	}
 
 	public void OpenAppStoreURL()
