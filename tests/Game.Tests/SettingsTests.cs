@@ -137,9 +137,9 @@ public sealed class SettingsTests : IDisposable
 		m_Session.Run("frames 300", "click Play", "frames 150", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
 		// The starter pack offer comes first; closing it brings the menu back, which shows the next message.
 		m_Session.Run("click CloseStarterPack", "frames 30");
-		Assert.StartsWith("screen: RateMe\n", m_Session.Run("show"));
+		Assert.Matches("^screen: RateMe\nlabel m_Title: .+\nlabel m_Enjoying: .+\nlabel m_Message: .+\n", m_Session.Run("show"));
 		m_Session.Run("click RateNow", "frames 2");
-		Assert.Equal(UI.Instance.m_RatingGooglePlayURL, EngineHost.LastOpenedURL);
+		Assert.Equal("https://store.example/apps/details?id=com.game.app", EngineHost.LastOpenedURL);
 		Assert.True(RateThisApp.IsDone);
 		m_Session.NoExceptions();
 	}
@@ -153,6 +153,25 @@ public sealed class SettingsTests : IDisposable
 		m_Session.Run("click Settings", "frames 5", "back");
 		string version;
 		Assert.False(User.Instance.GetSetting("LastAppVersion", out version));
+		m_Session.NoExceptions();
+	}
+
+	/// <summary>The save-me screen and the pause menu hold the music; the menu they lead back to plays it again.</summary>
+	[Fact]
+	public void TheMenuMusicPlaysAgainAfterARunEndsBySaveMeSkipOrByPauseExit()
+	{
+		User.Instance.SetSetting("TutorialComplete", true);
+		User.Instance.SetSetting("Currency_Gems", 0);
+		m_Session.Run("frames 300", "click Play");
+		m_Session.Until("SaveMeGame");
+		m_Session.Run("click Skip");
+		m_Session.Until("ScoreEndFlowInner");
+		m_Session.Run("click Continue", "frames 100", "click CloseStarterPack", "frames 30");
+		Assert.StartsWith("screen: MainMenu\n", m_Session.Run("show"));
+		Assert.True(MusicPlaying());
+		m_Session.Run("click Play", "frames 150", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
+		Assert.StartsWith("screen: MainMenu\n", m_Session.Run("show"));
+		Assert.True(MusicPlaying());
 		m_Session.NoExceptions();
 	}
 }
