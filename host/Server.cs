@@ -1,5 +1,5 @@
 // The start: the server stand-in on 127.0.0.1, at the port of the setting GAME_SERVER_PORT, with the
-// content a live server holds: the store catalogue and the lowest client version it accepts (setting
+// content a live server holds: the store catalogue and the client version it reports as required (setting
 // GAME_REQUIRED_CLIENT_VERSION; none by default). It has no word of the day: the game takes the next of
 // its fallback words.
 using System;
