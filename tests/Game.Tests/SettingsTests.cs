@@ -135,8 +135,8 @@ public sealed class SettingsTests : IDisposable
 		User.Instance.SetSetting("NumberOfRuns", 9);
 		User.Instance.SetSetting(RateThisApp.kCountSetting, 3);
 		m_Session.Run("frames 300", "click Play", "frames 150", "click Pause", "frames 5", "click Exit", "click Yes", "frames 200");
-		// The starter pack offer comes first; closing it brings the menu back, which shows the next message.
-		m_Session.Run("click CloseStarterPack", "frames 30");
+		// The starter pack offer comes first (one message a showing of the menu); the menu's next showing brings the next.
+		m_Session.Run("click CloseStarterPack", "frames 30", "click Settings", "frames 5", "click CloseSettings", "frames 30");
 		Assert.Matches("^screen: RateMe\nlabel m_Title: .+\nlabel m_Enjoying: .+\nlabel m_Message: .+\n", m_Session.Run("show"));
 		m_Session.Run("click RateNow", "frames 2");
 		Assert.Equal("https://store.example/apps/details?id=com.game.app", EngineHost.LastOpenedURL);
