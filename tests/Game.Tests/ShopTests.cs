@@ -161,6 +161,24 @@ public sealed class ShopTests : IDisposable
 		m_Session.NoExceptions();
 	}
 
+	/// <summary>The outfit offer of the start command's server content: its tile on the menu opens it; it is bought with gems.</summary>
+	[Fact]
+	public void AnOutfitOfferFromTheServerOpensFromTheMenuAndBuysWithGems()
+	{
+		m_Session.ServerStandIn.LoadContent(System.IO.Path.Combine(AppContext.BaseDirectory, "ServerContent.json"));
+		User.Instance.SetSetting("Currency_Gems", 10);
+		// Its tile is on the menu once the offer has come up by itself (after some runs).
+		User.Instance.SetSetting("OutfitPromoHasFirstShown_ItemV2900", true);
+		m_Session.Run("frames 300");
+		m_Session.Settle();
+		Assert.StartsWith("screen: OutfitPromo\n", m_Session.Run("click OutfitOffer", "frames 30", "show"));
+
+		m_Session.Run("click BuyOutfit", "frames 30");
+		Assert.Equal(5, Session.Setting("Currency_Gems"));
+		Assert.True(User.Instance.CheckPurchase(900));
+		m_Session.NoExceptions();
+	}
+
 	[Fact]
 	public void TheStarterPackOffersItselfOnTheMenuAfterARunAndWithNoStorePriceItsBuyGrantsNothing()
 	{
