@@ -2,7 +2,7 @@
 // content a live server holds: the store catalogue and the client version it reports as required (setting
 // GAME_REQUIRED_CLIENT_VERSION; none by default). It has no word of the day: the game takes the next of
 // its fallback words.
-// The start command's server holds also the players, event challenges and flash sale of
+// The start command's server holds also the players, event challenges and sales of
 // stubs/GameServer/ServerContent.json; tests store what each needs.
 using System;
 using System.IO;
