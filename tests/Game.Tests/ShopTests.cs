@@ -24,11 +24,11 @@ public sealed class ShopTests : IDisposable
 	public void AShopBoostIsPaidInCoinsAndGrantedAndTooFewCoinsOpenNeedMore()
 	{
 		User.Instance.SetSetting("Currency_Coins", 1500);
-		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_ScoreBoost_1", "frames 2");
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Score boost", "frames 2");
 		Assert.Contains("label Label Coins: 500\n", m_Session.Run("show"));
 		Assert.Equal(1, Session.Setting("Boost_ScoreBoost"));
 
-		m_Session.Run("click Store_ScoreBoost_1", "frames 2");
+		m_Session.Run("click Score boost", "frames 2");
 		string shown = m_Session.Run("show");
 		Assert.StartsWith("screen: NeedMorePopup\nlabel m_title: Not enough Coins\nlabel m_msg: You need 500 more Coins.\n", shown);
 		Assert.Equal(1, Session.Setting("Boost_ScoreBoost"));
@@ -38,12 +38,12 @@ public sealed class ShopTests : IDisposable
 	[Fact]
 	public void AnEarnCoinsLinkRewardsOnce()
 	{
-		m_Session.Run("frames 300", "click Shop", "frames 2", "click EarnCoinsTab", "frames 2", "click EarnCoins_Twitter", "frames 2");
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click EarnCoinsTab", "frames 2", "click Follow us on Twitter", "frames 2");
 		Assert.Equal(300, Session.Setting("Currency_Coins"));
 		Assert.Equal("https://microblog.example/game-account", UnityEngine.EngineHost.LastOpenedURL);
 
 		m_Session.Run("click CoinsTab", "frames 2", "click EarnCoinsTab", "frames 2");
-		Assert.DoesNotContain("EarnCoins_Twitter", m_Session.Run("show"));
+		Assert.DoesNotContain("Follow us on Twitter", m_Session.Run("show"));
 		Assert.Equal(300, Session.Setting("Currency_Coins"));
 		m_Session.NoExceptions();
 	}
@@ -75,12 +75,12 @@ public sealed class ShopTests : IDisposable
 	[Fact]
 	public void AnUnpaidGemPackGrantsNothingAndAPaidOneIsVerifiedAndGranted()
 	{
-		m_Session.Run("frames 300", "click Shop", "frames 2", "click Store_Gem_1", "frames 30");
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click Handful of gems", "frames 30");
 		Assert.StartsWith("screen: Message\nlabel m_Title: Error\n", m_Session.Run("show"));
 		Assert.Equal(0, Session.Setting("Currency_Gems"));
 
 		Unibiller.SetPaidForTests(true);
-		m_Session.Run("click OK", "frames 2", "click Store_Gem_1");
+		m_Session.Run("click OK", "frames 2", "click Handful of gems");
 		m_Session.Settle();
 		Assert.StartsWith("screen: Message\nlabel m_Title: Success\n", m_Session.Run("show"));
 		m_Session.Run("click OK", "frames 2");
@@ -92,7 +92,7 @@ public sealed class ShopTests : IDisposable
 	public void AMysteryBoxFromTheShopGrantsAPrizeOfItsTable()
 	{
 		User.Instance.SetSetting("Currency_Coins", 2000);
-		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_MysteryBox_Tier1", "frames 2");
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Mystery box", "frames 2");
 		Assert.StartsWith("screen: MysteryBoxInternal\n", m_Session.Run("show"));
 
 		m_Session.Run("click OpenBox", "frames 60");
