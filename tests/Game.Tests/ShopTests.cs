@@ -40,11 +40,11 @@ public sealed class ShopTests : IDisposable
 	{
 		User.Instance.SetSetting("Currency_Coins", 30000);
 		User.Instance.SetSetting("Upgrade_Magnet", 2);
-		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Store_Magnet", "frames 2");
+		m_Session.Run("frames 300", "click Shop", "frames 2", "click BoostsTab", "frames 2", "click Magnet", "frames 2");
 		Assert.Equal(21000, Session.Setting("Currency_Coins"));
 		Assert.Equal(3, Session.Setting("Upgrade_Magnet"));
 
-		Assert.Equal("no active button Store_Magnet\n", m_Session.Run("click Store_Magnet"));
+		Assert.Equal("no active button Magnet\n", m_Session.Run("click Magnet"));
 		m_Session.Run("frames 2");
 		Assert.Equal(21000, Session.Setting("Currency_Coins"));
 		Assert.Equal(3, Session.Setting("Upgrade_Magnet"));
