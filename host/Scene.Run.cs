@@ -1,7 +1,7 @@
 // The start: what the run's screens hold in the scene: the score screen's counters (their labels named
 // for what they count), the toast (its label, icon and texture on the root it shows and hides), the
-// boost-start and score-boost buttons with their counts and the boost gauges, the resume countdown and
-// the save-me gems popup's product tile.
+// boost-start and score-boost buttons with their counts and the boost gauges, the resume countdown,
+// the save-me gems popup's product tile, the HUD's pickup bar and its gem counter's showing.
 using UnityEngine;
 
 public static partial class Scene
@@ -34,6 +34,33 @@ public static partial class Scene
 
 		SaveMeGemsPopup gems = (SaveMeGemsPopup)s_Placed[typeof(SaveMeGemsPopup)];
 		gems.m_ProductTile = StoreTile(Child(gems.transform.GetChild(0), "m_ProductTile")).GetComponent<StoreItemTile>();
+
+		HUDEndlessPage hud = (HUDEndlessPage)s_Placed[typeof(HUDEndlessPage)];
+		hud.m_pickupBar = PickupBar();
+		hud.m_GemsAnchor = Child(hud.transform.GetChild(0), "m_GemsAnchor");
+		hud.m_GemsAnchor.AddComponent<GemsAnchorAnimation>().m_HUD = hud;
+	}
+
+	/// <summary>
+	/// The HUD's pickup bar prefab (pooled, laid out in the left grid): the bar, one level under the
+	/// root that the pool hands out, slides in and fades out, and holds the progress, icon and count.
+	/// </summary>
+	private static GameObject PickupBar()
+	{
+		GameObject root = Child(s_Prefabs, "PickupBar");
+		PickupBar pickupBar = root.AddComponent<PickupBar>();
+		GameObject bar = Child(root.transform, "Bar");
+		bar.AddComponent<UISprite>();
+		pickupBar.tweenPosition = bar.AddComponent<TweenPosition>();
+		pickupBar.tweenPosition.from = new Vector3(-200f, 0f, 0f);
+		pickupBar.tweenPosition.duration = 0.25f;
+		pickupBar.tweenAlpha = bar.AddComponent<TweenAlpha>();
+		pickupBar.tweenAlpha.to = 0f;
+		pickupBar.tweenAlpha.duration = 0.5f;
+		Set(pickupBar, "progressBar", Child(bar.transform, "Progress").AddComponent<UISprite>());
+		pickupBar.icon = Child(bar.transform, "Icon").AddComponent<UISprite>();
+		pickupBar.quantity = Child(bar.transform, "Quantity").AddComponent<UILabel>();
+		return root;
 	}
 
 	/// <summary>A number that counts up: a BlurCounter and its label, named for what it counts.</summary>
@@ -50,6 +77,29 @@ public static partial class Scene
 		GameObject button = boost.transform.Find(name).gameObject;
 		button.AddComponent<UIButton>().onClick.Add(new EventDelegate(boost, method));
 		Child(button.transform, label).AddComponent<UILabel>();
+	}
+}
+
+/// <summary>
+/// What the HUD's gem counter (m_GemsAnchor) plays each time it shows: its animation, kSeconds long,
+/// whose event at the end calls HUDEndlessPage.GemsEnd_Callback, which hides it.
+/// </summary>
+public class GemsAnchorAnimation : MonoBehaviour
+{
+	private const float kSeconds = 2f;
+
+	public HUDEndlessPage m_HUD;
+	private float m_Time;
+
+	void OnEnable()
+	{
+		m_Time = 0f;
+	}
+
+	void Update()
+	{
+		m_Time += Time.deltaTime;
+		if (m_Time >= kSeconds) m_HUD.GemsEnd_Callback();
 	}
 }
 
