@@ -1,7 +1,8 @@
 // The start: what the run's screens hold in the scene: the score screen's counters (their labels named
 // for what they count), the toast (its label, icon and texture on the root it shows and hides), the
 // boost-start and score-boost buttons with their counts and the boost gauges, the resume countdown,
-// the save-me gems popup's product tile, the HUD's pickup bar and its gem counter's showing.
+// the save-me gems popup's product tile, the HUD's pickup bar and its gem counter's showing, the
+// runner's flight curves.
 using UnityEngine;
 
 public static partial class Scene
@@ -39,6 +40,12 @@ public static partial class Scene
 		hud.m_pickupBar = PickupBar();
 		hud.m_GemsAnchor = Child(hud.transform.GetChild(0), "m_GemsAnchor");
 		hud.m_GemsAnchor.AddComponent<GemsAnchorAnimation>().m_HUD = hud;
+
+		// The runner's flights: the rise to the sky-coin height (trollcopter, boost start) that the
+		// camera follows, and the coin jump's arc.
+		HugoController hugo = (HugoController)s_Placed[typeof(HugoController)];
+		hugo.m_SkyCoins_Curve = hugo.m_SkyCoins_CameraCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		hugo.m_CoinJumpArc = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
 	}
 
 	/// <summary>

@@ -595,6 +595,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
             int lDistance = (int)SingletonMonoBehaviour<StatsController>.Instance.runTime;
             SingletonMonoBehaviour<User>.Instance.IncrementSettingCloud("Currency_Coins", UISingletonScreen<HUDEndlessPage>.Instance.Coins);
+            FFEndlessRunnerBase<HugoController>.Instance.AddTokens(SingletonMonoBehaviour<UI>.Instance.m_Tokens, true);
 
             FFEndlessRunnerBase<HugoController>.Instance.ResultMetrics();
 
