@@ -42,10 +42,10 @@ public static partial class Scene
 		hud.m_GemsAnchor.AddComponent<GemsAnchorAnimation>().m_HUD = hud;
 
 		// The runner's flights: the rise to the sky-coin height (trollcopter, boost start) that the
-		// camera follows, and the coin jump's arc.
+		// camera follows, and the arcs of the coin jump and of a jump up there.
 		HugoController hugo = (HugoController)s_Placed[typeof(HugoController)];
 		hugo.m_SkyCoins_Curve = hugo.m_SkyCoins_CameraCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-		hugo.m_CoinJumpArc = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+		hugo.m_CoinJumpArc = hugo.m_SkyCoinsJumpArc = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
 	}
 
 	/// <summary>
