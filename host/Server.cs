@@ -10,13 +10,16 @@ using UnityEngine;
 
 public static class Server
 {
+	/// <summary>The content of a live server that the start command's server holds.</summary>
+	public static readonly string ContentPath = Path.Combine(AppContext.BaseDirectory, "ServerContent.json");
+
 	public static GameServer.FuzzNetServer Start(bool withContent = false)
 	{
 		GameServer.FuzzNetServer server = new GameServer.FuzzNetServer(int.Parse(BuildConfig.GetData("GAME_SERVER_PORT")));
 		server.LoadStoreCatalogue(Path.Combine(EngineHost.ResourcesRoot, "Cache"));
 		if (withContent)
 		{
-			server.LoadContent(Path.Combine(AppContext.BaseDirectory, "ServerContent.json"));
+			server.LoadContent(ContentPath);
 		}
 		server.RequiredClientVersion = Environment.GetEnvironmentVariable("GAME_REQUIRED_CLIENT_VERSION");
 		server.Start();

@@ -165,7 +165,7 @@ public sealed class ShopTests : IDisposable
 	[Fact]
 	public void AnOutfitOfferFromTheServerOpensFromTheMenuAndBuysWithGems()
 	{
-		m_Session.ServerStandIn.LoadContent(System.IO.Path.Combine(AppContext.BaseDirectory, "ServerContent.json"));
+		m_Session.ServerStandIn.LoadContent(Server.ContentPath);
 		User.Instance.SetSetting("Currency_Gems", 10);
 		// Its tile is on the menu once the offer has come up by itself (after some runs).
 		User.Instance.SetSetting("OutfitPromoHasFirstShown_ItemV2900", true);
