@@ -58,13 +58,16 @@ public sealed class Session : IDisposable
 		return s.ToString();
 	}
 
-	/// <summary>Runs frames until the screen shows, for up to a minute of play; returns what it shows.</summary>
+	/// <summary>
+	/// Runs frames until the screen shows, for up to 10000 frames (the track is seeded from the clock's
+	/// second; over the 60 seeds an untouched run lasted up to 4310), then the frame on which the screen
+	/// shows its buttons; returns what it shows.
+	/// </summary>
 	public string Until(string screen)
 	{
-		for (int i = 0; i < 180; i++)
+		for (int i = 0; i < 1000; i++)
 		{
-			string shown = Run("frames 10", "show");
-			if (shown.StartsWith("screen: " + screen + "\n")) return shown;
+			if (Run("frames 10", "show").StartsWith("screen: " + screen + "\n")) return Run("frames 1", "show");
 		}
 		return Run("show");
 	}
