@@ -43,8 +43,8 @@ namespace BrivaRo.Adverts
             {
                 // Copy the ID and trigger a new interstitial load.
                 m_PlacementID = lInitData[ "PlacementID" ] as string;
-                // Without PlacementID no ad object is created, and isAvailable needs one for
-                // interstitials.
+                // Without PlacementID no ad object is created, and isAvailable then reports no
+                // interstitial.
                 _InitInterstitial();
 
                 DebugLog( "FFFacebookAudience Init complete." );
@@ -117,7 +117,7 @@ namespace BrivaRo.Adverts
             // it still returns false on this call.
             if( type == FFAdSector.AdType.Interstitial )
             {
-                if( !m_InterstitialLoaded && !m_RequestActive )
+                if( !m_InterstitialLoaded && !m_RequestActive && m_InterstitialAd != null )
                 {
                     m_RequestActive = true;
                     m_InterstitialAd.LoadAd();
