@@ -156,6 +156,7 @@ namespace BrivaRo.Adverts
                 // The reward flag is then reset for the next video.
                 _callback.Invoke( _hasReward ? AdvertDisplayResult.Complete : AdvertDisplayResult.NotComplete );
                 _hasReward = false;
+                _callback = null;
             }
         }
         #endregion
@@ -184,6 +185,7 @@ namespace BrivaRo.Adverts
                     // result.
                     _callback.Invoke( AdvertDisplayResult.Failed );
                     _callback = null;
+                    _hasReward = false;
                 }
             }
         }
