@@ -44,7 +44,7 @@ public class CameraBehaviourFollowCutscene : CameraBehaviour
                     // left of 2 s gives t = 0.75.
                     var t = 1 - m_NewCameraTime * m_NewCameraTimeDelta;
                     rotation = Quaternion.Slerp(m_CameraTransform.rotation, m_NewCameraTransform.rotation, m_Tween.Evaluate(t));
-                    position = Vector3.Slerp(m_CameraTransform.position + m_Offset, m_NewCameraTransform.position + m_NewOffset, m_Tween.Evaluate(t));
+                    position = Vector3.Lerp(m_CameraTransform.position + m_Offset, m_NewCameraTransform.position + m_NewOffset, m_Tween.Evaluate(t));
                 }
 
                 // During a blend the shake call gets true; when simply following it gets false.
@@ -92,6 +92,7 @@ public class CameraBehaviourFollowCutscene : CameraBehaviour
             {
                 m_CameraTransform = lPos;
                 m_Offset = lOffset;
+                m_NewCameraTransform = null;
             }
             else
             {
