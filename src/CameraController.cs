@@ -133,7 +133,10 @@ public class CameraController : SingletonMonoBehaviour<CameraController>
 
 			// Transition weight uses scaled delta time, unlike the cutscene blend, so pausing
 			// freezes a transition.
-			m_TransitionWeight += (Time.deltaTime / m_TransitionTime);
+			if (m_TransitionTime > 0f)
+				m_TransitionWeight += (Time.deltaTime / m_TransitionTime);
+			else
+				m_TransitionWeight = 1;
 
 			if (m_TransitionWeight >= 1)
 			{
