@@ -181,6 +181,12 @@ public class CharacterHandler : MonoBehaviour
 
 	public virtual void OnDestroy()
 	{
+		if(m_RenderTexture != null)
+		{
+			m_RenderTexture.Release();
+			Destroy(m_RenderTexture);
+			m_RenderTexture = null;
+		}
 	}
     
 	/// <summary>

@@ -45,12 +45,13 @@ public class CharacterHandlerHugo : CharacterHandler
     }
 
 	/// <summary>
-	/// This hides the base OnDestroy instead of overriding it; Unity still calls it by name.
-	/// Removing a handler that was never added does nothing.
+	/// This hides the base OnDestroy instead of overriding it; Unity still calls it by name, so
+	/// the base one is called from here. Removing a handler that was never added does nothing.
 	/// </summary>
 	public void OnDestroy()
 	{
         FFEndlessRunnerBase<HugoController>.Instance.CharacterActionCallback -= CharacterActionCallback;
+		base.OnDestroy();
 	}
 
     public override void LateUpdate()
