@@ -187,6 +187,7 @@ public class CharacterManager : SingletonMonoBehaviour<CharacterManager>
 	{
 		AccountConversion();
 
+		RemoveCharacter();
 		CreateCharacter(m_CharacterIndex, true);
 	}
 
