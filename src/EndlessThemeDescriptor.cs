@@ -106,9 +106,8 @@ public class EndlessThemeDescriptor {
   }
 
   public bool IsValidForThemePackage(EndlessThemePackage pPackage) {
-    // Checks only upper bounds; negative indices, as on a transition, are not rejected and would
-    // throw when indexing.
-    return pPackage.themes.Length > themeIndex && pPackage.themes[themeIndex].subThemes.Length > subThemeIndex;
+    // Checks both bounds; negative indices, as on a transition, are rejected.
+    return themeIndex >= 0 && subThemeIndex >= 0 && pPackage.themes.Length > themeIndex && pPackage.themes[themeIndex].subThemes.Length > subThemeIndex;
   }
 
   #endregion
