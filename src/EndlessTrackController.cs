@@ -833,8 +833,8 @@ public class EndlessTrackController : MonoBehaviour, ITrackController {
 		{	// We're in the past !
 			// Moves both accumulators to the end of the current node so the backward loop can
 			// subtract whole node lengths.
-			rawDistanceAtCurNodeEnd += curNode.GetApproxLength() * travelInTrack;
-			pDificultyDistance += curNode.GetApproxLengthDifficultyScaled() * travelInTrack;
+			rawDistanceAtCurNodeEnd += curNode.GetApproxLength() * (1.0f - travelInTrack);
+			pDificultyDistance += curNode.GetApproxLengthDifficultyScaled() * (1.0f - travelInTrack);
 			
 			while(curNode != null)
 			{
