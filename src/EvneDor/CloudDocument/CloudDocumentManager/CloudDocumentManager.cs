@@ -69,6 +69,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
                             CDM.m_LocalDocument.content[key] = CDM.m_PreSyncPool[key];
                         }
                         CDM.m_PreSyncPool = null;
+                        CDM.m_LocalDocument.lastSaveTime = FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow, false);
                     }
                         
                     // A version mismatch pauses the sync until the upgrade callback runs. With no
