@@ -27,6 +27,7 @@ namespace EvneDor
 
 				// We expect quotes and such to break the JSON syntax. So escape.
 				str = str
+					.Replace("\\", "\\\\")
 					.Replace("\"", "\\\"")
 					.Replace("\n", "\\n")
 					.Replace("\r", "\\r")
@@ -40,7 +41,7 @@ namespace EvneDor
 			}
 			else if (value is float)
 			{
-				output.Append ((double)(float)value);
+				output.Append (((double)(float)value).ToString (System.Globalization.CultureInfo.InvariantCulture));
 			}
 			else if(value is System.Collections.IList)
 			{
