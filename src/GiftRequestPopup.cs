@@ -29,7 +29,7 @@ public class GiftRequestPopup : UISingletonScreen<GiftRequestPopup>, MessageScre
         base.ShowMenu();
         friendFace.gameObject.SetActive(false);
 
-        subtitle.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.FriendGiftPopupMessage).Replace("{0}","Spit the dog");
+        subtitle.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.FriendGiftPopupMessage).Replace("{0}", friendInfo.DisplayName);
         friendFace.mainTexture = null;
 
         friendFace.gameObject.SetActive(false);
