@@ -82,6 +82,8 @@ public class GrindScoreCarrier : MonoBehaviour {
                 // Once the physics window expires the body turns kinematic so it stops moving
                 // before the tweens take over.
                 _rigidBody.isKinematic = true;
+                _rigidBody.velocity = Vector2.zero;
+                _rigidBody.angularVelocity = 0f;
             }
         }
     }
