@@ -4152,7 +4152,7 @@ public partial class HugoController : FFEndlessRunnerBase<HugoController>
 		}
 
 		float	rawLeftMostInstance = HugoController.Instance.DistanceUnscaled - SingletonMonoBehaviour<GameController>.Instance.endlessTrackController.FindLengthFromHugoToStartOfActiveTracks( eDistanceType.RawDistance );
-		if( m_RespawnDistanceScaled < rawLeftMostInstance )
+		if( m_RespawnDistanceUnscaled < rawLeftMostInstance )
 		{
 			return false;
 		}
