@@ -258,9 +258,6 @@ public class LeaderboardHelper
 			UserBuffer = 10000,
 			fuzznetRequestCompleteCallback = lReq =>
 			{
-				// On error the callback runs here, and it can run a second time below, usually
-				// with null because the response cast fails. Callers should expect more than one
-				// invocation.
 				if (lReq.fuzznetError != null)
 				{
 					MoonBug.LogWarning("[Leaderboards]Error getting friend leaderboards: " + lReq.fuzznetError.message);
@@ -269,6 +266,7 @@ public class LeaderboardHelper
 					{
 						lCallback.Invoke(null);
 					}
+					return;
 				}
 
 				if (lCallback != null)
@@ -310,6 +308,7 @@ public class LeaderboardHelper
 					{
 						lCallback.Invoke(null);
 					}
+					return;
 				}
 
 				if (lCallback != null)
@@ -359,6 +358,7 @@ public class LeaderboardHelper
 					{
 						lCallback.Invoke(null);
 					}
+					return;
 				}
 
 				if (lCallback != null)
