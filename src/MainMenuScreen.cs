@@ -475,8 +475,8 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
         {
             return;
         }
-        // When the prefix lacks "Character", charName is null and ToCharArray throws here.
-        string shortName = new string(charName.ToCharArray());
+        // When the prefix lacks "Character", charName is null and so is shortName.
+        string shortName = charName;
 
         StoreItem characterItem = StoreManager.Instance.FindItemName("Character", "Character" + 
                               string.Format("{0:00}", Array.IndexOf(CharacterManager.Instance.CharacterNames, charName)));
