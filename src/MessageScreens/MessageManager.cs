@@ -252,9 +252,9 @@ namespace MessageScreens {
 									if(debugPrioritisePanel == MessagePriorities [messageTypeIndex].typeName) {
 										debugPrioritisePanel = null;
 									}
-									// Repeats the same type so the remaining queued entries are
-									// scanned again after a removal shifts the list.
-									messageTypeIndex--;
+									// Steps back one entry so the next queued entry is not
+									// skipped after a removal shifts the list.
+									i--;
 								}
 							}
 						}
@@ -280,6 +280,7 @@ namespace MessageScreens {
 				msg.GetUIScreen().ShowMenu();
 			} else {
 				// Queue panel in case there isn't anything on the panel
+				_activeMessages.Remove(msg);
 				CreateMessage(msg.messageTypeName, msg.messageData);
 			}
 		}
