@@ -726,7 +726,7 @@ public class OutfitPromoPopup : UISingletonScreen<OutfitPromoPopup>, IMessage
 
     DebugLog("OnPurchaseComplete");
     // Need to convert this into a usable character reference
-    eAvatar character = (m_Data.bulletin.RewardItem.GetCharacters())[0];
+    eAvatar character = m_Data.character;
 
     foreach (var item_reference in item.Rewards)
     {
