@@ -164,8 +164,8 @@ public class PauseMenu : UISingletonScreen<PauseMenu>
       UiInstance.PauseMenuExitYesCallback, () =>
       {
         SingletonMonoBehaviour<ToastManager>.Instance.ClearAllToasts();
-        // On No, the back button is pointed to the exit prompt.
-        SingletonMonoBehaviour<GameController>.Instance.BackButtonFN = PauseMenuExitCallback;
+        // On No, the back button is pointed back to resume.
+        SingletonMonoBehaviour<GameController>.Instance.BackButtonFN = PauseMenuBackCallback;
       });
   }
 

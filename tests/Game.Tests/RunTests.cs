@@ -123,7 +123,7 @@ public sealed class RunTests : IDisposable
 		m_Session.NoExceptions();
 	}
 
-	/// <summary>The HUD's pause button stops time; resume counts down, then the run goes on.</summary>
+	/// <summary>The HUD's pause button stops time; resume, or back after declining to quit, counts down, then the run goes on.</summary>
 	[Fact]
 	public void PauseStopsTheRunAndResumeGoesOn()
 	{
@@ -137,6 +137,10 @@ public sealed class RunTests : IDisposable
 		Assert.Equal(z, Runner.z);
 		Assert.StartsWith("screen: HUDInternal\n", m_Session.Run("frames 95", "show"));
 		Assert.True(Runner.z > z);
+
+		// No on the quit prompt leaves the back key resuming, as on the pause menu itself.
+		m_Session.Run("click Pause", "frames 5", "click Exit", "click No", "frames 2");
+		Assert.Contains("label Resume: 3\n", m_Session.Run("back", "frames 1", "show"));
 		m_Session.NoExceptions();
 	}
 
