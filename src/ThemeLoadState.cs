@@ -299,7 +299,7 @@ public class ThemeLoadState : EndlessStateBase
 						repeatTrackLengthAdded += target.EnqueueTrack(
 							ref pCount,
 							new EndlessTrackNodeData() { themeDescriptor = EndlessThemeDescriptor.CreateTransition() },
-							useLeftTunnelTrack ? data.leadinLeftTunnel : data.leadinRightTunnel,
+							useLeftTunnelTrack ? data.tunnelTrackLeft.repeatTrack : data.tunnelTrackRight.repeatTrack,
 							transitionLength,
 							-1);
 					}
