@@ -11,6 +11,6 @@ public class TrackBendTrigger : TrackTriggerBase
     public void OnTriggerEnter( Collider other )
     {
         TrackCurveAnimator trackCurveAnimator = CameraController.Instance.trackCurveAnimator as TrackCurveAnimator;
-        trackCurveAnimator.EnqueueBend(TrackCurveAnimator.BendPlane.yz, bend);
+        trackCurveAnimator.EnqueueBend(plane, bend);
     }
 }
