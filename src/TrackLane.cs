@@ -124,7 +124,7 @@ public class TrackLane
 				// scale t
 				t = (t * lane.Length) / nextLane.Length;
 
-				return laneBaked.Interpolate( t + nextLaneStartingPosition );
+				return (nextLane.owner.owner.GetCachedSpline( nextLane ) as ICurvyBaked).Interpolate( t + nextLaneStartingPosition );
 			} else {
 				t = 1f;
 			}
