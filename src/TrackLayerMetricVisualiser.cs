@@ -22,7 +22,9 @@ public class TrackLayerMetricVisualiser : MonoBehaviour
 		public List<Entry>		entries;
 	}
 
+	[SerializeField]
 	private int					maxEntry;
+	[SerializeField]
 	private float				voxelDimensions;
 	public Color				voxelColorHot			= Color.red;
 	public Color				voxelColorCold			= Color.yellow;
@@ -94,11 +96,11 @@ public class TrackLayerMetricVisualiser : MonoBehaviour
 			}
 
 			// A cell holding a single entry gets exactly the cold colour.
-			Color				c			= Color.Lerp(voxelColorCold, voxelColorHot, (voxel.entries.Count - 1f) / voxels.Count);
+			Color				c			= Color.Lerp(voxelColorCold, voxelColorHot, (voxel.entries.Count - 1f) / Mathf.Max(1f, maxEntry - 1f));
 			c								= new Color(c.r, c.g, c.b, alpha);
 
  			Gizmos.color					= c;
-			Gizmos.DrawCube(voxel.position, Vector3.one * voxelDimensions);
+			Gizmos.DrawCube(voxel.position * voxelDimensions, Vector3.one * voxelDimensions);
 		}
 	}
 
