@@ -218,13 +218,16 @@ public class Trolley : MonoBehaviour
 			{
 				UnityEngine.Object.Destroy(this.m_Trolley_HandleGO);
 				this.m_Trolley_HandleGO = null;
+			}
+			if (this.m_Trolley_ChassisGO != null)
+			{
 				UnityEngine.Object.Destroy(this.m_Trolley_ChassisGO);
 				this.m_Trolley_ChassisGO = null;
-				if (this.m_Trolley_TrailGO != null)
-				{
-					UnityEngine.Object.Destroy(this.m_Trolley_TrailGO);
-					this.m_Trolley_TrailGO = null;
-				}
+			}
+			if (this.m_Trolley_TrailGO != null)
+			{
+				UnityEngine.Object.Destroy(this.m_Trolley_TrailGO);
+				this.m_Trolley_TrailGO = null;
 			}
 			lName = "Trolleys/" + lName;
 			GameObject original = (GameObject)Resources.Load(lName);
