@@ -165,9 +165,10 @@ public class UI : UIBase<UI>
 	public void WaitCancelButtonCallback()
 	{
 		MoonBug.Log("Running UI.WaitCancelButtonCallback");
-		// Throws when no handler has been added to OnWaitBackButtonPressed, since the delegate is
-		// called without a null check.
-		m_OnWaitBackButtonPressed();
+		// Handlers added to OnWaitBackButtonPressed run first; with none added, only the back
+		// button is enabled again.
+		if (m_OnWaitBackButtonPressed != null)
+			m_OnWaitBackButtonPressed();
 	    SingletonMonoBehaviour<GameController>.Instance.BackButtonEnabled = true;
 	}
 	
@@ -236,12 +237,12 @@ public class UI : UIBase<UI>
 			int lRequired  = 0;
 			int lThis  = 0;
 
-			// The loop runs over the required parts only, so the required string may have at most
-			// four parts; a non-numeric part on either side ends the check as passing, and equal
+			// The loop runs over the required parts only, and a local part that is missing counts
+			// as 0; a non-numeric part on either side ends the check as passing, and equal
 			// versions fall through to true.
 			for(int i = 0; i < lRequiredArray.Length; ++i)
 			{
-				if(int.TryParse(lRequiredArray[i], out lRequired) == true && int.TryParse(lThisArray[i], out lThis) == true)
+				if(int.TryParse(lRequiredArray[i], out lRequired) == true && int.TryParse(i < lThisArray.Length ? lThisArray[i] : "0", out lThis) == true)
 				{
 					if(lThis < lRequired)
 						return false;

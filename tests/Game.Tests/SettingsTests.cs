@@ -154,6 +154,15 @@ public sealed class SettingsTests : IDisposable
 		string version;
 		Assert.False(User.Instance.GetSetting("LastAppVersion", out version));
 		m_Session.NoExceptions();
+
+		// A required version with a part more than this client's counts the missing part as 0.
+		m_Session.ServerStandIn.RequiredClientVersion = "1.1.0.8.1";
+		m_Session.Restart();
+		m_Session.Run("frames 300");
+		m_Session.Settle();
+		m_Session.Run("click Settings", "frames 5", "back");
+		Assert.False(User.Instance.GetSetting("LastAppVersion", out version));
+		m_Session.NoExceptions();
 	}
 
 	/// <summary>The save-me screen and the pause menu hold the music; the menu they lead back to plays it again.</summary>
