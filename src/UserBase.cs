@@ -299,9 +299,9 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
 	public void SetSettingCloud (string lKey, Color lValue)
 	{
 		m_LocalSave = true;
-		// Stored with ObscuredPrefs.SetColor here, while SetSetting stores a colour as a string.
+		// Stored as a string, the same as SetSetting.
 		// GetSetting(out Color) reads it as a string.
-		ObscuredPrefs.SetColor(lKey, lValue);
+		ObscuredPrefs.SetString(lKey, ColorToString(lValue));
 		SetCloudDocumentValue(lKey, lValue);
 	}
 	
