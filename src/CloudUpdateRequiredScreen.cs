@@ -31,8 +31,8 @@ public class CloudUpdateRequiredScreen : UISingletonScreen<CloudUpdateRequiredSc
     {
         long lastLong;
         User.Instance.GetSetting("CloudUpdate.LastShown", out lastLong);
-        var component = Mathf.Abs((float)(FuzzNetTime.UtcNow - FuzzNetTime.EpochToDateTime(lastLong, true)).TotalMinutes);
-        return component < m_MinutesFrequencyToShow;
+        var minutesSinceShown = Mathf.Abs((float)(FuzzNetTime.UtcNow - FuzzNetTime.EpochToDateTime(lastLong, true)).TotalMinutes);
+        return minutesSinceShown < m_MinutesFrequencyToShow;
     }
 
     public override void HideMenu()

@@ -116,17 +116,17 @@ public class OutfitPowerManager : SingletonMonoBehaviour<OutfitPowerManager>
 		OutfitPower outfitPower = null;
 		foreach (KeyValuePair<string, string> current in lOutfit)
 		{
-			string text = current.Value;
+			string lItemName = current.Value;
 			string key = current.Key;
 			// Headgear powers are listed under the item name with "_Upgrade1" added, so both the
 			// purchase check and the lookup use that name.
 			if (key == "Headgear")
 			{
-				text += "_Upgrade1";
+				lItemName += "_Upgrade1";
 			}
-			if (SingletonMonoBehaviour<User>.Instance.CheckPurchase(text))
+			if (SingletonMonoBehaviour<User>.Instance.CheckPurchase(lItemName))
 			{
-				outfitPower = this.GetPower(text);
+				outfitPower = this.GetPower(lItemName);
 				if (outfitPower != null)
 				{
 					if (!this.m_CurrentPowers.ContainsKey(outfitPower.m_PowerType))
@@ -237,28 +237,28 @@ public class OutfitPowerManager : SingletonMonoBehaviour<OutfitPowerManager>
 	public bool RegisterSkateboard(string lName)
 	{
 		this.m_CurrentSkateboardPower.Clear();
-		string text = string.Empty;
+		string lUpgradeName = string.Empty;
 		SkateboardPower skateboardPower = null;
-		int num = 0;
+		int lLevelCount = 0;
 		for (int i = 0; i < 3; i++)
 		{
-			text = string.Format("{0}_Upgrade{1}", lName, i.ToString());
-			StoreItem storeItem = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName("Skateboard", text);
+			lUpgradeName = string.Format("{0}_Upgrade{1}", lName, i.ToString());
+			StoreItem storeItem = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName("Skateboard", lUpgradeName);
 			if (storeItem != null)
 			{
 				if (SingletonMonoBehaviour<User>.Instance.CheckPurchase(storeItem.ItemId) || storeItem.Costs.Length == 0)
 				{
-					skateboardPower = this.GetSkateboardPower(text);
+					skateboardPower = this.GetSkateboardPower(lUpgradeName);
 					if (skateboardPower != null)
 					{
-						num++;
+						lLevelCount++;
 						// Dictionary.Add throws if two counted levels share a power type.
 						this.m_CurrentSkateboardPower.Add(skateboardPower.m_PowerType, skateboardPower);
 					}
 				}
 			}
 		}
-		return num > 1;
+		return lLevelCount > 1;
 	}
 
 	public GameObject SkateboardTrail()

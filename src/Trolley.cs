@@ -120,19 +120,19 @@ public class Trolley : MonoBehaviour
 		{
 			return;
 		}
-		float d = 0f;
+		float lAngle = 0f;
 		if (!this.m_UIState)
 		{
-			float num = Vector3.Distance(this.m_LastPosition, this.m_Transform.position);
+			float lDistance = Vector3.Distance(this.m_LastPosition, this.m_Transform.position);
 			// Spin angle is distance over circumference times 360. With radius 0.5 the
 			// circumference is about 3.14, so moving 1 unit turns the wheels about 114.6 degrees.
-			float d2 = 6.28318548f * this.m_WheelRadius;
-			d = 360f * num / d2;
+			float lCircumference = 6.28318548f * this.m_WheelRadius;
+			lAngle = 360f * lDistance / lCircumference;
 			Plane plane = new Plane(this.m_Transform.forward, this.m_Transform.position);
 			if (this.m_Sparks != null && FFEndlessRunnerBase<HugoController>.Instance.OnGround)
 			{
 				// Sparks fire after a random distance travelled on the ground, not every frame.
-				this.m_SparksDistance -= num;
+				this.m_SparksDistance -= lDistance;
 				if (this.m_SparksDistance < 0f)
 				{
 					if (this.m_CurrentTrolleyName != "ufo_cart" && this.m_CurrentTrolleyName != "magiccarpet_cart")
@@ -146,23 +146,23 @@ public class Trolley : MonoBehaviour
 			// same side as a point ahead, the cart moved backward, so the spin reverses.
 			if (plane.GetSide(this.m_LastPosition) == plane.GetSide(this.m_Transform.position + this.m_Transform.forward))
 			{
-				d = -d;
+				lAngle = -lAngle;
 			}
 		}
 		else
 		{
 			// In UI the wheels turn a fixed 15 degrees per frame, and the handle sways along the
 			// curve, scaled to 38 degrees.
-			d = 15f;
+			lAngle = 15f;
 			this.m_TrolleyHandleTransform.localRotation = Quaternion.Euler(SingletonMonoBehaviour<CharacterManager>.Instance.m_TrolleyHandleCurve.Evaluate(Time.timeSinceLevelLoad) * 38f, 0f, 0f);
 		}
-		Vector3 s = Vector3.zero;
+		Vector3 lSpin = Vector3.zero;
 		for (int i = 0; i < this.m_Wheels.Count; i++)
 		{
 			if (this.m_Wheels[i] != null)
 			{
-				s.x = d;
-				this.m_Wheels[i].Rotate(s);
+				lSpin.x = lAngle;
+				this.m_Wheels[i].Rotate(lSpin);
 			}
 		}
 		// Must run after the distance above, or the next frame would measure zero travel.
@@ -230,32 +230,32 @@ public class Trolley : MonoBehaviour
 				this.m_Trolley_TrailGO = null;
 			}
 			lName = "Trolleys/" + lName;
-			GameObject original = (GameObject)Resources.Load(lName);
-			this.m_Trolley_ChassisGO = UnityEngine.Object.Instantiate<GameObject>(original);
+			GameObject lPrefab = (GameObject)Resources.Load(lName);
+			this.m_Trolley_ChassisGO = UnityEngine.Object.Instantiate<GameObject>(lPrefab);
 			Generic.ObjectAttach(this.m_Trolley_ChassisGO.transform, this.m_TrolleyChassisTransform);
 			Generic.ForceLayer(this.m_Trolley_ChassisGO, this.m_TrolleyChassisTransform.gameObject.layer);
-			MeshRenderer[] componentsInChildren = this.m_Trolley_ChassisGO.GetComponentsInChildren<MeshRenderer>(true);
-			Texture2D mainTexture = (Texture2D)Resources.Load(lName + "_col");
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			MeshRenderer[] lRenderers = this.m_Trolley_ChassisGO.GetComponentsInChildren<MeshRenderer>(true);
+			Texture2D lTexture = (Texture2D)Resources.Load(lName + "_col");
+			for (int i = 0; i < lRenderers.Length; i++)
 			{
-				componentsInChildren[i].material.mainTexture = mainTexture;
+				lRenderers[i].material.mainTexture = lTexture;
 			}
-			Transform transform = this.m_Trolley_ChassisGO.transform;
-			Transform transform2 = null;
+			Transform lChassis = this.m_Trolley_ChassisGO.transform;
+			Transform lChild = null;
 			this.m_Wheels = new List<Transform>();
-			for (int j = 0; j < transform.childCount; j++)
+			for (int j = 0; j < lChassis.childCount; j++)
 			{
-				transform2 = transform.GetChild(j);
-				if (transform2 != null)
+				lChild = lChassis.GetChild(j);
+				if (lChild != null)
 				{
 					// Wheel matching is case-sensitive on "wheel"; handle matching ignores case.
-					if (transform2.name.Contains("wheel"))
+					if (lChild.name.Contains("wheel"))
 					{
-						this.m_Wheels.Add(transform2);
+						this.m_Wheels.Add(lChild);
 					}
-					else if (transform2.name.ToLower().Contains("handle"))
+					else if (lChild.name.ToLower().Contains("handle"))
 					{
-						this.m_Trolley_HandleGO = transform2.gameObject;
+						this.m_Trolley_HandleGO = lChild.gameObject;
 					}
 				}
 			}
@@ -350,13 +350,12 @@ public class Trolley : MonoBehaviour
 		{
 			this.RemoveTrolleyTrail();
 			this.m_Trolley_TrailGO = UnityEngine.Object.Instantiate<GameObject>(lParticleSystem.gameObject);
-			Transform transform = this.m_Trolley_TrailGO.transform;
 			FFEndlessRunnerBase<HugoController>.Instance.TrailEmitter = this.m_Trolley_TrailGO.GetComponent<ParticleSystem>();
 			if (FFEndlessRunnerBase<HugoController>.Instance.TrailEmitter == null)
 			{
 				FFEndlessRunnerBase<HugoController>.Instance.TrailEmitter = this.m_Trolley_TrailGO.GetComponentInChildren<ParticleSystem>();
 			}
-			Generic.ObjectAttach(transform, FFEndlessRunnerBase<HugoController>.Instance.m_CharacterAnchor);
+			Generic.ObjectAttach(this.m_Trolley_TrailGO.transform, FFEndlessRunnerBase<HugoController>.Instance.m_CharacterAnchor);
 		}
 	}
 
