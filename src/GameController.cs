@@ -842,7 +842,7 @@ public class GameController : SingletonMonoBehaviour<GameController>, Validation
                     // A badge path is added for each friend whose count is 50 or more, keyed by
                     // that friend's identifier. The main menu badges are refreshed even when the
                     // response is null.
-                    if (response.FriendCounters[i].Count >= 50)
+                    if (response.FriendCounters[i].Count >= LeaderboardHelper.MaxRunCount)
                     {
                         SingletonMonoBehaviour<BadgeManager>.Instance.AddPath
                         (
