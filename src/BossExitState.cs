@@ -99,7 +99,7 @@ public class BossExitState : EndlessStateBase
 
         TryDequeueTracks();
 
-        (CameraController.Instance.trackCurveAnimator as TrackCurveAnimator).EnqueueBend(TrackCurveAnimator.BendPlane.yz, maxBendY);
+        CameraController.Instance.trackCurveAnimator.EnqueueBend(TrackCurveAnimator.BendPlane.yz, maxBendY);
 
         // Save the current node as the start node, when this is passed
         // we know to pop this state.

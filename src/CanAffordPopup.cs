@@ -408,7 +408,7 @@ public class CanAffordPopup : UISingletonScreen<CanAffordPopup>, IMessage
 		} else if (lItem.Costs [0] is TokenPackage) {
 			return ((TokenPackage)lItem.Costs [0]).Tokens;
 		}
-		return (int)0;
+		return 0;
 	}
 	
 	#region IMessage Interface

@@ -156,7 +156,7 @@ public abstract class SalePopupBase<T> : UISingletonScreen<T>,IMessage where T :
                 else
                 {
                     //(1 - sale / orig) * 100
-                    int ammountSaved = (int)Mathf.RoundToInt((float)((1m - (newVal / oldVal)) * 100m));
+                    int ammountSaved = Mathf.RoundToInt((float)((1m - (newVal / oldVal)) * 100m));
 
                     //for some reason Unity WebKit was not being happy replacing '\n' so we use ' '
                     m_SaveLabel.text = string.Format(LocalisationManager.Instance.GetLocalisation("SavePercent").Replace('\n',' '), ammountSaved);

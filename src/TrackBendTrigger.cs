@@ -10,7 +10,6 @@ public class TrackBendTrigger : TrackTriggerBase
 
     public void OnTriggerEnter( Collider other )
     {
-        TrackCurveAnimator trackCurveAnimator = CameraController.Instance.trackCurveAnimator as TrackCurveAnimator;
-        trackCurveAnimator.EnqueueBend(plane, bend);
+        CameraController.Instance.trackCurveAnimator.EnqueueBend(plane, bend);
     }
 }

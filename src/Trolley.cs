@@ -337,7 +337,7 @@ public class Trolley : MonoBehaviour
 	{
 		// The integer Range excludes its upper bound, so the next burst comes after 15 to 29
 		// units.
-		this.m_SparksDistance = (float)Random.Range(15, 30);
+		this.m_SparksDistance = Random.Range(15, 30);
 	}
 
 	/// <summary>
