@@ -52,8 +52,8 @@ public class RunCountLeaderboardTile : LeaderboardTile
         m_PlayerName.color = lRowFgColor;
         if (m_RunCountLabel != null)
         {
-            // The localised "Runs" string gets the run count as {0} and MaxRunCount (50) as {1}, so 12
-            // runs can read like "12/50".
+            // The localised "Runs" string gets the run count as {0} and MaxRunCount (50) as {1},
+            // so 12 runs can read like "12/50".
             m_RunCountLabel.text = string.Format(LocalisationManager.Instance.GetLocalisation("Runs"),lRuns.ToString(),LeaderboardHelper.MaxRunCount.ToString());
             m_RunCountLabel.color = lRowFgColor;
         }
