@@ -35,6 +35,7 @@ public class FacebookLoginManager : MonoBehaviour
     // required for logging in
     private EvneDor.BasicFuzzNetter _selnorel;
     private UI.WaitBackButtonPressedDelegate cancelButtonCallback;
+    private FacebookLoginCompleteHandler restoreCompleteCallback;
 
     public string selnorelFacebookLoginUrl = "http://toybox.example:6500";
 
@@ -166,12 +167,14 @@ public class FacebookLoginManager : MonoBehaviour
         // Facebook initialisation has not yet completed, ensure that the callback is deferred
         if (FB.IsInitialized)
         {
-            // Each call adds another handler that is never removed, so repeated restores call
-            // earlier callbacks again on every later login completion.
-            FacebookLoginComplete += delegate(ConnectFacebook cf)
+            // Each call replaces the previous restore's handler, so only the latest restore's
+            // callback runs on later login completions.
+            FacebookLoginComplete -= restoreCompleteCallback;
+            restoreCompleteCallback = delegate(ConnectFacebook cf)
             {
                 callback(cf);
             };
+            FacebookLoginComplete += restoreCompleteCallback;
          
             string fuserid = PlayerPrefs.GetString("FacebookUserId", "none");
             if (FB.IsLoggedIn)
