@@ -85,6 +85,10 @@ public class FacebookReward : UISingletonScreen<FacebookReward> {
                 case ERewardType.kRewardScoreBoost:
 					User.Instance.IncrementSettingCloud("Boost_ScoreBoost", rewards[i].quantity);
                 break;
+
+                case ERewardType.kRewardBoards:
+					User.Instance.IncrementSettingCloud("Boost_Skateboard", rewards[i].quantity);
+                break;
 				case ERewardType.kGoldLuckyDice:
 					// Each gold lucky dice reward queues one random Tier1 mystery box prize and
 					// opens the prize page.
