@@ -74,11 +74,20 @@ public sealed class OnlineTests : IDisposable
 	[Fact]
 	public void FacebookLoginSavesTheIdGrantsTheRewardOnceIsRestoredAndLogsOut()
 	{
+		// The server's config adds 2 boards to the sign-in reward.
+		JsonObject config = JsonNode.Parse(Resources.Load<TextAsset>("PreCache/StaticDataPreCache_GlobalConfig_Default").text)["Data"].AsObject();
+		config["FacebookRewards"].AsArray().Add(new JsonObject { ["rewardType"] = "kRewardBoards", ["quantity"] = 2 });
+		m_Session.ServerStandIn.SetStaticData("GlobalConfig", config);
+		m_Session.Restart();
+		Run("frames 300");
+		m_Session.Settle();
+
 		Run("click Leaderboards", "click Connect", "click OK");
-		Assert.StartsWith("screen: FacebookReward\nlabel Description: 1000 coins\nlabel Description: 5 gems\n", Run("show"));
+		Assert.StartsWith("screen: FacebookReward\nlabel Description: 1000 coins\nlabel Description: 5 gems\nlabel Description: 2 boards\n", Run("show"));
 		Run("click Claim");
 		Assert.Equal("1001", PlayerPrefs.GetString("FacebookUserId"));
 		Assert.Equal(1000, Session.Setting("Currency_Coins"));
+		Assert.Equal(2, Session.Setting("Boost_Skateboard"));
 
 		// The next start restores the session when the connection comes up, with no second reward.
 		m_Session.Restart();
@@ -178,10 +187,13 @@ public sealed class OnlineTests : IDisposable
 
 		// Back on line, the next poll (every 30 s) brings the connection up, which restores the
 		// session the sign-in stand-in holds.
+		int logged = m_Log.Count;
 		m_Session.ServerStandIn.Start();
 		Run("frames 900");
 		m_Session.Settle();
 		Assert.StartsWith("screen: FacebookReward\n", Run("show"));
+		// Only this restore answers: the start's, which the failed login answered, does not answer again.
+		Assert.Single(m_Log.GetRange(logged, m_Log.Count - logged), l => l == "[Facebook] RestoreFacebookSession callback was called.");
 		Run("click Claim", "click CloseLeaderboards");
 
 		m_Session.ServerStandIn.Stop();
