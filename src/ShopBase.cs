@@ -379,8 +379,8 @@ public abstract class ShopBase : UIScreen
         item = SingletonMonoBehaviour<StoreManager>.Instance.FindItemUpgrade(store, pickUp.ToString(), currentLevel + 1);
         while(item == null && currentLevel > 0)
         {
-          --currentLevel;
           item = SingletonMonoBehaviour<StoreManager>.Instance.FindItemUpgrade(store, pickUp.ToString(), currentLevel);
+          --currentLevel;
         }
         if (item != null && item.ItemEnabled)
         {
