@@ -504,7 +504,7 @@ public class SettingsScreen : UISingletonScreen<SettingsScreen>
 	//! Show's the language select screen.
 	public void SettingsLanguageCallback(SettingInfo lSettingInfo)
 	{
-		UISingletonScreen<UIScreen>.Instance.ShowMenu();
+		UISingletonScreen<LanguagePopup>.Instance.ShowMenu();
 	}
 
 	//! Shows the debug console.
