@@ -636,7 +636,8 @@ public class EndlessTrackController : MonoBehaviour, ITrackController {
 	
 	/// <summary>
 	/// Finds the node and fraction of travel where absolute raw length pLength falls, measured from
-	/// the runner. Returns false with a null node when the chain of children ends first.
+	/// the runner. Returns false with a null node when the chain of children (ahead) or parents
+	/// (behind) ends first.
 	/// </summary>
 	public bool FindDistanceInTrack(float pLength, eDistanceType pDistanceType, out TrackNode pTrackNode, out float pTravelInTrack)
 	{
@@ -656,7 +657,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController {
 				if (distance <= lengthInTrack)
 				{
 					pTrackNode = track;
-					pTravelInTrack = distance/track.GetApproxLength(pDistanceType);
+					pTravelInTrack = 1.0f - (lengthInTrack - distance)/track.GetApproxLength(pDistanceType);
 					return true;
 				}
 			
@@ -679,21 +680,21 @@ public class EndlessTrackController : MonoBehaviour, ITrackController {
 		else
 		{
 			// For lengths behind the runner, distance is zero or negative and grows toward zero as
-			// node lengths are added. This branch still walks children, not parents.
+			// node lengths are added, walking back through the parents.
 			float lengthInTrack = travelInTrack * track.GetApproxLength(pDistanceType);
 			
 			while(true)
 			{
-				if (distance >= lengthInTrack)
+				if (-distance <= lengthInTrack)
 				{
 					pTrackNode = track;
-					pTravelInTrack = -distance/track.GetApproxLength(pDistanceType);
+					pTravelInTrack = (lengthInTrack + distance)/track.GetApproxLength(pDistanceType);
 					return true;
 				}
 				
 				distance += lengthInTrack;
 				
-				track = track.GetAnyChildNode();
+				track = track.parentNode;
 				if (track != null)
 				{
 					lengthInTrack = track.GetApproxLength(pDistanceType);
