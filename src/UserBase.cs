@@ -494,9 +494,9 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T : UserBase
 					if(m_CloudDocumentManager.TryGet(cloudKeys[i], out cloudValue) && cloudValue != null)
 					{
 						// Each value is replaced with a default-constructed instance of its own
-						// type, such as 0 or false. A string has no parameterless constructor, so
-						// Activator throws on one.
-						var newValue = Activator.CreateInstance(cloudValue.GetType());
+						// type, such as 0 or false; a string, which has no parameterless
+						// constructor, with an empty one.
+						var newValue = cloudValue is string ? string.Empty : Activator.CreateInstance(cloudValue.GetType());
 						SetSettingCloud (cloudKeys[i], newValue);
 					}
 				}
