@@ -115,6 +115,8 @@ namespace BrivaRo.Adverts
         {
             // This check has a side effect. If nothing is loaded or pending it starts a load, and
             // it still returns false on this call.
+            if( !m_Enabled )
+                return false;
             if( type == FFAdSector.AdType.Interstitial )
             {
                 if( !m_InterstitialLoaded && !m_RequestActive && m_InterstitialAd != null )
