@@ -555,7 +555,8 @@ public class UI : UIBase<UI>
 		SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(false);
 		
 		SingletonMonoBehaviour<SwipeInterpreter>.Instance.Reset();
-		DisplayPanel("Resume", true);
+		if (lShowResume)
+			DisplayPanel("Resume", true);
 	}
 
 	public List<UIPanel> GetAndDisableActivePanels(string ignoreMe)
